@@ -17,6 +17,9 @@ public class ControlBase : MonoBehaviour {
     [HideInInspector]
     public int m_shockCounter = -1;
 
+    // Layer mask of the player (layer 10).
+    public const int BIT_ControlPlayer = 1 << 10;
+
     // Awake - get local variables
     public virtual void Awake() {
         // Requires a main camera that carries GridWorld and SoundMan; without one this throws
@@ -32,7 +35,7 @@ public class ControlBase : MonoBehaviour {
     /* -- UTILS -- */
 
     // FindTransform
-	public Transform FindTransform(string name, Transform curr) 
+	public Transform FindTransform(string name, Transform curr = null) 
 	{
 		// A null root means the search starts from this object.
 		if (curr == null)

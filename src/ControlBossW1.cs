@@ -126,7 +126,7 @@ public class ControlBossW1 : ControlBoss
 		m_bossKilled = true;
 
 		m_world.GiveRewards( PlumeType.Points, 1000, transform, 1, Localization.Localize("Plume_Victory"));
-		m_world.WinBossFight(((GridLevelPos)m_world.m_bossFight.m_giveStarPosition).transform.position);
+		m_world.WinBossFight(m_world.m_bossFight.m_giveStarPosition.transform.position);
 	}
 
 	public override void PlayerHit()

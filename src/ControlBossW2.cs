@@ -465,7 +465,7 @@ public class ControlBossW2 : ControlBoss
 			GridTile targetTile = GetDeltaTile(i, 0);
 			if(targetTile != null && targetTile is GridTileIce)
 			{
-				if(((GridTileIce)targetTile).m_move == GridTileIce.MoveMode.None)
+				if(((GridTileIce)targetTile).m_move == TileMove.None)
 				{
 					targetTile.DoExplode();
 				}

@@ -361,7 +361,7 @@ public class ControlCloud : ControlBase
 				}
 				else if (push != TilePush.None && gridTile.CanPush())
 				{
-					TilePushResult tilePushResult = gridTile.DoPush(push, setAnim: true);
+					TilePushResult tilePushResult = gridTile.DoPush(push, pushTileAbove: true);
 					if (tilePushResult == TilePushResult.Move)
 					{
 						if ((bool)m_ctrlPlayer.m_visual && (bool)m_ctrlPlayer.m_visual.GetComponent<Animation>())

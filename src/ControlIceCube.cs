@@ -32,7 +32,7 @@ public class ControlIceCube : ControlBase
 		m_superAnim = true;
 		m_dropPos = dropPos;
 		m_visual.transform.localScale = Vector3.zero;
-		m_tileIce = new GridTileIcePlayer(m_world, new GridPos(m_dropPos), starting: true);
+		m_tileIce = new GridTileIcePlayer(m_world, new GridPos(m_dropPos), isSuperIce: true);
 		m_world.SetTile(m_tileIce, m_tileIce.m_gridPos, SetTileFX.None);
 		SoundMan.Play(m_sndLaunch, base.transform.position);
 		m_world.OptimizerAdd(m_tileIce.m_cube.gameObject);

@@ -60,6 +60,7 @@ public class GridTile
     public const uint FLAG_BOSS = 0x00000002;
     public const uint FLAG_DISABLE_VISUAL = 0x00000004;
     public const uint FLAG_BONUS_IS_ORB = 0x00000008;
+    public const uint FLAG_PILLAR = 0x00000010;
 
     public GridWorld m_world;
     public GridPos m_gridPos = new GridPos(0, 0);

@@ -896,7 +896,7 @@ public class GridWorld : MonoBehaviour
 	/// water-blocking tile opens air, adding one removes it. Returns false only when gPos is
 	/// outside the grid.
 	/// </summary>
-	public bool SetTile(GridTile tile, GridPos gPos, SetTileFX setTileFX)
+	public bool SetTile(GridTile tile, GridPos gPos, SetTileFX setTileFX = SetTileFX.None)
 	{
 		if (gPos.x >= 0 && gPos.x < m_gridW
 		    && gPos.y >= 0 && gPos.y < m_gridH) {
@@ -1500,7 +1500,7 @@ public class GridWorld : MonoBehaviour
 					ControlTrapSaw sawCtrl = sawInstance.GetComponent<ControlTrapSaw>();
 					// The four wall sides are consecutive scenery indices that map to TrapSide in
 					// order from LEFT.
-					sawCtrl.InitSaw((iaaLayer.m_tiles[y, x] == (int)IndexIA.TRAP_SAW_WALL_COUNTER_CLOCKWISE) ? TrapRot.COUNTER_CLOCKWISE : TrapRot.CLOCKWISE, (TrapSide)(scnLayer.m_tiles[y, x] - (int)IndexScenery.TRAP_SAW_WALL_LEFT));
+					sawCtrl.InitSaw((iaaLayer.m_tiles[y, x] == (int)IndexIA.TRAP_SAW_WALL_COUNTER_CLOCKWISE) ? TrapRot.CounterClockWise : TrapRot.ClockWise, (TrapSide)(scnLayer.m_tiles[y, x] - (int)IndexScenery.TRAP_SAW_WALL_LEFT));
 
 					sawInstance.transform.parent = m_sceneryRoot.transform;
 					OptimizerAdd(sawInstance);
@@ -1528,19 +1528,19 @@ public class GridWorld : MonoBehaviour
 				{
 					if (entLayer.m_tiles[y, x] == (int)IndexEntities.PILLAR_FIRST)
 					{
-						newTile.m_flags |= GridTile.EFLAG_PILLAR;
+						newTile.m_flags |= GridTile.FLAG_PILLAR;
 					}
 
 					if (rspLayer != null && rspLayer.m_tiles[y, x] == (int)IndexRespawn.TILE)
                     {
-                        newTile.m_flags |= GridTile.EFLAG_RESPAWN;
+                        newTile.m_flags |= GridTile.FLAG_RESPAWN;
                     }
 
 					// Any boss tile makes this a boss level, which changes the background repeat
 					// count and skips the end cave scenery.
 					if (entLayer != null && entLayer.m_tiles[y, x] == (int)IndexEntities.BOSS_FOREMAN)
 						{
-							newTile.m_flags |= GridTile.EFLAG_BOSS;
+							newTile.m_flags |= GridTile.FLAG_BOSS;
 							m_isBossLevel = true;
 							m_bossTiles.Add(newTile);
 						}

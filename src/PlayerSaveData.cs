@@ -914,6 +914,37 @@ public class PlayerSaveData : BaseSaveData
 		return m_lastPlayedLevelIndex;
 	}
 	
+	/// The save as text for the game's server and the cloud: v is the JSON, AES-encrypted with salt as
+	/// the key text and key as the IV, in base64; m is the MD5 check of salt + v.
+	public void DataToString(out string v, out string m, string salt, string key)
+	{
+		v = Common.Cryptography.AES.Encrypt(Json.Serialize(Serialize()), salt, key);
+		m = MD5Wrapper.Md5Sum(salt + v);
+	}
+
+	public bool StringToData(string v, string m, out string json, string salt, string key)
+	{
+		json = null;
+		if(String.IsNullOrEmpty(v) || m == null || MD5Wrapper.Md5Sum(salt + v) != m.ToLower()) return false;
+		try { json = Common.Cryptography.AES.Decrypt(v, salt, key); }
+		catch(Exception) { return false; }
+		return json != null;
+	}
+
+	/// data is "v;m" (the server's replies, as in the cloud save)
+	public bool LoadFromData(string data, string salt, string key)
+	{
+		string[] parts = (data ?? String.Empty).Split(';');
+		string json;
+		if(parts.Length != 2 || !StringToData(parts[0], parts[1], out json, salt, key)) return false;
+		Dictionary<string, object> dict;
+		try { dict = Json.Deserialize(json) as Dictionary<string, object>; }
+		catch(Exception) { return false; }
+		if(dict == null) return false;
+		Deserialize(dict);
+		return true;
+	}
+
 	public void SaveToCloud(string key)
 	{
 		string v, m;

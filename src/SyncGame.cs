@@ -848,21 +848,21 @@ public class SyncGame : MonoBehaviour
 				if (world != null && g_Globals.m_serverBaseURL != string.Empty) {
 
 						LevelSaveData levelData = null;
-						if (g_AllLevels.GetGameMode () == GameMode.Normal && g_AllLevels.GetSelLevelIndex () >= 0) {
+						if (g_AllLevels.GetGameMode () == GameMode.Story && g_AllLevels.GetSelLevelIndex () >= 0) {
 								levelData = g_SaveData.m_curPlayer.GetLevel (g_AllLevels.GetSelLevelIndex ());
 						} else if (g_AllLevels.GetGameMode () == GameMode.Challenge && g_AllLevels.GetSelChallengeLevelIndex () >= 0) {
 								levelData = g_SaveData.m_curPlayer.GetChallengeLevel (g_AllLevels.GetSelChallengeLevelIndex ());
 						}
 						
 						int level = -1;
-						if (g_AllLevels.GetGameMode () == GameMode.Normal && g_AllLevels.GetSelLevelIndex () >= 0) {
+						if (g_AllLevels.GetGameMode () == GameMode.Story && g_AllLevels.GetSelLevelIndex () >= 0) {
 								level = g_AllLevels.GetSelLevelIndex ();
 						} else if (g_AllLevels.GetGameMode () == GameMode.Challenge && g_AllLevels.GetSelChallengeLevelIndex () >= 0) {
 								level = g_AllLevels.GetSelChallengeLevelIndex ();
 						}
 						
 						int mapWorldNum = -1;
-						if (g_AllLevels.GetGameMode () == GameMode.Normal && g_AllWorlds.GetSelWorldNum () >= 1) {
+						if (g_AllLevels.GetGameMode () == GameMode.Story && g_AllWorlds.GetSelWorldNum () >= 1) {
 								mapWorldNum = g_AllWorlds.GetSelWorldNum ();
 						} else if (g_AllLevels.GetGameMode () == GameMode.Challenge && g_AllChallenges.GetSelChallengeNum () >= 1) {
 								mapWorldNum = g_AllChallenges.GetSelChallengeNum ();

@@ -1624,7 +1624,7 @@ public class UIManagerAlbum : UIManager
 		}
 		else
 		{
-			UIManagerMain.m_startState = (g_AllLevels.GetGameMode() == AllLevelsDatabase.GameMode.Choice) ? GameState.MenuPlanets : GameState.McStars;
+			UIManagerMain.m_startState = (g_AllLevels.GetGameMode() == GameMode.Challenge) ? GameState.ChallengesMap : GameState.Map;
 			
 			Input.multiTouchEnabled = true;
 			m_isLoading = true;

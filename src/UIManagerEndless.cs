@@ -87,7 +87,7 @@ public class UIManagerEndless : UIManagerHUD
 	{
 		LevelSaveData levelData = null;
 		
-		if(g_AllLevels.GetGameMode() == GameMode.Adventure && g_AllLevels.GetSelLevelIndex() >= 0)
+		if(g_AllLevels.GetGameMode() == GameMode.Story && g_AllLevels.GetSelLevelIndex() >= 0)
 		{
 			levelData = g_SaveData.m_curPlayer.GetLevel(g_AllLevels.GetSelLevelIndex());
 		}
@@ -97,7 +97,7 @@ public class UIManagerEndless : UIManagerHUD
 		}
 			
 		int level= -1;
-		if (g_AllLevels.GetGameMode() == GameMode.Adventure && g_AllLevels.GetSelLevelIndex() >= 0)
+		if (g_AllLevels.GetGameMode() == GameMode.Story && g_AllLevels.GetSelLevelIndex() >= 0)
 		{
 			level = g_AllLevels.GetSelLevelIndex();
 		}
@@ -107,7 +107,7 @@ public class UIManagerEndless : UIManagerHUD
 		}
 		
 		int world= -1;
-		if (g_AllLevels.GetGameMode() == GameMode.Adventure && g_AllWorlds.GetSelWorldNum() >= 1)
+		if (g_AllLevels.GetGameMode() == GameMode.Story && g_AllWorlds.GetSelWorldNum() >= 1)
 		{
 			world = g_AllWorlds.GetSelWorldNum();
 		}

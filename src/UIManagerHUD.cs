@@ -172,7 +172,7 @@ public class UIManagerHUD : UIManager
 		
 		//Setup the tutorial
 		SuitType suitType = g_SaveData.m_curPlayer.GetSuitType(g_Globals.m_gadget);
-		if (gameMode == GameMode.Adventure) //Force super mode
+		if (gameMode == GameMode.Story) //Force super mode
 		{
 			if (g_AllLevels.GetSelLevel() != null)
 			{
@@ -207,7 +207,7 @@ public class UIManagerHUD : UIManager
 		}
 		
 		//Make buttons semi transparent
-		if (((gameMode == GameMode.Adventure) && (g_AllLevels.GetSelLevelIndex() < m_levelMinAlphaStart)))
+		if (((gameMode == GameMode.Story) && (g_AllLevels.GetSelLevelIndex() < m_levelMinAlphaStart)))
         {
             m_buttonsMinAlpha = 1f;
 		}
@@ -234,7 +234,7 @@ public class UIManagerHUD : UIManager
         // (index + 1) / world number is integer division, so this test matches more than one level
         // index per world. In world 1 it matches only index 7. In world 2 it matches indexes 15
         // and 16.
-        if (gameMode == GameMode.Adventure && ((g_AllLevels.GetSelLevelIndex() + 1) / g_AllWorlds.GetSelWorldNum()) == 8)
+        if (gameMode == GameMode.Story && ((g_AllLevels.GetSelLevelIndex() + 1) / g_AllWorlds.GetSelWorldNum()) == 8)
         {
             LevelSaveData data = g_SaveData.m_curPlayer.GetLevel(g_AllLevels.GetSelLevelIndex());
             // The skip button stays as it was from earlier scenes unless this branch sets it,

@@ -302,7 +302,7 @@ public partial class UIManagerMain : UIManager
     /// rebuilds every portrait. feedbackUnlock plays the particles and the sound when the challenge
     /// is unlocked.
     /// </summary>
-    void UpdateChallengesMap(int challengeOrder, bool feedbackUnlock, bool updateTextures)
+    void UpdateChallengesMap(int challengeOrder, bool feedbackUnlock, bool updateTextures = false)
     {
         ChallengeBase selChall = g_AllChallenges.GetSelChallengeBase();
 
@@ -589,7 +589,7 @@ public partial class UIManagerMain : UIManager
                 m_storySuitTutorial = StorySuitTutorial.Stage_2;
                 // The arrow text is used once the arrow suit is no longer locked or the player has
                 // a suit type for it above 0. Otherwise the untitled first tutorial text is used.
-                if (g_SaveData.m_game.GetSuitState(Gadget.Arrow) != GadgetState.Locked || g_SaveData.m_curPlayer.GetSuitType(Gadget.Arrow) > 0)
+                if (g_SaveData.m_game.GetSuitState(Gadget.Arrow) != SuitState.Locked || g_SaveData.m_curPlayer.GetSuitType(Gadget.Arrow) > 0)
                 {
                     l_tutTitleLabel.text = Localization.Localize("Suits_Tutorial_New_Title");
                     l_tutMsgLabel.text = Localization.Localize("Suits_Tutorial_New_Arrow");
@@ -663,7 +663,7 @@ public partial class UIManagerMain : UIManager
             {
                 foreach (GadgetLevel l_glv in l_curLevelData.m_allowedSuits)
                 {
-                    GadgetSuitType l_type = g_SaveData.m_curPlayer.GetSuitType(l_glv.m_gadget);
+                    SuitType l_type = g_SaveData.m_curPlayer.GetSuitType(l_glv.m_gadget);
                     if (l_glv.m_gadget == l_info.m_gadget)
                     {
                         if (l_isExclusiveLevel)

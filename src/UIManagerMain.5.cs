@@ -863,7 +863,7 @@ public partial class UIManagerMain : UIManager
 						NGUITools.SetActive(m_topRankingGrid.transform.parent.gameObject, true);
 						
 						// Force list refresh...
-						int worldNum = g_AllLevels.GetGameMode() == GameMode.Normal ? g_AllLevels.GetSelLevelIndex() : g_AllLevels.GetSelChallengeLevelIndex();
+						int worldNum = g_AllLevels.GetGameMode() == GameMode.Story ? g_AllLevels.GetSelLevelIndex() : g_AllLevels.GetSelChallengeLevelIndex();
 						int numNotOwnedPlayers, numOwnedPlayers;
 						FillFacebookPlayersList(
 							worldNum,
@@ -925,7 +925,7 @@ public partial class UIManagerMain : UIManager
 				{
 					if (Input.GetKeyDown(KeyCode.Escape) && !UIStoreScreen.GetStoreState())
 					{
-						if (g_AllLevels.GetGameMode() == GameMode.Normal)
+						if (g_AllLevels.GetGameMode() == GameMode.Story)
 						{
 							EnterGameState(GameState.Map);
 						}

@@ -138,7 +138,7 @@ public partial class UIManagerMain : UIManager
 
         UpdateChallengesMap(
             g_AllChallenges.GetSelChallengeBase().m_challengeOrder,
-            unlockedChallange: true
+            feedbackUnlock: true
         );
     }
 
@@ -691,7 +691,7 @@ public partial class UIManagerMain : UIManager
                 EnterGameState(GameState.Suits);
             }
         }
-        else if (g_AllLevels.GetGameMode() == GameMode.Journey_Island)
+        else if (g_AllLevels.GetGameMode() == GameMode.Story)
         {
             // Get the level index encoded in the sender's name.
             g_AllLevels.m_mainMenuLevelSelected = true;
@@ -733,7 +733,7 @@ public partial class UIManagerMain : UIManager
 
     void ButtonUnlockWorld()
     {
-        UpdateLevelButtons(g_AllWorlds.GetSelWorldNum(), unlockedWorld: true);
+        UpdateLevelButtons(g_AllWorlds.GetSelWorldNum(), recentlyUnlockWorld: true);
     }
 
     void ButtonXPBarTopFriends()
@@ -906,8 +906,6 @@ public partial class UIManagerMain : UIManager
     {
         SetVisibility("DialogGenericInfo", false);
     }
-
-	bool m_isStartFBDialogVisible;
 
     /// <summary>
     /// Returns whether the dialog was shown, so a caller can avoid opening more than one prompt.

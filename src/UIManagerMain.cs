@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Gadget = SuitsAssets.Gadget;
-
-public class UIManagerMain : UIManager
+public partial class UIManagerMain : UIManager
 {
     private GameState m_state = GameState.Null;
     private GameState m_prevState;
@@ -276,7 +274,7 @@ public class UIManagerMain : UIManager
     static int m_lastRequestDailyRewardsDay = -1; // current day of the year for client request
 
     // Suit expiration offer.
-    public static Gadget m_showUnlockSuitOffer = Gadget.NONE;
+    public static Gadget m_showUnlockSuitOffer = Gadget.None;
     public static bool m_canShowAdvertising = false;
 
     //
@@ -503,7 +501,7 @@ public class UIManagerMain : UIManager
                             GridWorld.ResetGameCounters();
                             if (!Billing.m_blockThisVersion)
                             {
-                                if (g_AllLevels.GetGameMode() == GameMode.STORY)
+                                if (g_AllLevels.GetGameMode() == GameMode.Story)
                                 {
                                     // Story scenes start at build index 2 for world 1. For
                                     // example, world 3 loads scene 2 + 3 - 1 = 4.

@@ -10,7 +10,7 @@ public class UIMoreGamesButton : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        bool activate_game = Billing.m_showNewGames > 0 && g_SaveData.m_curPlayer.GetLevel(HeroSuitType.Danger).IsUnlocked();
+        bool activate_game = Billing.m_showNewGames > 0 && g_SaveData.m_curPlayer.GetLevel(g_Globals.m_endlessModeUnlockLevel).IsUnlocked();
         NGUITools.SetActive(gameObject, activate_game);
         // If the stored entry has no URL, the button moves on to the next entry that has one.
         if (AskForNewGame.GetNewGameURL(GetNewGameToShow()).Length == 0)

@@ -682,7 +682,7 @@ public class UIStoreScreen : IgnoreTimeScale
 	/// </summary>
 	public static bool MustShowOneTimeOffer(int continuesInARow, int bossFightContinuesInARow, bool inBossFight)
 	{
-		if (g_AllLevels.GetGameMode() != GameMode.SingleGame)
+		if (g_AllLevels.GetGameMode() != GameMode.Story)
 		{
 			return false;
 		}
@@ -717,7 +717,7 @@ public class UIStoreScreen : IgnoreTimeScale
 		m_oneTimeOfferIndex = PlayerPrefs.GetInt("otoi", 0); // one time offer index "otoi"
 		while (m_oneTimeOfferIndex < g_Globals.m_oneTimeIAP.Length)
 		{
-			if (g_SaveData.m_game.GetSuitState(g_Globals.m_oneTimeSuit[m_oneTimeOfferIndex]) == GadgetState.NotPurchased)
+			if (g_SaveData.m_game.GetSuitState(g_Globals.m_oneTimeSuit[m_oneTimeOfferIndex]) == SuitState.Locked)
 			{
 				// Player does not have this suit.
 				break;
@@ -992,7 +992,7 @@ public class UIStoreScreen : IgnoreTimeScale
 		}
 	}
 
-	public void ShowPurchaseErrorDialog(bool result)
+	public void ShowPurchaseErrorDialog(bool result = false)
 	{
 		// A true result does nothing. The dialog and the failure callback happen only for false.
 		if(!result)
@@ -1033,7 +1033,7 @@ public class UIStoreScreen : IgnoreTimeScale
 
 		// A suit counts as owned if it was purchased or if its type is anything other than
 		// ClassicPlus.
-		bool playerHasIt = g_SaveData.m_game.GetSuitState(suitInfo.m_gadget) != GadgetState.NotPurchased ||
+		bool playerHasIt = g_SaveData.m_game.GetSuitState(suitInfo.m_gadget) != SuitState.Locked ||
 						   g_SaveData.m_curPlayer.GetSuitType(suitInfo.m_gadget) != SuitType.ClassicPlus;
 
 		SuitTag tag = SuitsAssets.m_suitTags[(int)suitInfo.m_gadget];

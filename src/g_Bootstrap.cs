@@ -2,6 +2,10 @@ using UnityEngine;
 
 static public class g_Bootstrap {
 	
+	// Must match g_Globals.m_gameVersion.
+	public const int VERSION_MAJOR = 4;
+	public const int VERSION_MINOR = 0;
+	
 	private static bool m_initialized = false;
 	
 	public static void InitQualitySettings(){

@@ -10,6 +10,7 @@ public static class g_Globals
 	// Game Info and Versions
 	public const string m_gamePlatform          = "Android";
 	public const string m_gameVersion           = "4.0";
+	public const string m_gameLocation          = "Global";	// market the build is published for, sent as PB
 	public const string m_facebookPageId        = "FACEBOOK_PAGE_ID";
 
 	public static string m_facebookAppInviteURL = "https://fb.me/FACEBOOK_APP_LINK_ID";//Non-Korea

@@ -25,14 +25,14 @@ public static class g_Misc
 		return cur;
 	}
 	
-	public static float InterpolReal(float cur, float tgt, float speed, float dt, float minValue)
+	public static float InterpolReal(this float cur, float tgt, float speed, float dt, float minValue)
 	{
 		cur += (tgt-cur)*Mathf.Min(dt, 1.0f/30.0f)*speed;
 		if (Mathf.Abs(tgt-cur) < minValue) cur = tgt;
 		return cur;
 	}
 	
-	public static float InterpolReal(float cur, float tgt, float speed, float dt)
+	public static float InterpolReal(this float cur, float tgt, float speed, float dt)
 	{
 		return InterpolReal(cur, tgt, speed, dt, 0.01f);
 	}

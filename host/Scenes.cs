@@ -1,0 +1,255 @@
+// The scenes the host builds in code, one builder per build index, as the game's scene files would hold them.
+using System;
+using System.Linq;
+using UnityEngine;
+
+public static class Scenes
+{
+	public static void RegisterAll()
+	{
+		Engine.RegisterScene(0, Boot);
+		Engine.RegisterScene(1, MainMenu);
+	}
+
+	// ---- helpers ----
+
+	static GameObject Root(string name, params Type[] components) => Wiring.Child(null, name, components);
+
+	static T Get<T>(Transform root, string name) where T : Component => (T)Wiring.Need(Wiring.Find(root, name).gameObject, typeof(T));
+
+	static Transform MainCamera(params Type[] components)
+	{
+		GameObject go = Root("Main Camera", new[] { typeof(Camera), typeof(AudioListener) }.Concat(components).ToArray());
+		go.tag = "MainCamera";
+		return go.transform;
+	}
+
+	// An NGUI root: "UI Root" with its camera; the UI managers sit on the camera object, their screens below it.
+	static Transform UIRoot() => Wiring.Child(Root("UI Root").transform, "Camera", typeof(Camera), typeof(UICamera)).transform;
+
+	// The suit art of the scene (banners, icons); colours stay at the getters' neutral value.
+	static void Suits() =>
+		Wiring.Fill(Root("SuitsAssets").AddComponent<SuitsAssets>(), ("m_suitBanners", 12), ("m_suitIcons", 12));
+
+	static void Message(GameObject button, Component target, string function)
+	{
+		UIButtonMessage m = (UIButtonMessage)Wiring.Need(button, typeof(UIButtonMessage));
+		m.target = target != null ? target.gameObject : null;
+		m.functionName = function;
+	}
+
+	static string Star(string name) => name + ":UICheckbox{Background:UISprite, On:UISprite}";
+
+	// ---- 0: boot ----
+
+	// The splash (UIManagerBoot) and the objects that live through every scene: the sync, purchase, save, analytics,
+	// ads and localisation singletons.
+	static void Boot()
+	{
+		MainCamera();
+		foreach (Type t in new[] { typeof(SyncGame), typeof(ManagerIAP), typeof(SaveGame) })
+			Wiring.Fill(Root(t.Name, t).GetComponent(t));
+		foreach (Type t in new[] { typeof(Libring), typeof(GoogleAnalyticsV4), typeof(AMenu), typeof(Localization) })
+			Root(t.Name, t, typeof(MultiSingleton));
+		Suits();
+		Transform ui = UIRoot();
+		Wiring.Tree(ui, "Anchor_logo{m_splashTexture, m_splashTextureBG, m_splashTextureFG, m_splashTextureFGBottom, m_splashMessage, m_splashDesc}, m_versionMessage, m_loadingIcon, m_fadeIn");
+		Wiring.Fill(ui.gameObject.AddComponent<UIManagerBoot>());
+	}
+
+	// ---- 1: main menu ----
+
+	// The menu's 3D set: the intro story, the two characters, the map walk and the camera marks of each screen.
+	const string MenuWorld = "IntroStory:Animation, CharacterIntro, MapMovement:Animation{-CharacterMap{Model:Animation}}, StartCamera, RestartCamera, " +
+		"MapCameraFall, MapCameraFallEndless, MapCamera, MapCameraUpChallenges";
+
+	// UIManagerMain's screens and dialogs, named as its code finds them; fields named after a node are wired to it.
+	static readonly string MenuUI =
+		"LoadingOverlay:UIPanel+UISprite+BoxCollider, -ConnectingOverlay, Settings{ButtonSettings}, -ButtonAlbum, " +
+		"-ScreenIntro{ButtonSkip}, " +
+		"-ScreenStart{ButtonPlay{Label:UILabel}, ButtonStartChallenges:UIButton{Label:UILabel}, m_startChallengesCounterPanel{m_startChallengesCounterLabel:UILabel}, " +
+		"  ButtonStartEndlessMode:UIButton{Label:UILabel, Help{Text:UILabel}, NewLabel}}, " +
+		"-XPBar{m_expBarStatic{m_barPanel, m_expBarSprite:TweenAlpha, m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem, " +
+		"  ButtonXPBarConnectFB{m_startFBButtonLabel}, ButtonXPBarHelp, ButtonXPBarTopFriends, ButtonXPBarLevelUp:TweenPosition{m_startLevelUpLabel}, " +
+		"  ButtonXPBarAchievements{m_counterAchievementsPanel{m_counterAchievementsLabel}}}}, " +
+		"-NotificationBarXP{m_expBarNotification{m_expBarSprite:TweenAlpha, m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem}}, " +
+		"-LivesBar{m_lifesPanel{m_lifesCounter:UILabel, m_lifeTimer:UILabel, m_lifeBarFull, m_lifeBarFill:UISprite, ButtonMapRefillLives}, m_lifesInfinitePanel, " +
+		"  m_tokensPanel{m_tokensCounter:UILabel, ButtonMapPurchaseTokens:UIButton, m_livesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
+		"-ScreenMap{m_mapWorldName, m_mapWorldArt, ButtonMapPrev:UIButton, ButtonMapNext:UIButton, ButtonScreenMapReturn, m_mapUnlockWorldParticle:ParticleSystem, " +
+		"  m_mapStickersPackCounter{Counter:UILabel}, m_mapAlbumBalloon, m_mapAchievementsCounter, PanelLevelList:UIPanel{" + LevelButtons("") + "}, " +
+		"  PanelLevelLocked:UIPanel{Tab{Counter:UILabel, CounterGold:UILabel}}, PanelLevelUnlock:UIPanel{ButtonUnlockWorld}}, " +
+		"-ScreenChallengesList{ChallengesPanel:UIPanel+UIDraggablePanel{m_challengesGrid:UIGrid}}, " +
+		"-ScreenChallengesMap{m_challengeMapTitle, ChallengesPortraits:UIPanel{m_challengeMapTextureGrid:UIGrid+UICenterOnChild}, ButtonChallengesMapPrev:UIButton, " +
+		"  ButtonChallengesMapNext:UIButton, m_challengeMapLocked{m_challengeMapLockedLabel}, m_challengeMapUnlock{m_challengeMapUnlockToken{ButtonUnlockChallenge, " +
+		"  m_challengeMapUnlockTokenLabel, m_challengeMapUnlockTokenPriceLabel}, m_challengeMapUnlockOther{m_challengeMapUnlockOtherLabel}}, m_challengeMapUnlockLocker, " +
+		"  m_challengeMapUnlockParticles, m_challengeMapLevels{" + LevelButtons(":ButtonLevelMap") + "}}, " +
+		"-ScreenEndlessMode{LabelInfo:UILabel, ButtonConnect, ButtonInvite, ButtonPlayEndless, m_endlessModeBGGlass, m_endlessModeTutorialPanel{ButtonEndlessTutorialClose}, " +
+		"  m_endlessModeScrollView:UIPanel+UIDraggablePanel{m_endlessModeFriendGrid:UIGrid}}, " +
+		"-ScreenAchievements{m_achievementPercent:UILabel, m_achievementGoogleButton, m_achievementPanel:UIPanel{m_achievementList:UIGrid}}, " +
+		"-ScreenSuits{PanelBG{Label:UILabel}, WorldName:UILabel, m_suitsList:UIGrid+UICenterOnChild+AdjustSuitsGrid, m_suitsFreePassBG{LabelTitle:UILabel, LabelMessage:UILabel}, " +
+		"  m_suitsTutorialDialog{LabelTitle:UILabel, LabelMessage:UILabel, LabelNoTitle:UILabel}, m_btCloseSuitsTutorialDialog, ButtonSuitPlay}, " +
+		"-ScreenSuitsBars{WorldName:UILabel, " + Star("CheckStar_1") + ", " + Star("CheckStar_2") + ", " + Star("CheckStar_3") + ", m_suitsScreenStars, m_suitStickerCheck{Yes, No}, " +
+		"  PanelAchievements{ButtonLevelRanking}, m_suitsEndlessButton:UIButton, m_suitsEndlessBaloonHelp}, " +
+		"-ScreenRanking{GroupFBInvite, ButtonFBShareRanking, RankingList:UIPanel+UIDraggablePanel{m_topRankingGrid:UIGrid}, ButtonRankingsReturn}, " +
+		"-ScreenTopFriends{TopFriendsList:UIPanel+UIDraggablePanel{m_topFriendsGrid:UIGrid}, ButtonTopFriendsReturn, ButtonTopFriendsShare}, " +
+		"-SettingsDialog{CheckboxSFX:UICheckbox, CheckboxMusic:UICheckbox, ButtonLanguage{Label:UILabel}, ButtonDisconnectFB{LabelConn, LabelDiscon, LabelReconn}, " +
+		"  ButtonDisconnectGoogle{LabelConn, LabelDiscon}, ButtonRestoreIAP, ButtonPromoCode, ButtonCredits, ButtonEULA, ButtonCloseSettingsDialog}, " +
+		"-ComicBooks{ButtonComicsGo, ButtonComicsClose}, -ComicBooksPromo, -DialogEnterCode{m_enterPlayerCode:UILabel}, " +
+		"-DialogCredits{PanelClipped{LabelText:UILabel}, ButtonCloseCredits}, -DialogEULA{ButtonCloseEULA}, -DialogError{LabelTitle:UILabel, LabelText:UILabel}, " +
+		"-DialogGenericConfirm{LabelTitle:UILabel, LabelText:UILabel}, -DialogGenericInfo, -DialogFBStart, -DialogDailyRewards:DialogDailyRewards, " +
+		"-DialogAskForReview, -DialogAskForLike, -DialogAskForSubscribe, -DialogAskForNewGame{m_askForNewGameDesc, m_askForNewGameTex}, " +
+		"-DialogBuyTokens, -DialogRefillLives, -DialogRefillLives_videos, -ChineseNewYear, " +
+		"-AchievementBar{TextName:UILabel, TextDescription:UILabel, Index:UILabel, Sound:AudioSource}";
+
+	// The eight level buttons of a world or challenge: the code reads the level number from characters 11-12 of the name.
+	static string LevelButtons(string component) => string.Join(", ", Enumerable.Range(1, 8).Select(n =>
+		"ButtonLevel" + n.ToString("D2") + ":UIButton" + component + "{Locked{Counter:UILabel}, Unlocked:TweenPosition{" + Star("Star_1") + ", " +
+		Star("Star_2") + ", " + Star("Star_3") + ", Counter:UILabel}, Unlock Level Particle:ParticleSystem}"));
+
+	static void MainMenu()
+	{
+		MenuPrefabs();
+		Suits();
+		Store();
+		Transform world = Wiring.Tree(Root("World").transform, MenuWorld);
+		Animation story = world.Find("IntroStory").GetComponent<Animation>();
+		story.SetClipLength("Intro", 20f);
+		foreach (string clip in new[] { "Fall", "UpChallenges", "FallEndless" }) story.SetClipLength(clip, 1.5f);
+
+		Transform cam = MainCamera(typeof(Animation), typeof(AnimCameraTakes));
+		cam.GetComponent<AnimCameraTakes>().m_targetCamera = cam.GetComponent<Camera>();
+
+		Transform ui = Wiring.Tree(UIRoot(), MenuUI);
+		Get<UIExpBar>(ui, "m_expBarStatic").m_expBarType = ExpBarType.DoNotShow;
+		Transform[] suitCards = SuitCards(Wiring.Find(ui, "m_suitsList"));
+		Transform unplaced = Wiring.Child(ui, "Unplaced").transform;
+		unplaced.gameObject.SetActive(false);
+
+		UIManagerMain main = ui.gameObject.AddComponent<UIManagerMain>();
+		main.m_introStoryMain = world.Find("IntroStory").gameObject;
+		main.m_introStoryMainAnim = story;
+		main.m_characterIntro = world.Find("CharacterIntro").gameObject;
+		main.m_characterMap = Wiring.Find(world, "CharacterMap").gameObject;
+		main.m_mapMovement = world.Find("MapMovement").GetComponent<Animation>();
+		main.m_startCameraHelper = world.Find("StartCamera");
+		main.m_restartCameraHelper = world.Find("RestartCamera");
+		main.m_mapCameraFall = world.Find("MapCameraFall");
+		main.m_mapCameraFallInfinite = world.Find("MapCameraFallEndless");
+		main.m_mapCameraHelper = world.Find("MapCamera");
+		main.m_mapCameraUpChallenges = world.Find("MapCameraUpChallenges");
+		main.m_introAnimCameraTakes = cam.GetComponent<AnimCameraTakes>();
+		main.m_loadingOverlay = Wiring.Find(ui, "LoadingOverlay").gameObject;
+		main.m_startStoryButton = Wiring.Find(ui, "ButtonPlay");
+		main.m_startChallengesButton = Wiring.Find(ui, "ButtonStartChallenges");
+		main.m_startEndlessButton = Wiring.Find(ui, "ButtonStartEndlessMode");
+		main.m_mapNextButton = Get<UIButton>(ui, "ButtonMapNext");
+		main.m_mapPrevButton = Get<UIButton>(ui, "ButtonMapPrev");
+		main.m_mapWorldLevels = Get<UIPanel>(ui, "PanelLevelList");
+		main.m_mapWorldLockedLevels = Get<UIPanel>(ui, "PanelLevelLocked");
+		main.m_mapWorldUnlockLevels = Get<UIPanel>(ui, "PanelLevelUnlock");
+		main.m_mapLevelButtons = Enumerable.Range(0, 8).Select(i => Wiring.Find(ui, "PanelLevelList").GetChild(i)).ToArray();
+		main.m_challengeMapTextureCenter = Get<UICenterOnChild>(ui, "m_challengeMapTextureGrid");
+		main.m_challengeMapNextButton = Get<UIButton>(ui, "ButtonChallengesMapNext");
+		main.m_challengeMapPrevButton = Get<UIButton>(ui, "ButtonChallengesMapPrev");
+		main.m_suitPrefabs = suitCards;
+		main.m_suitsRankingLevelButton = Wiring.Find(ui, "ButtonLevelRanking");
+		main.m_settingsButtonFB = Wiring.Find(ui, "ButtonDisconnectFB");
+		main.m_settingsButtonGoogle = Wiring.Find(ui, "ButtonDisconnectGoogle");
+		main.m_settingsButtonRestorePurchases = Wiring.Find(ui, "ButtonRestoreIAP");
+		main.m_settingsButtonPlayerCode = Wiring.Find(ui, "ButtonPromoCode");
+		main.m_lifesCounter = Wiring.Find(ui, "m_lifesCounter");
+		main.m_tokensButton = Wiring.Find(ui, "ButtonMapPurchaseTokens");
+		main.m_challengesTabPrefab = Engine.Prefab("Host/Menu/ChallengeTab").transform;
+		main.m_challengeMapTexturePrefab = Engine.Prefab("Host/Menu/ChallengePortrait").transform;
+		main.m_endlessModeFriendTab = Engine.Prefab("Host/Menu/EndlessTab").transform;
+		main.m_endlessTabEnderPrefab = Engine.Prefab("Host/Menu/EndlessTabEnder").transform;
+		main.m_topFriendsTabPrefab = Engine.Prefab("Host/Menu/TopFriendTab");
+		main.m_topRankingPlayerPrefab = Engine.Prefab("Host/Menu/RankingTab");
+		main.m_topRankingLastItemPrefab = Engine.Prefab("Host/Menu/InviteTab");
+		Wiring.FillUnder(main, unplaced, ("m_introAnimations", 0), ("m_introAnimators", 0), ("m_dialogRefillLivesTimers", 0));
+
+		InfiniteListPopulator achievements = main.m_achievementPanel.gameObject.AddComponent<InfiniteListPopulator>();
+		// The row template is an object of the scene, so its buttons can target the menu.
+		achievements.m_itemPrefab = Tab(unplaced, "AchievementTab", typeof(AchievementTab), "m_unreadGroup{GetXP}, Google", main,
+			"m_unreadGroup/GetXP:ButtonAchievementsGetXP", "Google:ButtonAchievementsGoogle").transform;
+		achievements.m_grid = main.m_achievementList.GetComponent<UIGrid>();
+		achievements.m_panel = main.m_achievementPanel;
+		Wiring.Fill(achievements);
+
+		UIExpBar xp = main.m_expBarStatic;
+		xp.m_startFBButton = Wiring.Find(ui, "ButtonXPBarConnectFB");
+		xp.m_startFBInfoButton = Wiring.Find(ui, "ButtonXPBarHelp");
+		xp.m_startRankingButton = Wiring.Find(ui, "ButtonXPBarTopFriends");
+		xp.m_startLevelUpButton = Wiring.Find(ui, "ButtonXPBarLevelUp");
+		xp.m_mapAchievementsButton = Wiring.Find(ui, "ButtonXPBarAchievements");
+		xp.m_mapReturnButton = Wiring.Find(ui, "ButtonScreenMapReturn");
+		Wiring.Fill(xp);
+
+		foreach (string levels in new[] { "PanelLevelList", "m_challengeMapLevels" })
+			foreach (Transform button in Wiring.Find(ui, levels))
+				Message(button.gameObject, main, "ButtonLevel");
+		foreach (string box in new[] { "CheckboxSFX:CheckboxToggleSoundFX", "CheckboxMusic:CheckboxToggleMusic" })
+		{
+			UICheckbox c = Get<UICheckbox>(ui, box.Split(':')[0]);
+			c.eventReceiver = main.gameObject;
+			c.functionName = box.Split(':')[1];
+		}
+		foreach (Transform card in suitCards)
+		{
+			Message(Wiring.Find(card, "Select").gameObject, main, "ButtonSuitSelect");
+			Message(Wiring.Find(card, "Help").gameObject, main, "ButtonSuitHelp");
+		}
+		Wiring.Buttons(main, ui);
+	}
+
+	// One card a suit (the code removes the blocked ones): its SuitInfo, and the select and help buttons two levels below.
+	static Transform[] SuitCards(Transform list) => Enum.GetValues(typeof(Gadget)).Cast<Gadget>().Select(g =>
+	{
+		Transform card = Wiring.Tree(Wiring.Child(list, "Suit" + g).transform, "Buttons{Select:UIButton, Help:UIButton}");
+		card.gameObject.AddComponent<SuitInfo>().m_gadget = g;
+		UISuitCard ui = card.gameObject.AddComponent<UISuitCard>();
+		ui.m_buttonSelect = Get<UIButton>(card, "Select");
+		Wiring.Fill(ui);
+		return card;
+	}).ToArray();
+
+	// The rows and tabs the menu instantiates into its lists (it sets their buttons' target when it fills a list).
+	static void MenuPrefabs()
+	{
+		Engine.RegisterPrefab("Host/Menu/ChallengeTab", () => Tab("ChallengeTab", typeof(ChallengesTab), "Button", "Button:ButtonChallengeTab"));
+		Engine.RegisterPrefab("Host/Menu/ChallengePortrait", () => Tab("ChallengePortrait", null, "Texture:UITexture, Button", "Button:ButtonChallengesPortrait"));
+		Engine.RegisterPrefab("Host/Menu/EndlessTab", () => Tab("EndlessTab", typeof(EndlessTab), ""));
+		Engine.RegisterPrefab("Host/Menu/EndlessTabEnder", () => Tab("EndlessTabEnder", typeof(RepositionEnder), ""));
+		Engine.RegisterPrefab("Host/Menu/TopFriendTab", () => Tab("TopFriendTab", typeof(UITopFriend), "Tab:UISprite"));
+		Engine.RegisterPrefab("Host/Menu/RankingTab", () => Tab("RankingTab", typeof(UIRankingPlayer), "Tab:UISprite"));
+		Engine.RegisterPrefab("Host/Menu/InviteTab", () => Tab("InviteTab", null, "ButtonHighScoreShare, StickerOffer", "ButtonHighScoreShare:ButtonTabInviteFriends"));
+	}
+
+	// An object (a prefab, or a template in the scene) with its component wired, the children of `tree`, and buttons
+	// "path:Handler" that send Handler to `target`.
+	static GameObject Tab(string name, Type component, string tree, params string[] buttons) => Tab(null, name, component, tree, null, buttons);
+
+	static GameObject Tab(Transform parent, string name, Type component, string tree, Component target, params string[] buttons)
+	{
+		GameObject go = Wiring.Tree(Wiring.Child(parent, name).transform, tree).gameObject;
+		foreach (string b in buttons)
+			Message(go.transform.Find(b.Split(':')[0]).gameObject, target, b.Split(':')[1]);
+		if (component != null) Wiring.Need(go, component);
+		return go;
+	}
+
+	// The store overlay (kept across scenes; a second copy destroys itself): its screens below its own UI root, which
+	// it shows only while open, with the buttons of the store and of each store item.
+	static void Store()
+	{
+		GameObject go = Root("UIStoreScreen");
+		Transform ui = Wiring.Child(go.transform, "StoreUI").transform;
+		UIStoreScreen store = go.AddComponent<UIStoreScreen>();
+		store.m_uiRoot = ui.gameObject;
+		store.m_storeCamera = Wiring.Child(ui, "StoreCamera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();
+		Wiring.FillUnder(store, ui, ("m_items", 4));
+		Wiring.Buttons(store, ui);
+		foreach (UIStoreItemBase item in go.GetComponentsInChildren<UIStoreItemBase>(true))
+			Wiring.Buttons(item, item.transform);
+	}
+}

@@ -1,0 +1,39 @@
+using UnityEngine;
+
+/// <summary>
+/// Schedules the prompt that asks the player to rate the game in the store. It comes up once 5
+/// chances have been counted since the last "later", until the player answers yes or "don't ask
+/// again".
+/// </summary>
+public static class AskForReview
+{
+	private const string m_prefsCount = "afr_count";
+	private const string m_prefsDone = "afr_done";
+	private const int m_showAfter = 5;
+
+	public static bool TestIfMustShowDialogNow()
+	{
+		if (PlayerPrefs.GetInt(m_prefsDone, 0) != 0)
+			return false;
+		int count = PlayerPrefs.GetInt(m_prefsCount, 0) + 1;
+		PlayerPrefs.SetInt(m_prefsCount, count);
+		return count >= m_showAfter;
+	}
+
+	public static void UserSelected_Yes()
+	{
+		PlayerPrefs.SetInt(m_prefsDone, 1);
+		Application.OpenURL("market://details?id=" + g_Globals.m_gameBundleId);
+	}
+
+	public static void UserSelected_DontAskAgain()
+	{
+		PlayerPrefs.SetInt(m_prefsDone, 1);
+	}
+
+	public static void UserSelected_RemindMeLaterEvent()
+	{
+		PlayerPrefs.SetInt(m_prefsDone, 0);
+		PlayerPrefs.SetInt(m_prefsCount, 0);
+	}
+}

@@ -1,0 +1,50 @@
+using Xunit;
+
+public class SaveTests
+{
+	[Fact]
+	public void ProgressTokensOptionsAndLivesSurviveARestart()
+	{
+		var run = new GameRun();
+		PlayerSaveData p = g_SaveData.m_curPlayer;
+		p.GetLevel(0).Unlock();
+		p.GetLevel(0).SetNewScore(1234, Gadget.None, SuitType.Unlocked);
+		p.GetLevel(0).SetStar(0);
+		p.GetLevel(1).Unlock();
+		int tokens = p.GetTokens() + 77;
+		p.AddTokensFree(77);
+		g_SaveData.m_game.SetMusicMute(true);
+		g_SaveData.m_game.SetLanguageIndex(2);
+		g_SaveData.m_game.UseLife();
+		int lives = g_SaveData.m_game.GetLives();
+		g_SaveData.Save();
+
+		new GameRun(run.Data);
+		p = g_SaveData.m_curPlayer;
+		Assert.Equal(1234, p.GetLevel(0).GetHighScore());
+		Assert.True(p.GetLevel(0).HasStar(0));
+		Assert.True(p.GetLevel(1).IsUnlocked());
+		Assert.Equal(tokens, p.GetTokens());
+		Assert.True(g_SaveData.m_game.IsMusicMute());
+		Assert.Equal(2, g_SaveData.m_game.GetLanguageIndex());
+		Assert.Equal(lives, g_SaveData.m_game.GetLives());
+		Assert.True(lives < g_SaveData.m_game.GetMaxLives());
+	}
+
+	[Fact]
+	public void PlayerDataRoundTripsThroughTheServerText()
+	{
+		new GameRun();
+		PlayerSaveData p = g_SaveData.m_curPlayer;
+		p.AddTokensFree(55);
+		p.GetLevel(3).Unlock();
+		p.GetLevel(3).SetNewScore(900, Gadget.None, SuitType.Unlocked);
+		p.DataToString(out string v, out string m, "test-key", "test-iv-16-chars");
+
+		var copy = new PlayerSaveData();
+		Assert.True(copy.LoadFromData(v + ";" + m, "test-key", "test-iv-16-chars"));
+		Assert.Equal(p.GetTokens(), copy.GetTokens());
+		Assert.Equal(900, copy.GetLevel(3).GetHighScore());
+		Assert.False(new PlayerSaveData().LoadFromData(v + ";" + m + "x", "test-key", "test-iv-16-chars"));
+	}
+}
