@@ -88,6 +88,12 @@ public static class HostCommands
 			output.WriteLine("[host] not found: " + target);
 			return false;
 		}
+		Collider hit = go.GetComponent<Collider>();
+		if (hit != null && !hit.enabled)
+		{
+			output.WriteLine("[host] not tappable: " + target); // NGUI only reaches enabled colliders
+			return false;
+		}
 		if (value == null) go.SendMessage(message, SendMessageOptions.DontRequireReceiver);
 		else go.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
 		return true;

@@ -42,14 +42,15 @@ public static class Scenes
 
 	// ---- 0: boot ----
 
-	// The splash (UIManagerBoot) and the objects that live through every scene: the sync, purchase, save, analytics,
-	// ads and localisation singletons.
+	// The splash (UIManagerBoot) and the objects that live through every scene: the sync, purchase and save singletons
+	// (each keeps itself with DontDestroyOnLoad) and the analytics, ads and localisation objects.
 	static void Boot()
 	{
 		MainCamera();
 		foreach (Type t in new[] { typeof(SyncGame), typeof(ManagerIAP), typeof(SaveGame) })
 			Wiring.Fill(Root(t.Name, t).GetComponent(t));
-		foreach (Type t in new[] { typeof(Libring), typeof(GoogleAnalyticsV4), typeof(AMenu), typeof(Localization) })
+		// The plug-ins' objects are kept by name (MultiSingleton), as a scene of plug-in prefabs would.
+		foreach (Type t in new[] { typeof(GoogleAnalyticsV4), typeof(AMenu), typeof(Localization) })
 			Root(t.Name, t, typeof(MultiSingleton));
 		Suits();
 		Transform ui = UIRoot();
@@ -67,9 +68,9 @@ public static class Scenes
 	static readonly string MenuUI =
 		"LoadingOverlay:UIPanel+UISprite+BoxCollider, -ConnectingOverlay, Settings{ButtonSettings}, -ButtonAlbum, " +
 		"-ScreenIntro{ButtonSkip}, " +
-		"-ScreenStart{ButtonPlay{Label:UILabel}, ButtonStartChallenges:UIButton{Label:UILabel}, m_startChallengesCounterPanel{m_startChallengesCounterLabel:UILabel}, " +
+		"-ScreenStart{ButtonPlay{Label:UILabel}, ButtonStartChallenges:UIButton{Label:UILabel}, -m_startChallengesCounterPanel{m_startChallengesCounterLabel:UILabel}, " +
 		"  ButtonStartEndlessMode:UIButton{Label:UILabel, Help{Text:UILabel}, NewLabel}}, " +
-		"-XPBar{m_expBarStatic{m_barPanel, m_expBarSprite:TweenAlpha, m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem, " +
+		"-XPBar{m_expBarStatic{m_barPanel, m_expBarSprite:TweenAlpha, -m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem, " +
 		"  ButtonXPBarConnectFB{m_startFBButtonLabel}, ButtonXPBarHelp, ButtonXPBarTopFriends, ButtonXPBarLevelUp:TweenPosition{m_startLevelUpLabel}, " +
 		"  ButtonXPBarAchievements{m_counterAchievementsPanel{m_counterAchievementsLabel}}}}, " +
 		"-NotificationBarXP{m_expBarNotification{m_expBarSprite:TweenAlpha, m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem}}, " +
@@ -120,7 +121,16 @@ public static class Scenes
 		cam.GetComponent<AnimCameraTakes>().m_targetCamera = cam.GetComponent<Camera>();
 
 		Transform ui = Wiring.Tree(UIRoot(), MenuUI);
-		Get<UIExpBar>(ui, "m_expBarStatic").m_expBarType = ExpBarType.DoNotShow;
+		// The menu's XP bar (the HUD's notification bar is the other kind) and the buttons it shows and hides.
+		UIExpBar xp = Wiring.Find(ui, "m_expBarStatic").gameObject.AddComponent<UIExpBar>();
+		xp.m_expBarType = ExpBarType.DoNotShow;
+		xp.m_startFBButton = Wiring.Find(ui, "ButtonXPBarConnectFB");
+		xp.m_startFBInfoButton = Wiring.Find(ui, "ButtonXPBarHelp");
+		xp.m_startRankingButton = Wiring.Find(ui, "ButtonXPBarTopFriends");
+		xp.m_startLevelUpButton = Wiring.Find(ui, "ButtonXPBarLevelUp");
+		xp.m_mapAchievementsButton = Wiring.Find(ui, "ButtonXPBarAchievements");
+		xp.m_mapReturnButton = Wiring.Find(ui, "ButtonScreenMapReturn");
+		Wiring.Fill(xp);
 		Transform[] suitCards = SuitCards(Wiring.Find(ui, "m_suitsList"));
 		Transform unplaced = Wiring.Child(ui, "Unplaced").transform;
 		unplaced.gameObject.SetActive(false);
@@ -157,7 +167,6 @@ public static class Scenes
 		main.m_settingsButtonGoogle = Wiring.Find(ui, "ButtonDisconnectGoogle");
 		main.m_settingsButtonRestorePurchases = Wiring.Find(ui, "ButtonRestoreIAP");
 		main.m_settingsButtonPlayerCode = Wiring.Find(ui, "ButtonPromoCode");
-		main.m_lifesCounter = Wiring.Find(ui, "m_lifesCounter");
 		main.m_tokensButton = Wiring.Find(ui, "ButtonMapPurchaseTokens");
 		main.m_challengesTabPrefab = Engine.Prefab("Host/Menu/ChallengeTab").transform;
 		main.m_challengeMapTexturePrefab = Engine.Prefab("Host/Menu/ChallengePortrait").transform;
@@ -175,15 +184,6 @@ public static class Scenes
 		achievements.m_grid = main.m_achievementList.GetComponent<UIGrid>();
 		achievements.m_panel = main.m_achievementPanel;
 		Wiring.Fill(achievements);
-
-		UIExpBar xp = main.m_expBarStatic;
-		xp.m_startFBButton = Wiring.Find(ui, "ButtonXPBarConnectFB");
-		xp.m_startFBInfoButton = Wiring.Find(ui, "ButtonXPBarHelp");
-		xp.m_startRankingButton = Wiring.Find(ui, "ButtonXPBarTopFriends");
-		xp.m_startLevelUpButton = Wiring.Find(ui, "ButtonXPBarLevelUp");
-		xp.m_mapAchievementsButton = Wiring.Find(ui, "ButtonXPBarAchievements");
-		xp.m_mapReturnButton = Wiring.Find(ui, "ButtonScreenMapReturn");
-		Wiring.Fill(xp);
 
 		foreach (string levels in new[] { "PanelLevelList", "m_challengeMapLevels" })
 			foreach (Transform button in Wiring.Find(ui, levels))
@@ -216,7 +216,8 @@ public static class Scenes
 	// The rows and tabs the menu instantiates into its lists (it sets their buttons' target when it fills a list).
 	static void MenuPrefabs()
 	{
-		Engine.RegisterPrefab("Host/Menu/ChallengeTab", () => Tab("ChallengeTab", typeof(ChallengesTab), "Button", "Button:ButtonChallengeTab"));
+		Engine.RegisterPrefab("Host/Menu/ChallengeTab", () => Tab("ChallengeTab", typeof(ChallengesTab),
+			"m_lockedGroup{m_lockedLabel, m_tokensLabel}, m_unlockedGroup{m_starsLabel, m_levelsLabel}, Button", "Button:ButtonChallengeTab"));
 		Engine.RegisterPrefab("Host/Menu/ChallengePortrait", () => Tab("ChallengePortrait", null, "Texture:UITexture, Button", "Button:ButtonChallengesPortrait"));
 		Engine.RegisterPrefab("Host/Menu/EndlessTab", () => Tab("EndlessTab", typeof(EndlessTab), ""));
 		Engine.RegisterPrefab("Host/Menu/EndlessTabEnder", () => Tab("EndlessTabEnder", typeof(RepositionEnder), ""));
@@ -238,17 +239,42 @@ public static class Scenes
 		return go;
 	}
 
-	// The store overlay (kept across scenes; a second copy destroys itself): its screens below its own UI root, which
-	// it shows only while open, with the buttons of the store and of each store item.
+	// The store overlay (kept across scenes; a second copy destroys itself): its screens below its own UI root, which it
+	// shows only while open; each screen group's m_base is the group's object, which the store switches on and off.
+	const string StoreUI = "StoreCamera:Camera+UICamera, -m_purchasingOverlay, " +
+		"m_tokensLivesBar{m_livesPanel{m_livesCounter, m_livesBar, m_livesTimer, m_livesFull}, m_livesInfinitePanel, m_tokensCounterLabel, m_tokensAddButton, m_tokensParticles}, " +
+		"-m_screenGetTokens{m_items0, m_items1, m_items2, m_items3}, -m_screenGetStickers{m_items0, m_items1, m_items2, m_items3}, " +
+		"-m_screenGetLives{m_items0, m_items1}, -m_screenSuitDetails, -m_dialogSpecialOffer, -m_dialogOneTimeOffer, -m_bannerSpecialOffer, -m_dialogXperiaPromo, " +
+		"m_completedDialogPanel{m_completedDialogTitlePurchase, m_completedDialogTitleGift, m_completedDialogTitleXperiaPromo, m_completedDialogGridPanel{m_completedDialogGrid}, " +
+		"  m_completedDialogBG, m_completedDialogParticles, m_completedDialogGiftBG, m_completedDialogGiftLabel, m_completedPurchaseTexture, m_completedPurchaseItemName}, " +
+		"-m_promoCodeDialog{m_promoCodeItemName}, -m_purchaseErrorDlg{LabelTitle:UILabel, LabelText:UILabel}, " +
+		"-m_screenDialogConfirmation{m_screenDialogConfirmMessage}, -m_screenDialogInfo{m_screenDialogInfoMessage}";
+
 	static void Store()
 	{
 		GameObject go = Root("UIStoreScreen");
-		Transform ui = Wiring.Child(go.transform, "StoreUI").transform;
+		Transform ui = Wiring.Tree(Wiring.Child(go.transform, "StoreUI").transform, StoreUI);
 		UIStoreScreen store = go.AddComponent<UIStoreScreen>();
 		store.m_uiRoot = ui.gameObject;
-		store.m_storeCamera = Wiring.Child(ui, "StoreCamera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();
-		Wiring.FillUnder(store, ui, ("m_items", 4));
+		store.m_storeCamera = Get<Camera>(ui, "StoreCamera");
+		foreach (var f in typeof(UIStoreScreen).GetFields())
+			if (f.FieldType.GetField("m_base") is var b && b != null)
+			{
+				object screen = Activator.CreateInstance(f.FieldType);
+				b.SetValue(screen, Wiring.Find(ui, f.Name).gameObject);
+				f.SetValue(store, screen);
+			}
+		Wiring.FillUnder(store, ui, ("m_tokensTextures", 4));
 		Wiring.Buttons(store, ui);
+		// Each entry's m_item says which product it sells: the token packs and sticker packs 0-3, the lives 2 (tokens) and 3.
+		for (int i = 0; i < 4; i++)
+		{
+			store.m_screenGetTokens.m_items[i].m_item = i;
+			store.m_screenGetTokens.m_items[i].m_tokensDescLocTags = Enumerable.Range(0, 4).Select(k => "Store_Tokens_Item_" + k).ToArray();
+			store.m_screenGetStickers.m_items[i].m_item = i;
+		}
+		store.m_screenGetLives.m_items[0].m_item = 2;
+		store.m_screenGetLives.m_items[1].m_item = 3;
 		foreach (UIStoreItemBase item in go.GetComponentsInChildren<UIStoreItemBase>(true))
 			Wiring.Buttons(item, item.transform);
 	}

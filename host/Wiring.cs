@@ -1,6 +1,5 @@
 // What a scene file does for the host's scenes: named object trees, inspector fields wired to blank stand-ins, buttons for handlers.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -15,7 +14,7 @@ public static class Wiring
 	public static Type TypeNamed(string name)
 	{
 		if (s_types.Count == 0)
-			foreach (Type t in new[] { typeof(Wiring), typeof(GameObject), typeof(UIButtonMessage), typeof(UIManagerMain) }.Select(t => t.Assembly).Distinct().SelectMany(a => a.GetTypes()))
+			foreach (Type t in typeof(GameObject).Assembly.GetTypes().Concat(typeof(UIManagerMain).Assembly.GetTypes()))
 				if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) s_types.TryAdd(t.Name, t);
 		return s_types.TryGetValue(name, out Type type) ? type : throw new ArgumentException("No component type " + name);
 	}
@@ -29,14 +28,14 @@ public static class Wiring
 		return c;
 	}
 
-	// The component of this type on go, added (and its own fields wired) when missing.
-	public static Component Need(GameObject go, Type type, int depth = 0)
+	// The component of this type on go, added when missing; a new game component gets its own fields wired (Fill).
+	public static Component Need(GameObject go, Type type, int depth = 0, params (string field, int length)[] lengths)
 	{
 		if (type == typeof(Transform)) return go.transform;
 		Component c = go.GetComponent(type);
 		if (c != null) return c;
 		c = Add(go, type);
-		if (depth < 3 && IsGame(type)) Fields(c, type, go.transform, go.transform, depth + 1, new (string, int)[0]);
+		if (depth < 3 && IsGame(type)) Fields(c, type, go.transform, go.transform, depth + 1, lengths);
 		return c;
 	}
 
@@ -118,58 +117,50 @@ public static class Wiring
 		for (Type t = type; t != null && IsGame(t); t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(Members))
 			{
-				if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.GetValue(target) != null || !Serialized(f)) continue;
+				if (f.IsStatic || f.IsInitOnly || f.IsLiteral || !Serialized(f)) continue;
 				Type ft = f.FieldType;
+				object value = f.GetValue(target);
+				bool group = ft.IsClass && !IsObject(ft) && ft.GetConstructor(Type.EmptyTypes) != null
+					&& (ft.IsDefined(typeof(SerializableAttribute), false) || ft.Namespace == "UnityEngine");
+				if (value != null && !(group && IsGame(ft))) continue;
 				if (ft.IsArray)
 				{
 					Type et = ft.GetElementType();
 					int n = 0;
 					if (lengths.Any(l => l.field == f.Name)) n = lengths.First(l => l.field == f.Name).length;
 					else if (IsObject(et)) while (n == 0 || Find(root, f.Name + n) != null) n++;
-					if (IsObject(et) && under == null && Find(root, f.Name + 0) == null) continue;
 					Array a = Array.CreateInstance(et, IsObject(et) ? n : 0);
-					for (int k = 0; k < a.Length; k++) a.SetValue(Make(root, under, f.Name + k, et, depth), k);
+					for (int k = 0; k < a.Length; k++) a.SetValue(Make(root, under, f.Name + k, et, depth, lengths), k);
 					f.SetValue(target, a);
 				}
-				else if (IsObject(ft)) f.SetValue(target, Make(root, under, f.Name, ft, depth));
-				else if (under == null) continue;
+				else if (IsObject(ft)) f.SetValue(target, Make(root, under, f.Name, ft, depth, lengths));
 				else if (ft == typeof(string)) f.SetValue(target, "");
 				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
-				else if (ft.IsClass && !IsObject(ft) && (ft.IsDefined(typeof(SerializableAttribute), false) || ft.Namespace == "UnityEngine") && ft.GetConstructor(Type.EmptyTypes) != null && depth < 3)
+				else if (group && depth < 3)
 				{
-					object value = Activator.CreateInstance(ft);
-					if (!IsGame(ft)) { f.SetValue(target, value); continue; }
-					Transform group = Find(root, f.Name) ?? Child(under, f.Name).transform;
-					Fields(value, ft, group, group, depth + 1, lengths);
-					f.SetValue(target, value);
+					f.SetValue(target, value ??= Activator.CreateInstance(ft));
+					if (!IsGame(ft)) continue;
+					Transform node = Find(root, f.Name) ?? Child(under, f.Name).transform;
+					Fields(value, ft, node, node, depth + 1, lengths);
 				}
 			}
 	}
 
 	// The descendant of root named after the field, else (for a game component) the one on root's object itself, else
-	// a new child of `under`; null when `under` is null and nothing is found.
-	static object Make(Transform root, Transform under, string name, Type type, int depth)
+	// a new child of `under`; for art, a blank placeholder (null when the type has no public parameterless constructor).
+	static object Make(Transform root, Transform under, string name, Type type, int depth, (string, int)[] lengths)
 	{
 		if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 		{
 			GameObject go = Find(root, name)?.gameObject;
 			if (go == null && IsGame(type) && root.GetComponent(type) != null) return root.GetComponent(type);
-			if (go == null && under == null) return null;
 			go ??= Child(under, name);
-			return type == typeof(GameObject) ? go : Need(go, type, depth);
+			return type == typeof(GameObject) ? go : Need(go, type, depth, lengths);
 		}
-		if (under == null || type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null) return null;
+		if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null) return null;
 		var art = (UnityEngine.Object)Activator.CreateInstance(type);
 		art.name = name;
 		return art;
-	}
-
-	// Points the still-null fields of c at the descendants of root named after them (adding the component), as Fill
-	// does, but makes nothing new: for objects that live outside c's hierarchy (the 3D world, the camera).
-	public static T Bind<T>(T c, Transform root) where T : Component
-	{
-		Fields(c, c.GetType(), root, null, 0, new (string, int)[0]);
-		return c;
 	}
 
 	static bool IsObject(Type t) => typeof(UnityEngine.Object).IsAssignableFrom(t);
@@ -178,7 +169,7 @@ public static class Wiring
 
 	static bool Serialized(FieldInfo f) =>
 		(f.IsPublic || f.GetCustomAttributes().Any(a => a.GetType().Name == "SerializeField"))
-		&& !f.IsNotSerialized && !f.IsDefined(typeof(HideInInspector));
+		&& !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsDefined(typeof(HideInInspector));
 
 	// For every handler Button*() or Button*(GameObject) of c's class and its bases: a child of parent named after it (or
 	// the existing descendant of that name) carrying a UIButtonMessage that calls it on c's object. Handlers that already

@@ -50,6 +50,9 @@ public partial class UIManagerMain : UIManager
 			m_introButtonSkip = skip != null ? skip.gameObject : null;
 			m_srcSongMapLoop.Stop();
 			RestartIntro();
+			// UpdateGameState follows this clip: the speech bubble's times and the end of the intro.
+			m_introStoryMainAnim.Stop();
+			m_introStoryMainAnim.Play("Intro", PlayMode.StopAll);
 			break;
 		case GameState.Start:
 			SetVisibility("ScreenStart, XPBar", true);

@@ -30,7 +30,7 @@ public sealed class GameRun
 	// Boot, then the main menu.
 	public GameRun ToMenu()
 	{
-		Do("wait 300");
+		for (int i = 0; i < 60 && UnityEngine.Application.loadedLevel != 1; i++) Do("wait 10");
 		Assert.Equal(1, UnityEngine.Application.loadedLevel);
 		return this;
 	}

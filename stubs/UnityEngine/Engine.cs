@@ -123,6 +123,8 @@ namespace UnityEngine
 			RunPhase(m => m.LateUpdate);
 			FlushDestroys();
 			AsyncOperation ready = null;
+			// A scene waiting to load often waits on the game's worker thread: frames here run faster than real time, so give it some.
+			if (s_asyncOps.Count > 0) System.Threading.Thread.Sleep(2);
 			foreach (AsyncOperation op in s_asyncOps)
 			{
 				if (op.m_progress < 0.9f) op.m_progress = Math.Min(0.9f, op.m_progress + 0.3f);

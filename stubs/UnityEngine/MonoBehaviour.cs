@@ -70,7 +70,7 @@ namespace UnityEngine
 
 		internal bool Ready => m_wait switch
 		{
-			WWW w => w.isDone,
+			WWW w => w.WaitDone(),
 			AsyncOperation op => op.isDone,
 			Coroutine c => c.m_done,
 			_ => true,

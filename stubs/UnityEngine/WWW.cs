@@ -27,6 +27,8 @@ namespace UnityEngine
 
 		public string url { get; }
 		public bool isDone => m_done;
+		// Frames run faster than real time here: a coroutine waiting on a request gives it up to 5 s of real time in one frame.
+		internal bool WaitDone() => m_done || System.Threading.SpinWait.SpinUntil(() => m_done, 5000);
 		public string error => m_done ? m_error : null;
 		public byte[] bytes => m_done ? m_bytes : new byte[0];
 		public string text => new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');

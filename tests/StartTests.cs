@@ -1,0 +1,20 @@
+using Xunit;
+
+// The start: boot splash, the main menu, Play down to the map (issue 11).
+public class StartTests
+{
+	[Fact]
+	public void BootShowsTheSplashThenTheMenuAndPlayGoesDownToTheMap()
+	{
+		var run = new GameRun();
+		string boot = run.Do("wait 3", "screen");
+		Assert.Contains("V." + g_Bootstrap.VERSION_MAJOR + "." + g_Bootstrap.VERSION_MINOR, boot);
+		Assert.Matches(@"\[label\] m_splashMessage: \S", boot);
+		Assert.DoesNotContain("Suits_Name_", boot);
+
+		run.ToMenu();
+		Assert.Contains("[label] Label: Play", run.Do("screen"));
+		run.Do("tap ButtonPlay", "wait 200");
+		Assert.Contains("m_mapWorldName: " + Localization.Localize("Map_World_Name_1"), run.Do("screen"));
+	}
+}
