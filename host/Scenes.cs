@@ -7,8 +7,13 @@ public static class Scenes
 {
 	public static void RegisterAll()
 	{
+		// The store overlay runs after the screens: a screen's back key that opens it (the exit dialog) must reach it first.
+		Engine.ExecutionOrder[typeof(UIStoreScreen)] = 100;
 		Engine.RegisterScene(0, Boot);
 		Engine.RegisterScene(1, MainMenu);
+		OtherScenes.Register();
+		WorldScenes.Register();
+		BonusScene.Register();
 	}
 
 	// ---- helpers ----
@@ -77,13 +82,13 @@ public static class Scenes
 		"-LivesBar{m_lifesPanel{m_lifesCounter:UILabel, m_lifeTimer:UILabel, m_lifeBarFull, m_lifeBarFill:UISprite, ButtonMapRefillLives}, m_lifesInfinitePanel, " +
 		"  m_tokensPanel{m_tokensCounter:UILabel, ButtonMapPurchaseTokens:UIButton, m_livesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
 		"-ScreenMap{m_mapWorldName, m_mapWorldArt, ButtonMapPrev:UIButton, ButtonMapNext:UIButton, ButtonScreenMapReturn, m_mapUnlockWorldParticle:ParticleSystem, " +
-		"  m_mapStickersPackCounter{Counter:UILabel}, m_mapAlbumBalloon, m_mapAchievementsCounter, PanelLevelList:UIPanel{" + LevelButtons("") + "}, " +
+		"  m_mapStickersPackCounter{Counter:UILabel}, m_mapAlbumBalloon, m_mapAchievementsCounter, PanelLevelList:UIPanel{" + LevelButtons() + "}, " +
 		"  PanelLevelLocked:UIPanel{Tab{Counter:UILabel, CounterGold:UILabel}}, PanelLevelUnlock:UIPanel{ButtonUnlockWorld}}, " +
 		"-ScreenChallengesList{ChallengesPanel:UIPanel+UIDraggablePanel{m_challengesGrid:UIGrid}}, " +
 		"-ScreenChallengesMap{m_challengeMapTitle, ChallengesPortraits:UIPanel{m_challengeMapTextureGrid:UIGrid+UICenterOnChild}, ButtonChallengesMapPrev:UIButton, " +
 		"  ButtonChallengesMapNext:UIButton, m_challengeMapLocked{m_challengeMapLockedLabel}, m_challengeMapUnlock{m_challengeMapUnlockToken{ButtonUnlockChallenge, " +
-		"  m_challengeMapUnlockTokenLabel, m_challengeMapUnlockTokenPriceLabel}, m_challengeMapUnlockOther{m_challengeMapUnlockOtherLabel}}, m_challengeMapUnlockLocker, " +
-		"  m_challengeMapUnlockParticles, m_challengeMapLevels{" + LevelButtons(":ButtonLevelMap") + "}}, " +
+		"  m_challengeMapUnlockTokenLabel, m_challengeMapUnlockTokenPriceLabel}, m_challengeMapUnlockOther{m_challengeMapUnlockOtherLabel, ButtonUnlockChallenge}}, m_challengeMapUnlockLocker, " +
+		"  m_challengeMapUnlockParticles, m_challengeMapLevels{" + LevelButtons() + "}}, " +
 		"-ScreenEndlessMode{LabelInfo:UILabel, ButtonConnect, ButtonInvite, ButtonPlayEndless, m_endlessModeBGGlass, m_endlessModeTutorialPanel{ButtonEndlessTutorialClose}, " +
 		"  m_endlessModeScrollView:UIPanel+UIDraggablePanel{m_endlessModeFriendGrid:UIGrid}}, " +
 		"-ScreenAchievements{m_achievementPercent:UILabel, m_achievementGoogleButton, m_achievementPanel:UIPanel{m_achievementList:UIGrid}}, " +
@@ -95,7 +100,8 @@ public static class Scenes
 		"-ScreenTopFriends{TopFriendsList:UIPanel+UIDraggablePanel{m_topFriendsGrid:UIGrid}, ButtonTopFriendsReturn, ButtonTopFriendsShare}, " +
 		"-SettingsDialog{CheckboxSFX:UICheckbox, CheckboxMusic:UICheckbox, ButtonLanguage{Label:UILabel}, ButtonDisconnectFB{LabelConn, LabelDiscon, LabelReconn}, " +
 		"  ButtonDisconnectGoogle{LabelConn, LabelDiscon}, ButtonRestoreIAP, ButtonPromoCode, ButtonCredits, ButtonEULA, ButtonCloseSettingsDialog}, " +
-		"-ComicBooks{ButtonComicsGo, ButtonComicsClose}, -ComicBooksPromo, -DialogEnterCode{m_enterPlayerCode:UILabel}, " +
+		"-ComicBooks{ButtonComicsGo, ButtonComicsClose}, -ComicBooksPromo, -DialogEnterCode{m_enterPlayerCode:UILabel, " + string.Join(", ", Enumerable.Range(0, 10).Select(n => "ButtonEnterCode0" + n)) +
+		", ButtonEnterCodeDel, ButtonEnterCodeOk, ButtonCloseEnterCodeDialog}, " +
 		"-DialogCredits{PanelClipped{LabelText:UILabel}, ButtonCloseCredits}, -DialogEULA{ButtonCloseEULA}, -DialogError{LabelTitle:UILabel, LabelText:UILabel}, " +
 		"-DialogGenericConfirm{LabelTitle:UILabel, LabelText:UILabel}, -DialogGenericInfo, -DialogFBStart, -DialogDailyRewards:DialogDailyRewards, " +
 		"-DialogAskForReview, -DialogAskForLike, -DialogAskForSubscribe, -DialogAskForNewGame{m_askForNewGameDesc, m_askForNewGameTex}, " +
@@ -103,8 +109,8 @@ public static class Scenes
 		"-AchievementBar{TextName:UILabel, TextDescription:UILabel, Index:UILabel, Sound:AudioSource}";
 
 	// The eight level buttons of a world or challenge: the code reads the level number from characters 11-12 of the name.
-	static string LevelButtons(string component) => string.Join(", ", Enumerable.Range(1, 8).Select(n =>
-		"ButtonLevel" + n.ToString("D2") + ":UIButton" + component + "{Locked{Counter:UILabel}, Unlocked:TweenPosition{" + Star("Star_1") + ", " +
+	static string LevelButtons() => string.Join(", ", Enumerable.Range(1, 8).Select(n =>
+		"ButtonLevel" + n.ToString("D2") + ":UIButton{Locked{Counter:UILabel}, Unlocked:TweenPosition{" + Star("Star_1") + ", " +
 		Star("Star_2") + ", " + Star("Star_3") + ", Counter:UILabel}, Unlock Level Particle:ParticleSystem}"));
 
 	static void MainMenu()
@@ -185,9 +191,20 @@ public static class Scenes
 		achievements.m_panel = main.m_achievementPanel;
 		Wiring.Fill(achievements);
 
+		// The challenge map's level buttons show their number, lock and stars through ButtonLevelMap.
+		foreach (Transform button in Wiring.Find(ui, "m_challengeMapLevels"))
+		{
+			ButtonLevelMap b = button.gameObject.AddComponent<ButtonLevelMap>();
+			b.m_locked = button.Find("Locked");
+			b.m_lockedCounter = Get<UILabel>(b.m_locked, "Counter");
+			b.m_unlocked = button.Find("Unlocked");
+			b.m_unlockedCounter = Get<UILabel>(b.m_unlocked, "Counter");
+			b.m_stars = Enumerable.Range(1, 3).Select(n => Get<UICheckbox>(b.m_unlocked, "Star_" + n)).ToArray();
+		}
 		foreach (string levels in new[] { "PanelLevelList", "m_challengeMapLevels" })
 			foreach (Transform button in Wiring.Find(ui, levels))
 				Message(button.gameObject, main, "ButtonLevel");
+		Message(main.m_suitsRankingLevelButton.gameObject, main, "ButtonSuitsLevelRanking");
 		foreach (string box in new[] { "CheckboxSFX:CheckboxToggleSoundFX", "CheckboxMusic:CheckboxToggleMusic" })
 		{
 			UICheckbox c = Get<UICheckbox>(ui, box.Split(':')[0]);
@@ -199,7 +216,43 @@ public static class Scenes
 			Message(Wiring.Find(card, "Select").gameObject, main, "ButtonSuitSelect");
 			Message(Wiring.Find(card, "Help").gameObject, main, "ButtonSuitHelp");
 		}
+		MenuParts(main, ui, suitCards);
 		Wiring.Buttons(main, ui);
+		// A just unlocked challenge is opened with the unlock button of the "other" group (the tokens group has its own).
+		Message(Wiring.Find(Wiring.Find(ui, "m_challengeMapUnlockOther"), "ButtonUnlockChallenge").gameObject, main, "ButtonUnlockChallenge");
+	}
+
+	// The menu's small parts: the more-games button of the start screen (one icon a game; it shows itself only when the
+	// server's switch is on), the iOS recording toggle and its consent dialog in the settings (hidden on Android), and
+	// the suit cards' borders that turn golden on the golden suits, and the endless screen's Facebook connect and invite.
+	static void MenuParts(UIManagerMain main, Transform ui, Transform[] suitCards)
+	{
+		Transform more = Wiring.Tree(Wiring.Find(ui, "ScreenStart"), "ButtonMoreGames{m_gameIconTex:UITexture}").Find("ButtonMoreGames");
+		Wiring.Fill(more.gameObject.AddComponent<UIMoreGamesButton>(), ("m_gameIcons", Enum.GetValues(typeof(NewGame)).Length));
+		Message(more.gameObject, null, "ButtonPress");
+
+		Transform settings = Wiring.Tree(Wiring.Find(ui, "SettingsDialog"), "ReplayKit{ButtonReplayKit{m_stateOn, m_stateOff}}, -DialogReplayKit{ButtonReplayKitOk, ButtonReplayKitCancel}");
+		UIReplayKitStart kit = settings.Find("ReplayKit").gameObject.AddComponent<UIReplayKitStart>();
+		kit.m_button = kit.transform.Find("ButtonReplayKit").gameObject;
+		kit.m_dialog = settings.Find("DialogReplayKit").gameObject;
+		kit.m_dialog.AddComponent<UIReplayKitDialog>().m_replayKitStart = Wiring.Fill(kit);
+		Message(kit.m_button, kit, "ButtonPress");
+		Message(kit.m_dialog.transform.Find("ButtonReplayKitOk").gameObject, kit.m_dialog.transform, "ButtonPressOk");
+		Message(kit.m_dialog.transform.Find("ButtonReplayKitCancel").gameObject, kit.m_dialog.transform, "ButtonPressCancel");
+
+		foreach (Transform card in suitCards) Golden(card.GetComponent<UISuitCard>().m_godlenSwitch.transform, "CardBorder");
+
+		Transform endless = Wiring.Find(ui, "ScreenEndlessMode");
+		Message(endless.Find("ButtonConnect").gameObject, main, "ButtonFBActionEndless");
+		Message(endless.Find("ButtonInvite").gameObject, main, "ButtonEndlessInvite");
+	}
+
+	// A sprite below a golden switch source that takes the golden skin (name + "Golden") when the source says so.
+	static void Golden(Transform source, string sprite)
+	{
+		UIGoldenSwitchSprite s = Wiring.Child(source, sprite, typeof(UISprite), typeof(UIGoldenSwitchSprite)).GetComponent<UIGoldenSwitchSprite>();
+		s.m_nameNormal = sprite;
+		s.m_nameGolden = sprite + "Golden";
 	}
 
 	// One card a suit (the code removes the blocked ones): its SuitInfo, and the select and help buttons two levels below.
@@ -242,11 +295,11 @@ public static class Scenes
 	// The store overlay (kept across scenes; a second copy destroys itself): its screens below its own UI root, which it
 	// shows only while open; each screen group's m_base is the group's object, which the store switches on and off.
 	const string StoreUI = "StoreCamera:Camera+UICamera, -m_purchasingOverlay, " +
-		"m_tokensLivesBar{m_livesPanel{m_livesCounter, m_livesBar, m_livesTimer, m_livesFull}, m_livesInfinitePanel, m_tokensCounterLabel, m_tokensAddButton, m_tokensParticles}, " +
+		"m_tokensLivesBar{m_livesPanel{m_livesCounter, m_livesBar, m_livesTimer, m_livesFull}, m_livesInfinitePanel, m_tokensCounterLabel, m_tokensAddButton, m_tokensParticles:ParticleSystem+ParticlesTimeScale}, " +
 		"-m_screenGetTokens{m_items0, m_items1, m_items2, m_items3}, -m_screenGetStickers{m_items0, m_items1, m_items2, m_items3}, " +
 		"-m_screenGetLives{m_items0, m_items1}, -m_screenSuitDetails, -m_dialogSpecialOffer, -m_dialogOneTimeOffer, -m_bannerSpecialOffer, -m_dialogXperiaPromo, " +
-		"m_completedDialogPanel{m_completedDialogTitlePurchase, m_completedDialogTitleGift, m_completedDialogTitleXperiaPromo, m_completedDialogGridPanel{m_completedDialogGrid}, " +
-		"  m_completedDialogBG, m_completedDialogParticles, m_completedDialogGiftBG, m_completedDialogGiftLabel, m_completedPurchaseTexture, m_completedPurchaseItemName}, " +
+		"m_completedDialogPanel{m_completedDialogTitlePurchase, m_completedDialogTitleGift, m_completedDialogTitleXperiaPromo, m_completedDialogGridPanel{m_completedDialogGrid:UIGrid}, " +
+		"  m_completedDialogBG, m_completedDialogParticles:ParticleSystem, m_completedDialogGiftBG, m_completedDialogGiftLabel, m_completedPurchaseTexture, m_completedPurchaseItemName}, " +
 		"-m_promoCodeDialog{m_promoCodeItemName}, -m_purchaseErrorDlg{LabelTitle:UILabel, LabelText:UILabel}, " +
 		"-m_screenDialogConfirmation{m_screenDialogConfirmMessage}, -m_screenDialogInfo{m_screenDialogInfoMessage}";
 
@@ -264,7 +317,8 @@ public static class Scenes
 				b.SetValue(screen, Wiring.Find(ui, f.Name).gameObject);
 				f.SetValue(store, screen);
 			}
-		Wiring.FillUnder(store, ui, ("m_tokensTextures", 4));
+		Wiring.FillUnder(store, ui, ("m_tokensTextures", 4), ("m_stickersTextures", 4));
+		Golden(store.m_screenSuitDetails.m_goldenSwitch.transform, "Frame");
 		Wiring.Buttons(store, ui);
 		// Each entry's m_item says which product it sells: the token packs and sticker packs 0-3, the lives 2 (tokens) and 3.
 		for (int i = 0; i < 4; i++)
@@ -272,6 +326,7 @@ public static class Scenes
 			store.m_screenGetTokens.m_items[i].m_item = i;
 			store.m_screenGetTokens.m_items[i].m_tokensDescLocTags = Enumerable.Range(0, 4).Select(k => "Store_Tokens_Item_" + k).ToArray();
 			store.m_screenGetStickers.m_items[i].m_item = i;
+			store.m_screenGetStickers.m_items[i].m_stickersDescLocTags = Enumerable.Range(0, 4).Select(k => "Store_Stickers_Item_" + k).ToArray();
 		}
 		store.m_screenGetLives.m_items[0].m_item = 2;
 		store.m_screenGetLives.m_items[1].m_item = 3;

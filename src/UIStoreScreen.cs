@@ -1031,10 +1031,9 @@ public class UIStoreScreen : IgnoreTimeScale
 		// treat the suit as already available.
 		bool cannotPurchase = !offerStyle && g_AllLevels.GetGameMode() != GameMode.Endless && g_AllLevels.GetSelLevel().IsExclusiveLevel();
 
-		// A suit counts as owned if it was purchased or if its type is anything other than
-		// ClassicPlus.
+		// A suit counts as owned if it was purchased or if the player's own type is not locked.
 		bool playerHasIt = g_SaveData.m_game.GetSuitState(suitInfo.m_gadget) != SuitState.Locked ||
-						   g_SaveData.m_curPlayer.GetSuitType(suitInfo.m_gadget) != SuitType.ClassicPlus;
+						   g_SaveData.m_curPlayer.GetSuitType(suitInfo.m_gadget) != SuitType.Locked;
 
 		SuitTag tag = SuitsAssets.m_suitTags[(int)suitInfo.m_gadget];
 

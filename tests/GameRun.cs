@@ -9,21 +9,46 @@ public sealed class GameRun
 {
 	public readonly string Data;
 	readonly StringWriter m_out = new StringWriter();
+	static bool s_started;
 
-	public GameRun(string data = null)
+	// Every static of the game and the stand-ins is first put back as a new process would have it (FreshProcess), so set
+	// static state for a test in `setUp` (run after that, before the boot scene loads) or after this constructor.
+	public GameRun(string data = null, Action setUp = null)
 	{
 		Data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		if (!s_started)
+		{
+			UnityEngine.Engine.Reset(Data);
+			FreshProcess.Snapshot();
+			s_started = true;
+		}
+		else
+		{
+			string master = g_Globals.m_masterServerURL; // a test may have pointed the game at its own server (ServerOption.Start)
+			FreshProcess.Restore();
+			g_Globals.m_masterServerURL = master;
+		}
+		setUp?.Invoke();
 		HostCommands.Start(Data, m_out);
 		g_SaveData.Load();
 	}
 
 	public string Output => m_out.ToString();
 
-	// Runs host commands; returns what they printed.
+	// Runs host commands; returns what they printed, with the game's log (stdout in the host) among it.
 	public string Do(params string[] lines)
 	{
 		int from = m_out.GetStringBuilder().Length;
-		foreach (string line in lines) HostCommands.Execute(line, m_out);
+		TextWriter stdout = System.Console.Out;
+		System.Console.SetOut(m_out);
+		try
+		{
+			foreach (string line in lines) HostCommands.Execute(line, m_out);
+		}
+		finally
+		{
+			System.Console.SetOut(stdout);
+		}
 		return m_out.ToString().Substring(from);
 	}
 
@@ -32,6 +57,21 @@ public sealed class GameRun
 	{
 		for (int i = 0; i < 60 && UnityEngine.Application.loadedLevel != 1; i++) Do("wait 10");
 		Assert.Equal(1, UnityEngine.Application.loadedLevel);
+		return this;
+	}
+
+	// From the menu down into story level (world, level) as a player taps: the map, the level's button, then the
+	// first-time tutorial page or the suit screen. The level must be open in the save.
+	public GameRun PlayLevel(int world, int level, Gadget suit = Gadget.None)
+	{
+		ToMenu();
+		Do("tap ButtonPlay", "wait 200");
+		for (int i = 1; i < 8; i++) Do("tap ButtonMapPrev", "wait 20");
+		for (int i = 1; i < world; i++) Do("tap ButtonMapNext", "wait 20");
+		Do("tap ButtonLevel" + level.ToString("00"), "wait 150");
+		if (UnityEngine.Application.loadedLevel == 10) Do("tap ButtonOk", "wait 150");
+		else Do("tap Suit" + suit + "/Buttons/Select", "wait 30", "tap ButtonSuitPlay", "wait 200");
+		Assert.Equal(1 + world, UnityEngine.Application.loadedLevel);
 		return this;
 	}
 }

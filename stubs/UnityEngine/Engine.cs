@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -25,6 +26,9 @@ namespace UnityEngine
 		public static Action<int> OnSceneLoaded;
 		public static bool QuitRequested { get; internal set; }
 		public static Vector3 MousePosition { get; set; }
+		// The project's script execution order (Unity's Project Settings): a type with a higher number gets its messages after the others.
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+		static bool s_reorder;
 
 		// Clears every engine object and all engine state; PlayerPrefs are read from dataPath.
 		public static void Reset(string dataPath)
@@ -100,6 +104,13 @@ namespace UnityEngine
 		{
 			Time.BeginFrame(FrameDelta);
 			Input.BeginFrame();
+			if (s_reorder)
+			{
+				s_reorder = false;
+				List<MonoBehaviour> sorted = s_behaviours.OrderBy(b => ExecutionOrder.TryGetValue(b.GetType(), out int o) ? o : 0).ToList();
+				s_behaviours.Clear();
+				s_behaviours.AddRange(sorted);
+			}
 			for (int i = 0; i < s_behaviours.Count; i++)
 			{
 				MonoBehaviour mb = s_behaviours[i];
@@ -219,6 +230,7 @@ namespace UnityEngine
 			if (c is MonoBehaviour mb)
 			{
 				s_behaviours.Add(mb);
+				s_reorder |= ExecutionOrder.Count > 0;
 				if (s_suspend == 0 && go.activeInHierarchy) mb.AwakeAndEnable();
 			}
 			return c;

@@ -1,0 +1,80 @@
+// The boss of each world's level 8, as its prefab would hold it: the boss's ControlBoss* with the parts, weak points,
+// hit relays, clips and projectiles its code looks up (prefab "Game/BossW<n>").
+using System.Linq;
+using UnityEngine;
+
+public static class BossPrefabs
+{
+	const string Shot = "Sphere:0.15 Body -AnimDeath", Visual = "Visual:Animation+MeshRenderer";
+
+	// A trigger child that reports the player's contacts to the boss as OnTriggerEnter_<suffix>.
+	static string Relay(string name, string suffix) =>
+		name + ":BoxCollider+isTrigger=true+TriggerParent+m_methodSuffix=" + suffix + "+m_parentingCount=9+m_triggerOnExit=false";
+
+	static string Parts(string name, int n, string spec) => string.Join(", ", Enumerable.Range(0, n).Select(i => name + i + spec.Replace("#", ((ControlBossW6.HitPointType)i).ToString())));
+
+	// Per world: the boss components, its children, the clips of its "Visual".
+	static readonly (string comps, string tree, string clips)[] s_bosses =
+	{
+		("ControlBossW1", "SleepFX:MeshRenderer, VulnerableFX0:ParticleSystem",
+			"Idle:2 WakeUp:1 Hit:0.5 Lift:1 Fall:1 Ceiling:1 AttackStart:0.5 Attack:1 Land:0.5 Die:2"),
+		("ControlBossW2", "Antlers0, Antlers1, Collider, RotPivot, WeakPoint:ControlBossW2WeakPoint+SphereCollider+isTrigger=true",
+			"Idle Vulnerable_start:0.5 Vulnerable:2 Vulnerable_end:0.5 Walk_start:0.3 Walk Walk_end:0.3 Jump:1 Attack:1 Hit:0.5 Die:2"),
+		("ControlBossW3", "Head{Face:Animation+clips=Idle;Laugh;Angry;Attack;Hit:0.5;Die:2}, LookAtPlayer0:AnimLookAtPlayer, LookAtPlayer1:AnimLookAtPlayer, " +
+			string.Join(", ", "DLR".Select((side, i) => "Tentacles" + i + "{Tentacle{Arm:MeshRenderer, " + Relay("Tip", "Tentacle" + side) + ", " +
+				Relay("Hit", "PlayerHit_Tentacle" + side) + "}, Debris, DebrisFXPosition, DebrisFX:ParticleSystem, DebrisSignalFX:ParticleSystem, " +
+				"WeakPoint:ControlBossW3WeakPoint+SphereCollider+TriggerParent+m_methodSuffix=WeakPointPlayer_" + side + "+m_parentingCount=9+m_collisionOnEnter=true}")),
+			"Idle Hit:0.5"),
+		("ControlBossW4", "Visual{W04_Boss_Head{Anim:Animation+clips=Walk;Hit:0.5}}, " + Relay("HitZone", "PlayerHit"), "Hit:0.5"),
+		("ControlBossW5", "TelescopeBase{TurretBase{" + Parts("TurretVisuals", 4, "") + "}}, HeadBase, EyeControl:AnimLookAtPlayer, " + Relay("HitZone", "PlayerHit"),
+			"Intro:2 Popup:0.5 Idle:2 Hit:0.5 PopAway:0.5 Die:2"),
+		("ControlBossW6", "Head{HeadHit:ControlBossW6WeakPoint+m_type=HeadHit+BoxCollider+isTrigger=true}, EyeColors:MeshRenderer, ParticlePosition, Sand, " +
+			"SandVisual:MeshRenderer, BodyVisual:MeshRenderer+AnimDeath+enabled=false, " + Parts("Signals", 4, "") + ", " +
+			Parts("AttackDoors", 4, ":ControlBossW6Attack+m_type=#+BoxCollider+isTrigger=true{Visual}") + ", " +
+			Parts("Buttons", 4, ":ControlBossW6WeakPoint+m_type=#+BoxCollider+isTrigger=true{Visual:Animation+clips=Activate:0.5}") + ", " +
+			Parts("AttackDoorsParticles", 4, ":ParticleSystem"),
+			"Sleep:2 Intro:3 RerollTimer:1 Idle SmackRed:0.5 SmackGreen:0.5 SmackBlue:0.5 SmackYellow:0.5 Attack:1 DropDown:1 Hit:0.5 Raise:0.5 Vulnerable:2 Die:2"),
+		("ControlBossW7", "CharVisual:MeshRenderer+AudioSource, CharRenderer:MeshRenderer+AnimDeath+enabled=false, " +
+			Parts("Pipes", 7, ":Animation+clips=Shoot:0.5{Fx:ParticleSystem}") + ", WeakPoint:ControlBossW7WeakPoint+BoxCollider+isTrigger=true",
+			"Play Up:0.5 OpenGuard:0.5 Intro:3 Sit:1 Eureka:1 Hit:0.5 Die:2"),
+		("ControlBossW8Main " + string.Join(" ", Enumerable.Range(1, 3).Select(i => "ControlBossW8Part" + i + " m_stateMaxEnergy=2")), "EyePivot, ParticleHit:ParticleSystem",
+			"Phase01_Intro:3 Phase01_Idle Phase01_AttackRight Phase01_AttackLeft Phase01_AttackCenter_Start:0.5 Phase01_AttackCenter Phase01_OpenGuard:0.5 " +
+			"Phase01_GuardOpenCycle:2 Phase01_CloseGuard:0.5 Phase01_Hit:0.5 Phase01_GoAway:2 Phase02_Intro:3 Phase02_OpenGuard:0.5 Phase02_GuardOpenCycle:2 " +
+			"Phase02_Attack Phase02_CloseGuard:0.5 Phase02_Hit:0.5 Phase02_GoAway:2 Phase03_Intro:7 Phase03_Attack Phase03_OpenGuard:0.5 Phase03_CloseGuard:0.5 " +
+			"Phase03_Hit:0.5 Phase03_End:2"),
+	};
+
+	// Called by GamePrefabs.Register: the bosses and the projectiles and pieces they spawn.
+	public static void Add()
+	{
+		for (int w = 1; w <= 8; w++)
+		{
+			var b = s_bosses[w - 1];
+			string name = "Boss_Name_" + w;
+			GamePrefabs.Add("BossW" + w, "Box:2 Trigger Kinematic " + b.comps + " -AnimDeath", Visual + ", " + b.tree, b.clips, go =>
+			{
+				go.GetComponent<ControlBoss>().m_bossName = name;
+				if (go.name == "BossW8") W8(go);
+			});
+		}
+		GamePrefabs.Add("ControlBossW2.ProjectilePrefab", "L13 " + Shot + " ControlBossW2Antler", Visual);
+		GamePrefabs.Add("TrailPrefab", "", "W04_Boss_Body{Anim:Animation+clips=Walk;Hit:0.5}, -W04_Boss_Tail{Anim:Animation+clips=Walk;Hit:0.5}, " +
+			Relay("HitZone", "PlayerHit"));
+		GamePrefabs.Add("ControlBossW5.ShotPrefab", Shot + " ControlBossW5Shot", Visual);
+		GamePrefabs.Add("FireballPrefab", Shot + " ControlBossW7Fireball", Visual);
+		GamePrefabs.Add("EyePrefab", "L23 Sphere:0.4 Trigger ControlBossW8WeakPoint AudioSource", Visual + ", Particles:ParticleSystem+MeshRenderer, VulnerableFX0:ParticleSystem");
+		GamePrefabs.Add("ControlBossW8Part2.ShotPrefab", Shot + " ControlBossW8Part2Shot", Visual);
+	}
+
+	// World 8 (internal classes): the main part runs its three phases (Part1-3), each enabled in its turn.
+	static void W8(GameObject go)
+	{
+		Behaviour[] parts = Enumerable.Range(1, 3).Select(i => (Behaviour)go.GetComponent(Wiring.TypeNamed("ControlBossW8Part" + i))).ToArray();
+		foreach (Behaviour part in parts) part.enabled = false;
+		Component main = go.GetComponent(Wiring.TypeNamed("ControlBossW8Main"));
+		main.GetType().GetField("m_behaviors").SetValue(main, parts);
+		// Phase 1's rock throws: the throw interval and the wait of each difficulty step.
+		parts[0].GetType().GetField("m_throwSpeed").SetValue(parts[0], new[] { 1.0f, 0.8f });
+		parts[0].GetType().GetField("m_waitTimers").SetValue(parts[0], new[] { 3.0f, 2.5f });
+	}
+}

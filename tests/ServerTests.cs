@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Facebook.MiniJSON;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+// The game's server (issue 23): each job from the host's start against the server stand-in, and offline without it.
+public class ServerTests : IDisposable
+{
+	GameServerHost m_server;
+	readonly List<GameServerHost> m_servers = new List<GameServerHost>();
+	readonly List<string> m_calls = new List<string>();
+
+	// The game's own master server address (a GameRun keeps the one a test's server set).
+	static readonly string s_masterServerURL = g_Globals.m_masterServerURL;
+
+	static void Set(Type t, string field, object value) => t.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+
+	static string NewData() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+	// Starts a server (set up by setUp) and the game on it, before its first frame (the save is loaded).
+	GameRun Online(Action<GameServerHost> setUp = null, string data = null)
+	{
+		m_servers.Add(m_server = ServerOption.Start(0, data ??= NewData()));
+		lock (m_calls) m_calls.Clear();
+		m_server.Log = endpoint => { lock (m_calls) m_calls.Add(endpoint); };
+		setUp?.Invoke(m_server);
+		return new GameRun(data);
+	}
+
+	public void Dispose()
+	{
+		m_servers.ForEach(s => s.Dispose());
+		g_Globals.m_masterServerURL = s_masterServerURL;
+	}
+
+	bool Called(string endpoint) { lock (m_calls) return m_calls.Contains(endpoint); }
+
+	// In the settings: promo code → the keypad → Ok; the screen after the answer.
+	static string EnterCode(GameRun run, string code) =>
+		run.Do(code.Select(c => "tap ButtonEnterCode0" + c).Prepend("tap ButtonPromoCode").Concat(new[] { "tap ButtonEnterCodeOk", "wait 10", "screen" }).ToArray());
+
+	static string SaveJson(PlayerSaveData p) => Json.Serialize(p.Serialize());
+
+	[Fact]
+	public void TheAddressComesFromTheMasterServerElseFromItsCachedCopy()
+	{
+		GameRun run = Online().ToMenu();
+		string address = m_server.BaseAddress;
+		Assert.Equal(address, g_Globals.m_serverBaseURL);
+		Assert.True(Called("ms.php"));
+
+		// Next start: the master server is down (its port closed); the cached address still reaches the server.
+		ServerOption.Start(0, NewData()).Dispose();
+		new GameRun(run.Data).ToMenu();
+		Assert.Equal(address, g_Globals.m_serverBaseURL);
+	}
+
+	[Fact]
+	public void AMasterServerAnswerThatComesAfterTheTimeOutIsDroppedForTheCachedAddress()
+	{
+		string data = Online().ToMenu().Data, cached = m_server.BaseAddress;
+		GameRun run = Online(data: data);
+		Engine.FrameDelta = 11f; // the request pool's 10 s pass before the answer is read
+		run.Do("wait 3");
+		Engine.FrameDelta = 1f / 60f;
+		run.ToMenu();
+		Assert.True(Called("ms.php"));
+		Assert.Equal(cached, g_Globals.m_serverBaseURL);
+	}
+
+	[Fact]
+	public void EachPromoCodeGivesItsRewardAndAnUnknownCodeShowsTheError()
+	{
+		string[] results = { "SpecialSuits", "Dragon", "Unicorn", "Dino", "Tokens", "GoldenHeart" };
+		GameRun run = Online(s => { for (int i = 0; i < results.Length; i++) s.AddPromoCode("100000000" + i, results[i]); }).ToMenu();
+		int tokens = g_SaveData.m_curPlayer.GetTokens();
+		run.Do("tap ButtonSettings");
+		string[] shown = results.Select((r, i) => EnterCode(run, "100000000" + i) + run.Do("tap ButtonStoreCompletedDone")).ToArray();
+		Assert.Contains("m_promoCodeItemName: " + Localization.Localize("Suits_Tutorial_Special_Title"), shown[0]);
+		Assert.Contains(Localization.Localize("Error_Invalid_Info"), EnterCode(run, "9999999999"));
+
+		g_SaveData.Load(); // what the answers saved
+		foreach (Gadget suit in new[] { Gadget.Dragon, Gadget.Unicorn, Gadget.Dino })
+			Assert.Equal(SuitType.Unlocked, g_SaveData.m_curPlayer.GetSuitType(suit));
+		Assert.Equal(tokens + 2500, g_SaveData.m_curPlayer.GetTokens());
+		Assert.True(g_SaveData.m_game.HasInfiniteLives());
+	}
+
+	[Fact]
+	public void AMigrationCodeBringsTheOldSaveAndItsSuitsOnce()
+	{
+		var old = new PlayerSaveData();
+		old.AddTokensFree(480);
+		old.GetLevel(4).Unlock();
+		var json = (Dictionary<string, object>)old.Serialize();
+		json["suit" + (int)Gadget.Dragon] = (int)SuitType.Unlocked;
+		string code = null;
+		GameRun run = Online(s => code = s.AddMigrationCode(Json.Serialize(json))).ToMenu();
+		run.Do("tap ButtonSettings");
+		Assert.Contains("Label: Play", EnterCode(run, code)); // back at the start
+		Assert.Equal(old.GetTokens(), g_SaveData.m_curPlayer.GetTokens());
+		Assert.True(g_SaveData.m_curPlayer.GetLevel(4).IsUnlocked());
+		Assert.NotEqual(SuitState.Locked, g_SaveData.m_game.GetSuitState(Gadget.Dragon));
+
+		run.Do("tap ButtonSettings");
+		Assert.Contains(Localization.Localize("Error_Invalid_Info"), EnterCode(run, code));
+	}
+
+	// Before the first frame: the second island open (rewards need it), yesterday's claim at streak day day.
+	static void ClaimedYesterday(int day, int daysAgo = 1)
+	{
+		g_SaveData.m_curPlayer.GetLevel(1).Unlock();
+		PlayerPrefs.SetInt("cdrd", DailyRewardsInfo.Today() - daysAgo);
+		PlayerPrefs.SetInt("cdrp", day);
+	}
+
+	[Fact]
+	public void TheDailyRewardGoesOnWithTheStreakOnceADay()
+	{
+		int[] amounts = { 5, 10, 15, 20, 25 };
+		GameRun run = Online(s => s.DailyRewardAmounts = amounts);
+		ClaimedYesterday(2);
+		string shown = run.ToMenu().Do("wait 5", "screen");
+		Assert.Contains(string.Format(Localization.Localize("DailyReward_Day"), 3), shown);
+		Assert.Contains("15 \\token", shown);
+		int tokens = g_SaveData.m_curPlayer.GetTokens();
+		run.Do("tap ButtonDailyRewardCollect");
+		Assert.Equal(tokens + 15, g_SaveData.m_curPlayer.GetTokens());
+
+		// Started again the same day: nothing more.
+		Online(s => s.DailyRewardAmounts = amounts, run.Data).ToMenu().Do("wait 5");
+		Assert.True(Called("rod.php"));
+		Assert.Null(SyncGame.m_dailyReward);
+		Assert.Equal(tokens + 15, g_SaveData.m_curPlayer.GetTokens());
+	}
+
+	[Fact]
+	public void AMissedDayRestartsTheStreakAndAClockSetBackGetsNoReward()
+	{
+		GameRun run = Online(s => { s.DailyRewardKind = "p"; s.DailyRewardAmounts = new[] { 2, 4, 6, 8, 10 }; });
+		ClaimedYesterday(3, 2);
+		int packs = g_SaveData.m_curPlayer.GetStickerPacksToOpen();
+		run.ToMenu().Do("wait 5", "tap ButtonDailyRewardCollect");
+		Assert.Equal(packs + 2, g_SaveData.m_curPlayer.GetStickerPacksToOpen());
+
+		// The day the game last saw is ahead of the clock: the server's day is not today for the game.
+		run = Online(s => s.DailyRewardAmounts = new[] { 5, 10, 15, 20, 25 });
+		ClaimedYesterday(0);
+		PlayerPrefs.SetInt("cdmd", DailyRewardsInfo.Today() + 3);
+		run.ToMenu().Do("wait 5");
+		Assert.True(Called("rod.php"));
+		Assert.Null(SyncGame.m_dailyReward);
+	}
+
+	[Fact]
+	public void TheServersAnnouncementIsShownOnceAndItsLinkOpened()
+	{
+		GameRun run = Online(s => s.Announcement = "{\"Title\":\"News\",\"Text\":\"World 9 is out\",\"Link\":\"http://127.0.0.1/w9\"}").ToMenu();
+		string map = run.Do("tap ButtonPlay", "wait 200", "screen");
+		Assert.Contains("LabelTitle: News", map);
+		Assert.Contains("LabelText: World 9 is out", map);
+		Assert.Contains("Application.OpenURL: http://127.0.0.1/w9", run.Do("tap ButtonGenericConfirmYes"));
+
+		// Back to the start and to the map: the same announcement is not shown again.
+		Assert.DoesNotContain("LabelTitle: News", run.Do("tap ButtonScreenMapReturn", "wait 200", "tap ButtonPlay", "wait 200", "screen"));
+		Assert.Null(SyncGame.m_dataDialog);
+	}
+
+	[Fact]
+	public void TheSaveIsSyncedToTheServerAndFriendsSavesComeBack()
+	{
+		var friend = new PlayerSaveData();
+		friend.GetFacebook().SetId("2002");
+		friend.AddTokensFree(700);
+		GameRun run = Online(s => s.PutSave("2002", SaveJson(friend)));
+		PlayerSaveData me = g_SaveData.m_curPlayer;
+		me.GetFacebook().SetId("1001");
+		me.AddFriend("2002");
+		me.AddTokensFree(33);
+		// Signed in to Facebook: g_FacebookSync's bodies are empty in this build, so its state is set as a login leaves it.
+		Set(typeof(g_FacebookSync), "m_state", FacebookState.Ready);
+		run.ToMenu().Do("wait 30");
+
+		var mine = System.Text.Json.Nodes.JsonNode.Parse(m_server.GetSave("1001"));
+		Assert.Equal(me.GetTokens(), (int)mine["tk"]);
+		Assert.Equal(1, (int)mine["ssc"]); // the first sync of this player was counted (isc.php)
+		Assert.Equal(friend.GetTokens(), g_SaveData.GetPlayerDataByFbId("2002").GetTokens());
+		Assert.False(SyncGame.g_syncError);
+
+		g_SaveData.m_curPlayer.AddTokensFree(7);
+		run.Do("wait 300"); // synced again 4 s after the change
+		Assert.Equal(g_SaveData.m_curPlayer.GetTokens(), (int)System.Text.Json.Nodes.JsonNode.Parse(m_server.GetSave("1001"))["tk"]);
+		Assert.Equal(me.GetTokens() + 7, g_SaveData.m_curPlayer.GetTokens());
+	}
+
+	[Fact]
+	public void StartingALevelSendsItsAnalyticsEventThroughTheWebCallQueue()
+	{
+		GameRun run = Online();
+		g_SaveData.m_curPlayer.GetLevel(1).Unlock(); // past the first level's tutorial
+		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100", "tap ButtonSuitPlay", "wait 200");
+		Assert.Equal(2, Application.loadedLevel);
+		Dictionary<string, string> e;
+		lock (m_server.AnalyticsEvents) e = m_server.AnalyticsEvents.Single();
+		Assert.Equal(("StartMatch", "Story", "1", "1"), (e["E"], e["M"], e["W"], e["L"]));
+	}
+
+	[Fact]
+	public void WithoutTheServerEachJobFailsAsOfflineAndTheGameGoesOn()
+	{
+		g_Globals.m_masterServerURL = s_masterServerURL;
+		var run = new GameRun();
+		ClaimedYesterday(0);
+		g_SaveData.m_curPlayer.GetFacebook().SetId("1001");
+		Set(typeof(g_FacebookSync), "m_state", FacebookState.Ready);
+		run.ToMenu().Do("wait 5", "tap ButtonSettings");
+		int tokens = g_SaveData.m_curPlayer.GetTokens();
+		EnterCode(run, "1000000004");
+		EnterCode(run, "123456789");
+		run.Do("tap ButtonCloseSettingsDialog", "tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100", "tap ButtonSuitPlay", "wait 200");
+
+		Assert.Equal(string.Empty, g_Globals.m_serverBaseURL);
+		Assert.Equal(tokens, g_SaveData.m_curPlayer.GetTokens());
+		Assert.Null(SyncGame.m_dailyReward);
+		Assert.Null(SyncGame.m_dataDialog);
+		Assert.False(SyncGame.g_awaitingSync || SyncGame.g_migrationAwaiting);
+		Assert.Equal(2, Application.loadedLevel); // into the level
+	}
+}

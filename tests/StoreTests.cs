@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Facebook.MiniJSON;
+using GameServer;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+// The store, purchases, tokens and lives (issue 21): each job from the host's start, typed to the host.
+public class StoreTests : IDisposable
+{
+	static UIStoreScreen Store => UIStoreScreen.m_instance;
+	static PlayerSaveData Player => g_SaveData.m_curPlayer;
+
+	GameServerHost m_server;
+	readonly List<string> m_calls = new List<string>();
+
+	public void Dispose()
+	{
+		m_server?.Dispose();
+		TestStore.Pay = false;
+	}
+
+	// The main menu's map, the first `levels` story levels unlocked (setUp changes the save first). Online: on the game's
+	// server stand-in (as with the host's --server-port), whose address makes the game initialise its purchases.
+	GameRun Map(int levels = 0, Action setUp = null, bool online = false)
+	{
+		var run = new GameRun();
+		if (online)
+		{
+			m_server = ServerOption.Start(0, run.Data);
+			m_server.Log = endpoint => { lock (m_calls) m_calls.Add(endpoint); };
+		}
+		setUp?.Invoke();
+		for (int i = 0; i < levels; i++) Player.GetLevel(i).Unlock();
+		g_SaveData.Save();
+		if (online) Until(run, () => ManagerIAP.instance.IsInitialized());
+		run.ToMenu().Do("tap ButtonPlay", "wait 200");
+		return run;
+	}
+
+	// Runs frames until done (the server answers in real time).
+	static void Until(GameRun run, Func<bool> done)
+	{
+		for (int i = 0; i < 500 && !done(); i++)
+		{
+			run.Do("wait 1");
+			Thread.Sleep(10);
+		}
+		Assert.True(done());
+	}
+
+	bool Called(string endpoint) { lock (m_calls) return m_calls.Contains(endpoint); }
+
+	static bool Shown(GameObject screen) => screen.activeInHierarchy;
+
+	[Fact]
+	public void TheStoreOpensOnEachTabPausingTheGameAndClosesBackThroughThem()
+	{
+		GameRun run = Map();
+		run.Do("tap ButtonMapPurchaseTokens", "wait 2");
+		Assert.True(UIStoreScreen.GetStoreState());
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(SoundMan.IsGamePaused);
+		Assert.True(Shown(Store.m_screenGetTokens.m_base));
+		Assert.Contains("m_title: " + Localization.Localize("Store_Tokens_Item_3"), run.Do("screen"));
+
+		run.Do("tap ButtonStoreTabStickers", "wait 2");
+		Assert.True(Shown(Store.m_screenGetStickers.m_base));
+		Assert.False(Shown(Store.m_screenGetTokens.m_base));
+		run.Do("tap ButtonStoreTabHealth", "wait 2");
+		Assert.True(Shown(Store.m_screenGetLives.m_base));
+
+		run.Do("key Escape", "wait 2");
+		Assert.True(Shown(Store.m_screenGetStickers.m_base));
+		run.Do("tap ButtonScreenClose", "wait 2", "tap ButtonScreenClose", "wait 2");
+		Assert.False(UIStoreScreen.GetStoreState());
+		Assert.False(Store.m_uiRoot.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(SoundMan.IsGamePaused);
+	}
+
+	[Fact]
+	public void ASuitIsBoughtWithTokensAndRefusedWithTooFew()
+	{
+		GameRun run = Map(levels: 3);
+		run.Do("tap ButtonLevel01", "wait 60", "tap SuitArrow/Buttons/Help", "wait 2");
+		Assert.True(Shown(Store.m_screenSuitDetails.m_base));
+		Assert.Contains("m_buttonExchangePrice: 100\\token", run.Do("screen"));
+
+		run.Do("tap ButtonSuitDetailUnlockTokens", "wait 2");   // 20 tokens: the token packs instead
+		Assert.True(Shown(Store.m_screenGetTokens.m_base));
+		Assert.Equal(SuitState.Locked, g_SaveData.m_game.GetSuitState(Gadget.Arrow));
+		Assert.Equal(20, Player.GetTokens());
+
+		run.Do("tap ButtonScreenClose", "wait 2");
+		Player.AddTokensFree(80);   // won meanwhile
+		run.Do("tap ButtonSuitDetailUnlockTokens", "wait 30");
+		Assert.Equal(SuitState.UnlockedNew, g_SaveData.m_game.GetSuitState(Gadget.Arrow));
+		Assert.Equal(100 - 100 + 100, Player.GetTokens());   // the first purchase's gift
+		Assert.True(Shown(Store.m_completedDialogPanel.gameObject));
+		Assert.Contains(string.Format(Localization.Localize("GiftForFirstPurchase"), 100), run.Do("screen"));
+
+		run.Do("tap ButtonStoreCompletedDone", "wait 30");
+		Assert.True(Shown(Store.m_screenSuitDetails.m_buttonSetPlay));
+		Assert.False(Shown(Store.m_screenSuitDetails.m_buttonSetTokensAndMoney));
+	}
+
+	[Fact]
+	public void TokensBuyALifeRefillAndStickerPacksAndTooFewOpenTheTokenPacks()
+	{
+		GameRun run = Map(setUp: () => { g_SaveData.m_game.UseLife(); g_SaveData.m_game.UseLife(); });
+		run.Do("tap ButtonMapRefillLives", "wait 2");
+		Assert.True(Shown(Store.m_screenGetLives.m_base));
+		Assert.Contains("m_priceTokens: 10 \\token", run.Do("screen"));
+		run.Do("tap m_items0/ButtonPress", "wait 2");
+		Assert.Equal(5, g_SaveData.m_game.GetLives());
+		Assert.Equal(10, Player.GetTokens());
+		Assert.False(UIStoreScreen.GetStoreState());
+
+		int packs = Player.GetStickerPacksToOpen();
+		run.Do("tap ButtonMapPurchaseTokens", "tap ButtonStoreTabStickers", "wait 2", "tap m_items0/ButtonPress", "wait 30");
+		Assert.Equal(packs + 1, Player.GetStickerPacksToOpen());
+		Assert.Equal(10 - 5 + 100, Player.GetTokens());   // the first purchase's gift
+		Assert.True(Shown(Store.m_completedDialogPanel.gameObject));
+
+		run.Do("tap ButtonStoreCompletedDone", "wait 30", "tap ButtonMapPurchaseTokens", "tap ButtonStoreTabStickers", "wait 2",
+			"tap m_items3/ButtonPress", "wait 2");   // 60 tokens for 20 packs: 105 are enough
+		Assert.Equal(packs + 21, Player.GetStickerPacksToOpen());
+		Assert.Equal(45, Player.GetTokens());
+		run.Do("tap ButtonStoreCompletedDone", "wait 30", "tap ButtonMapPurchaseTokens", "tap ButtonStoreTabStickers", "wait 2",
+			"tap m_items3/ButtonPress", "wait 2");
+		Assert.Equal(packs + 21, Player.GetStickerPacksToOpen());
+		Assert.Equal(45, Player.GetTokens());
+		Assert.True(Shown(Store.m_screenGetTokens.m_base));
+	}
+
+	[Fact]
+	public void AMoneyPurchaseIsAnsweredUnpaidWithTheErrorDialogAndGivesNothing()
+	{
+		GameRun run = Map(online: true);
+		run.Do("tap ButtonMapPurchaseTokens", "wait 2", "tap m_items0/ButtonPress", "wait 2");
+		Assert.True(Shown(Store.m_purchaseErrorDlg));
+		Assert.Matches("LabelTitle: (" + Localization.Localize("Error_Billing_Title") + "|" + Localization.Localize("Error_Connection_Title") + ")",
+			run.Do("screen"));
+		Assert.Equal(20, Player.GetTokens());
+		Assert.False(g_BillingData.IsAwaitingResponse());
+		Assert.False(Called("vpp.php"));
+
+		run.Do("tap ButtonDialogError", "wait 2");
+		Assert.False(Shown(Store.m_purchaseErrorDlg));
+		Assert.True(Shown(Store.m_screenGetTokens.m_base));
+	}
+
+	[Fact]
+	public void APaidPurchaseIsRefusedByTheServersReceiptCheckAndGivesNothing()
+	{
+		GameRun run = Map(online: true);
+		TestStore.Pay = true;
+		run.Do("tap ButtonMapPurchaseTokens", "wait 2", "tap m_items0/ButtonPress");
+		Until(run, () => !g_BillingData.IsAwaitingResponse());
+		run.Do("wait 2");
+		Assert.True(Called("vpp.php"));
+		Assert.True(Shown(Store.m_purchaseErrorDlg));
+		Assert.Equal(20, Player.GetTokens());
+		Assert.Equal(0, Player.GetPurchasedTokens());
+		Assert.False(g_BillingData.GetLastResult());
+	}
+
+	[Fact]
+	public void RestoringPurchasesGivesNothing()
+	{
+		GameRun run = Map(online: true);
+		run.Do("tap ButtonSettings", "wait 2", "tap ButtonRestoreIAP", "wait 10");
+		Assert.True(g_BillingData.GetLastResult());
+		Assert.False(g_BillingData.IsAwaitingResponse());
+		Assert.Equal(0, g_SaveData.m_game.CountPurchasedSuits());
+		Assert.False(g_SaveData.m_game.HasInfiniteLives());
+		Assert.Equal(20, Player.GetTokens());
+	}
+
+	[Fact]
+	public void ALevelTakesALifeThatComesBackAfterItsRegenerationTime()
+	{
+		GameRun run = Map(levels: 3);
+		PlayLevel1(run);
+		Assert.Equal(4, g_SaveData.m_game.GetLives());
+		run.Do("tap ButtonSettings", "wait 5", "tap ButtonInGameLevelSelect", "wait 300", "tap ButtonPlay", "wait 200");
+		Assert.Matches(@"m_lifesCounter: 4\b[\s\S]*m_lifeTimer: 1[45]:\d\d", run.Do("screen"));
+
+		// The game closed for one regeneration period: its stored start moves back by as much.
+		var save = (Dictionary<string, object>)Json.Deserialize(PlayerPrefs.GetString("sd_game"));
+		Assert.Equal(4L, save["lives"]);
+		save["lrs"] = (long)save["lrs"] - g_Globals.m_lifeRegenSeconds;
+		PlayerPrefs.SetString("sd_game", Json.Serialize(save));
+		PlayerPrefs.Save();
+		run = new GameRun(run.Data).ToMenu();
+		Assert.Equal(5, g_SaveData.m_game.GetLives());
+		Assert.Contains("m_lifesCounter: 5", run.Do("tap ButtonPlay", "wait 200", "screen"));
+	}
+
+	// Level 1 from the map (its first three levels open), as the classic suit.
+	static void PlayLevel1(GameRun run)
+	{
+		run.Do("tap ButtonLevel01", "wait 60", "tap SuitNone/Buttons/Select", "wait 2", "tap ButtonSuitDetailPlay", "wait 300");
+		Assert.Equal(2, Application.loadedLevel);
+	}
+
+	static bool Continuing => GameObject.Find("ScreenContinue") != null;
+
+	// Digs down into level 1's corridor, where its enemy walks, until every heart is lost.
+	static string LoseAllHearts(GameRun run)
+	{
+		for (int i = 0; i < 20 && !Continuing; i++) run.Do("hold ButtonDig 30", "wait 120", "hold ButtonRight 20", "wait 120");
+		Assert.True(Continuing);
+		return run.Do("screen");
+	}
+
+	[Fact]
+	public void AContinueIsBoughtWithTokensEachDearerAndRefusedWithTooFew()
+	{
+		GameRun run = Map(levels: 3);
+		PlayLevel1(run);
+		Assert.Contains("LabelPrize: 10\\token", LoseAllHearts(run));
+		Assert.False(UIStoreScreen.GetStoreState());   // no offer in world 1, the special offer is off
+		run.Do("tap ButtonContinue", "wait 5");
+		Assert.False(Continuing);
+		Assert.Equal(10, Player.GetTokens());
+		Assert.Equal(g_SaveData.m_game.GetInitialHearts(), GridWorld.m_lifeCur);
+
+		Assert.Contains("LabelPrize: 20\\token", LoseAllHearts(run));
+		run.Do("tap ButtonContinue", "wait 5");
+		Assert.True(UIStoreScreen.GetStoreState());
+		Assert.True(Shown(Store.m_screenGetTokens.m_base));
+		Assert.Equal(10, Player.GetTokens());
+		Assert.True(Continuing);
+	}
+}
