@@ -22,8 +22,9 @@ public static class BossPrefabs
 			"Idle Vulnerable_start:0.5 Vulnerable:2 Vulnerable_end:0.5 Walk_start:0.3 Walk Walk_end:0.3 Jump:1 Attack:1 Hit:0.5 Die:2"),
 		("ControlBossW3", "Head{Face:Animation+clips=Idle;Laugh;Angry;Attack;Hit:0.5;Die:2}, LookAtPlayer0:AnimLookAtPlayer, LookAtPlayer1:AnimLookAtPlayer, " +
 			string.Join(", ", "DLR".Select((side, i) => "Tentacles" + i + "{Tentacle{Arm:MeshRenderer, " + Relay("Tip", "Tentacle" + side) + ", " +
-				Relay("Hit", "PlayerHit_Tentacle" + side) + "}, Debris, DebrisFXPosition, DebrisFX:ParticleSystem, DebrisSignalFX:ParticleSystem, " +
-				"WeakPoint:ControlBossW3WeakPoint+SphereCollider+TriggerParent+m_methodSuffix=WeakPointPlayer_" + side + "+m_parentingCount=9+m_collisionOnEnter=true}")),
+				Relay("Hit", "PlayerHit_Tentacle" + side) + ", " +
+				"WeakPoint:ControlBossW3WeakPoint+SphereCollider+TriggerParent+m_methodSuffix=WeakPointPlayer_" + side + "+m_parentingCount=9+m_collisionOnEnter=true}, " +
+				"Debris, DebrisFXPosition, DebrisFX:ParticleSystem, DebrisSignalFX:ParticleSystem}")),
 			"Idle Hit:0.5"),
 		("ControlBossW4", "Visual{W04_Boss_Head{Anim:Animation+clips=Walk;Hit:0.5}}, " + Relay("HitZone", "PlayerHit"), "Hit:0.5"),
 		("ControlBossW5", "TelescopeBase{TurretBase{" + Parts("TurretVisuals", 4, "") + "}}, HeadBase, EyeControl:AnimLookAtPlayer, " + Relay("HitZone", "PlayerHit"),
@@ -54,6 +55,8 @@ public static class BossPrefabs
 			GamePrefabs.Add("BossW" + w, "Box:2 Trigger Kinematic " + b.comps + " -AnimDeath", Visual + ", " + b.tree, b.clips, go =>
 			{
 				go.GetComponent<ControlBoss>().m_bossName = name;
+				if (go.name == "BossW3") W3(go);
+				if (go.name == "BossW6") W6(go);
 				if (go.name == "BossW8") W8(go);
 			});
 		}
@@ -64,6 +67,49 @@ public static class BossPrefabs
 		GamePrefabs.Add("FireballPrefab", Shot + " ControlBossW7Fireball", Visual);
 		GamePrefabs.Add("EyePrefab", "L23 Sphere:0.4 Trigger ControlBossW8WeakPoint AudioSource", Visual + ", Particles:ParticleSystem+MeshRenderer, VulnerableFX0:ParticleSystem");
 		GamePrefabs.Add("ControlBossW8Part2.ShotPrefab", Shot + " ControlBossW8Part2Shot", Visual);
+	}
+
+	// World 3: the boss at the arena's centre, 3 rows above its floor; its tentacles (left, middle, right third of the
+	// floor) hide under the floor and strike up through it where the player walks over their tip; a struck tentacle
+	// stays up, its weak point on top, until it draws back.
+	static void W3(GameObject go)
+	{
+		ControlBossW3 boss = go.GetComponent<ControlBossW3>();
+		for (int i = 0; i < boss.m_tentacles.Length; i++)
+		{
+			Tentacle t = boss.m_tentacles[i];
+			t.m_tentacle.name = "Tentacle" + "DLR"[i]; // the boss finds its tentacles by these names
+			float[] slide = { -1f, 1f, -3f, -1f, 1f, 3f }; // D (middle), L, R
+			t.m_slideMinX = slide[2 * i];
+			t.m_slideMaxX = slide[2 * i + 1];
+			t.m_initSlide = 0.5f;
+			t.m_attackMinY = -6f;
+			t.m_attackMaxX = -2f;
+			Box(t.m_tentacle.Find("Tip"), new Vector3(0f, 2.5f, 0f), new Vector3(0.6f, 2f, 1f));
+			Box(t.m_tentacle.Find("Hit"), new Vector3(0f, 1f, 0f), new Vector3(0.8f, 2f, 1f));
+			t.m_tentacle.Find("WeakPoint").localPosition = new Vector3(0f, 1.2f, 0f);
+		}
+	}
+
+	// World 6, 5 rows above the arena's floor: the four colour buttons on the floor (x -3, -1, 1, 3), over each a door that
+	// drops onto that quarter of the floor, and the head that comes down 3 rows when it shows.
+	static void W6(GameObject go)
+	{
+		ControlBossW6 boss = go.GetComponent<ControlBossW6>();
+		boss.m_headOpenDeltaPos = new Vector3(0f, -3f, 0f);
+		for (int i = 0; i < 4; i++)
+		{
+			Box(boss.m_buttons[i].transform, new Vector3(-3f + 2f * i, -5f, 0f), new Vector3(0.8f, 0.8f, 1f));
+			Box(boss.m_attackDoors[i].transform, new Vector3(-2.625f + 1.75f * i, -4f, 0f), new Vector3(1.75f, 3f, 1f));
+			boss.m_attackDoors[i].m_openDeltaPos = new Vector3(0f, 10f, 0f);
+			boss.m_attackDoors[i].m_opened = true;
+		}
+	}
+
+	static void Box(Transform t, Vector3 at, Vector3 size)
+	{
+		t.localPosition = at;
+		t.GetComponent<BoxCollider>().size = size;
 	}
 
 	// World 8 (internal classes): the main part runs its three phases (Part1-3), each enabled in its turn.

@@ -30,13 +30,15 @@ public static class GamePrefabs
 		["m_bossPartPosition"] = 4, ["m_bossExtraGameObjects"] = 0, ["m_tileTeleport"] = 4, ["m_floorCover"] = 3, ["m_roofCover"] = 3,
 		["m_enemies"] = 2, ["m_bonusGems"] = 3, ["m_bonusMonkeys"] = 3, ["m_bonusFruits"] = 4, ["m_backgrounds"] = 0,
 		["m_antlers"] = 2, ["m_turretVisuals"] = 4, ["m_signals"] = 4, ["ControlBossW6.m_particles"] = 5, ["m_attackDoors"] = 4, ["m_buttons"] = 4,
-		["m_attackDoorsParticles"] = 4, ["m_eyeMaterials"] = 5, ["m_pipes"] = 7, ["m_lookAtPlayer"] = 2, ["m_dashEffect"] = 2,
+		["m_attackDoorsParticles"] = 4, ["m_tentacles"] = 3, ["m_eyeMaterials"] = 5, ["m_pipes"] = 7, ["m_lookAtPlayer"] = 2, ["m_dashEffect"] = 2,
 		["m_animations"] = 0, ["m_animMaterials"] = 0, ["m_animSequences"] = 0, ["m_animSounds"] = 0,
 	};
 
 	// Player clips: the loops, then the one-shots (digs last m_digTime).
 	const string PlayerClips = "Idle Walk Jump:0.5 Fall Swim Fly DigDown:0.3 DigSide:0.3 Die:1.5 Victory:2 Action:0.4 ActionAlt:0.4 ActionStart:0.4";
 	const string Projectile = "Capsule:0.2,0.4 Body -AnimDeath";
+	// The hook and the dash find what they hit themselves and fly straight into the wall's cell.
+	const string Beam = "Capsule:0.2,0.4 Trigger Float -AnimDeath";
 
 	public static void Register()
 	{
@@ -64,11 +66,13 @@ public static class GamePrefabs
 			box.size = new Vector3(9f, 1f, 2f);
 		});
 
-		// Pickups: bodies resting on the tiles, the player collects them by overlap.
-		const string pickup = "Sphere:0.2 Body", visual = "Visual:Animation+MeshRenderer";
+		// Pickups: bodies resting on the tiles on layer 20 (GridWorld puts spilled gems there), which the player passes
+		// through (the project's collision matrix) and collects them by overlap.
+		Physics.IgnoreLayerCollision(10, 20);
+		const string pickup = "L20 Sphere:0.2 Body", visual = "Visual:Animation+MeshRenderer";
 		Add("BonusStar", pickup + " ControlBonusStar m_givePoints=250", visual);
 		Add("BonusStarGolden", pickup + " ControlBonusStar m_givePoints=1000 m_isGolden=true", visual);
-		for (int i = 0; i < 3; i++) Add("BonusGems" + i, "L20 " + pickup + " ControlBonusGem m_givePoints=" + (i + 1) * 10, visual);
+		for (int i = 0; i < 3; i++) Add("BonusGems" + i, pickup + " ControlBonusGem m_givePoints=" + (i + 1) * 10, visual);
 		Add("BonusStamps", pickup + " ControlBonusStamps", visual);
 		Add("BonusKey", pickup + " ControlBonusKey", visual);
 		Add("BonusToken", pickup + " ControlBonusToken", visual);
@@ -76,11 +80,16 @@ public static class GamePrefabs
 		Add("BonusFlower", pickup + " ControlBonusFlower", visual + ", ColorFX:ParticleSystem, LightFX:ParticleSystem", "FlowerReadyLoop FlowerGrow:1 FlowerGrowLoop");
 		for (int i = 0; i < 3; i++) Add("BonusMonkeys" + i, pickup + " ControlBonusMonkey m_color=" + (MatchColor)(i + 1), visual, "Idle Open:1 Opened");
 		for (int i = 0; i < 4; i++) Add("BonusFruits" + i, pickup + " ControlBonusFruit m_color=" + (MatchColor)i, visual);
-		Add("BonusSuitPower", pickup + " ControlSuitsPower", visual);
-		Add("Checkpoint", "Box ControlCheckpoint", visual, "ActiveCheckpoint StepOff:0.5 Spawn:0.5 Get:0.5");
+		Add("BonusSuitPower", "L18 " + pickup + " ControlSuitsPower", visual); // on a layer the player walks through (EndlessScene)
+		Add("Checkpoint", "Box Trigger ControlCheckpoint", visual, "ActiveCheckpoint StepOff:0.5 Spawn:0.5 Get:0.5");
 
-		// Enemies walk by their own code (kinematic), found by the telefrag and weapon masks on layer 9.
-		for (int i = 0; i < 2; i++) Add("Enemies" + i, "L9 Box Trigger Kinematic ControlEnemy m_givePoints=" + (i + 1) * 100 + " -AnimDeath", visual, "Idle Walk Die:1 Intro:1");
+		// Enemies walk by their own code (kinematic), found by the telefrag and weapon masks on layer 9; shots hit their solid box.
+		for (int i = 0; i < 2; i++) Add("Enemies" + i, "L9 Box Kinematic ControlEnemy m_givePoints=" + (i + 1) * 100 + " -AnimDeath", visual, "Idle Walk Die:1 Intro:1");
+		// The Sand Tombs' mummy (world 5's second enemy) sleeps in its sarcophagus: its prefab holds the two pieces, which
+		// fall apart by their AnimDeath when it wakes, and the dust.
+		Add("EnemyMummy", "L9 Box Kinematic ControlEnemy m_givePoints=200 ControlSarcophagus -AnimDeath", visual, "Idle Walk Die:1 Intro:1");
+		Add("ControlSarcophagus.Prefab", "", "Enemy_MangoMummy_SarcFront:MeshRenderer+BoxCollider+AnimDeath+enabled=false, " +
+			"Enemy_MangoMummy_SarcBack:MeshRenderer+BoxCollider+AnimDeath+enabled=false, Particle_DustSarcophagus:ParticleSystem");
 		Add("CloudPlatform", "Box:1,0.3,1 Trigger Float ControlCloud", "Trigger:TriggerParent+BoxCollider", null, Relay("Cloud", new Vector3(1f, 1.2f, 1f), true));
 		Add("SimplePlatform", "Box:1,0.3,1 Trigger Float ControlPlat", "Trigger:TriggerParent+BoxCollider, AnimCogs:Animation, " +
 			"AnimBody:Animation+clips=Opening:0.5;Closing:0.5, AnimBase:Animation", null, Relay("Plat", new Vector3(1f, 1.2f, 1f)));
@@ -100,23 +109,23 @@ public static class GamePrefabs
 		// The suits and what they throw.
 		foreach (Gadget g in Enum.GetValues(typeof(Gadget))) Suit(g.ToString(), "ControlSuit" + g);
 		Suit("CNSchool", "ControlSuitCNSchool");
-		Add("ArrowPrefab", "L8 " + Projectile + " ControlArrow", visual);
-		Add("ArrowSuperPrefab", "L8 " + Projectile + " ControlArrow", visual);
+		Add("ArrowPrefab", "L8 " + Projectile + " ControlArrow", visual, null, Right);
+		Add("ArrowSuperPrefab", "L8 " + Projectile + " ControlArrow m_isSuper=true", visual, null, Right);
 		Add("BombPrefab", "L8 Box Body ControlBomb -AnimDeath", visual);
 		Add("BombSuperPrefab", "L8 " + Projectile + " ControlSuperBomb", visual);
-		Add("SnowballPrefab", "L13 " + Projectile + " ControlSnowball", visual);
-		Add("IceCubePrefab", "Box:1 ControlIceCube", visual);
-		Add("Bubble", Projectile + " ControlBubble", visual);
+		Add("SnowballPrefab", "L13 " + Projectile + " ControlSnowball", visual, null, Right);
+		Add("IceCubePrefab", "ControlIceCube", visual);
+		Add("Bubble", Projectile + " ControlBubble", visual, null, Right);
 		Add("TrapCapturedFX", "ControlFloatingBubble", visual);
 		Add("ControlLantern.TrapCapturedFX", "ControlFloatingLantern", visual);
 		Add("BubbleSuperFX", "ControlFloatingBubble", visual);
 		Add("Fireball", Projectile + " ControlFireball", visual);
-		Add("Lantern", Projectile + " ControlLantern", visual);
-		Add("HookPrefab", Projectile + " ControlHook", visual + ", VisualTip, VisualRope, VisualRopeAux, PlayerPivot, TrailFX:ParticleSystem");
-		Add("DashPrefab", Projectile + " ControlDash", visual);
-		Add("BoomerangPrefab", Projectile + " ControlBoomerang", visual);
-		Add("BonePrefab", Projectile + " ControlBoomerang", visual);
-		Add("BagPrefab", Projectile + " ControlBag", visual);
+		Add("Lantern", Projectile + " ControlLantern", visual, null, Right);
+		Add("HookPrefab", Beam + " ControlHook", visual + ", VisualTip, VisualRope, VisualRopeAux, PlayerPivot, TrailFX:ParticleSystem", null, Right);
+		Add("DashPrefab", Beam + " ControlDash", visual);
+		Add("BoomerangPrefab", Projectile + " ControlBoomerang m_isSuper=true", visual, null, Right);
+		Add("BonePrefab", Projectile + " ControlBoomerang", visual, null, Right);
+		Add("BagPrefab", Projectile + " ControlBag", visual, null, Right);
 
 		BossPrefabs.Add();
 		foreach (KeyValuePair<string, Func<GameObject>> b in s_builders)
@@ -136,6 +145,9 @@ public static class GamePrefabs
 		}
 		return Engine.Prefab("Game/" + name);
 	}
+
+	// A shot thrown along its up axis faces right (the suits turn it round for the left).
+	static void Right(GameObject go) => go.transform.rotation = Quaternion.Euler(0f, 0f, -90f);
 
 	public static GameObject Get(string name) => Engine.Prefab("Game/" + name);
 
@@ -180,10 +192,11 @@ public static class GamePrefabs
 		Wire(c, c.transform);
 	}
 
-	// The suit: the player on layer 10 with its rigidbody and box, the suit's ControlSuit, the "Visual" with its clips,
-	// a disabled AnimDeath, and the effects the suits read.
+	// The suit: the player on layer 10 with its rigidbody and box (nearly a tile high: a drum feels the feet on its top,
+	// yet it touches no tile above or below), the suit's ControlSuit, the "Visual" with its clips, a disabled AnimDeath,
+	// and the effects the suits read.
 	static void Suit(string name, string suit) =>
-		Add("Player" + name, "L10 Box:0.8,0.9,0.8 Body:4 ControlPlayer " + suit + " -AnimDeath", "Visual:Animation+MeshRenderer, ElectricRangeFX:MeshRenderer, " +
+		Add("Player" + name, "L10 Box:0.8,0.96,0.8 Body:4 ControlPlayer " + suit + " -AnimDeath", "Visual:Animation+MeshRenderer, ElectricRangeFX:MeshRenderer, " +
 			"HookSuperParticles:ParticleSystem", PlayerClips);
 
 	// An object from a spec of space-separated tokens: L<n> layer (of the whole tree); Box[:s | :x,y,z], Sphere[:r],

@@ -44,8 +44,14 @@ public static class HostCommands
 				break;
 			case "press":
 			case "release":
-				if (Press(arg, command == "press", output)) Step();
+			{
+				// Several names ("release left right") change together, in one frame.
+				bool any = false;
+				foreach (string name in arg.IndexOf(' ') < 0 || Resolve(arg) != null ? new[] { arg } : arg.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+					any |= Press(name, command == "press", output);
+				if (any) Step();
 				break;
+			}
 			case "hold":
 			{
 				int cut = arg.LastIndexOf(' ');

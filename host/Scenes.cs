@@ -14,6 +14,7 @@ public static class Scenes
 		OtherScenes.Register();
 		WorldScenes.Register();
 		BonusScene.Register();
+		EndlessScene.Register();
 	}
 
 	// ---- helpers ----
@@ -223,8 +224,9 @@ public static class Scenes
 	}
 
 	// The menu's small parts: the more-games button of the start screen (one icon a game; it shows itself only when the
-	// server's switch is on), the iOS recording toggle and its consent dialog in the settings (hidden on Android), and
-	// the suit cards' borders that turn golden on the golden suits, and the endless screen's Facebook connect and invite.
+	// server's switch is on), the iOS recording toggle and its consent dialog in the settings (hidden on Android), the
+	// suit cards' borders that turn golden on the golden suits, the endless screen's Facebook connect and invite, and
+	// the suit screen's endless play button.
 	static void MenuParts(UIManagerMain main, Transform ui, Transform[] suitCards)
 	{
 		Transform more = Wiring.Tree(Wiring.Find(ui, "ScreenStart"), "ButtonMoreGames{m_gameIconTex:UITexture}").Find("ButtonMoreGames");
@@ -245,6 +247,7 @@ public static class Scenes
 		Transform endless = Wiring.Find(ui, "ScreenEndlessMode");
 		Message(endless.Find("ButtonConnect").gameObject, main, "ButtonFBActionEndless");
 		Message(endless.Find("ButtonInvite").gameObject, main, "ButtonEndlessInvite");
+		Message(main.m_suitsEndlessButton.gameObject, main, "ButtonSuitsEndlessPlay");
 	}
 
 	// A sprite below a golden switch source that takes the golden skin (name + "Golden") when the source says so.
@@ -319,6 +322,8 @@ public static class Scenes
 			}
 		Wiring.FillUnder(store, ui, ("m_tokensTextures", 4), ("m_stickersTextures", 4));
 		Golden(store.m_screenSuitDetails.m_goldenSwitch.transform, "Frame");
+		// The endless select button sits in its set, which the suit page shows only for an owned suit.
+		Wiring.Child(store.m_screenSuitDetails.m_buttonSetSelect.transform, "ButtonSuitDetailSelect");
 		Wiring.Buttons(store, ui);
 		// Each entry's m_item says which product it sells: the token packs and sticker packs 0-3, the lives 2 (tokens) and 3.
 		for (int i = 0; i < 4; i++)

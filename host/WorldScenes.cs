@@ -11,7 +11,7 @@ public static class WorldScenes
 	// positions of the World 8 boss's parts.
 	static readonly (int init, int star, int[] parts)[] s_arenas =
 	{
-		(90, 88, null), (24, 22, null), (24, 22, null), (24, 22, null), (24, 22, null), (26, 24, null), (87, 84, null), (38, 36, new[] { 38, 56, 75, 92 }),
+		(95, 88, null), (27, 22, null), (24, 22, null), (24, 22, null), (24, 22, null), (26, 24, null), (87, 84, null), (38, 94, new[] { 38, 56, 75, 92 }),
 	};
 
 	public static void Register()
@@ -24,10 +24,11 @@ public static class WorldScenes
 		}
 	}
 
-	// The scene of a world; the bonus stage (BonusScene) is world 1's with its own kind of grid world.
-	internal static void World(int world, Type gridType = null)
+	// The scene of a world; the bonus stage (BonusScene) is world 1's with its own kind of grid world, the endless run
+	// (EndlessScene) too, with its own HUD.
+	internal static void World(int world, Type gridType = null, Func<Transform> hud = null)
 	{
-		Transform ui = Hud(typeof(UIManagerGame), GameHUD);
+		Transform ui = hud != null ? hud() : Hud(typeof(UIManagerGame), GameHUD);
 		var cam = new GameObject("Main Camera");
 		cam.tag = "MainCamera";
 		cam.transform.position = new Vector3(0f, 0f, -25f);
@@ -35,6 +36,7 @@ public static class WorldScenes
 		cam.AddComponent<AudioListener>();
 		GridWorld grid = (GridWorld)Wiring.Add(cam, gridType ?? typeof(GridWorld));
 		grid.m_worldNumber = world;
+		grid.m_spikesFalls = world == 3;   // the scene setting that makes hanging spikes fall (GridTileSpikesDownFall)
 		grid.m_userInterface = ui.gameObject;
 		grid.m_gameHUD = ui.Find("Plumes").gameObject;
 
@@ -55,6 +57,7 @@ public static class WorldScenes
 		grid.m_cutsceneVignette = vignette;
 		grid.m_onlyHQspecialFX = new[] { props.Find("HQFX") };
 		GamePrefabs.WirePrefabs(grid, "m_cutsceneCamTake1", "m_cutsceneCamTake2", "m_cutsceneEndingObj", "m_onlyHQspecialFX", "m_userInterface", "m_gameHUD");
+		if (world == 5) grid.m_enemies[1] = GamePrefabs.Get("EnemyMummy").transform; // the Sand Tombs' second enemy
 
 		foreach (Type t in new[] { typeof(WaterSim), typeof(SoundMan), typeof(BossFightMan) })
 			GamePrefabs.Wire(Wiring.Add(cam, t), cam.transform);
@@ -70,6 +73,14 @@ public static class WorldScenes
 		boss.m_bossPartPosition = (arena.parts ?? new[] { arena.init, arena.init, arena.init, arena.init })
 			.Select((row, i) => Mark(marks, "BossPartPosition" + i, row)).ToArray();
 		boss.m_bossExtraGameObjects = new Transform[0];
+		// World 6's boss sleeps in its arena from the start (its Start puts it to sleep): it is placed in the scene, inactive
+		// until BossFightMan.Start wakes it on the boss level.
+		if (world == 6)
+		{
+			boss.m_bossPrefab = UnityEngine.Object.Instantiate(boss.m_bossPrefab, boss.m_bossInitPosition.position, Quaternion.identity);
+			boss.m_bossPrefab.gameObject.SetActive(false);
+			boss.m_bossPrefabInScene = true;
+		}
 	}
 
 	static Transform Mark(Transform parent, string name, int row)
@@ -106,7 +117,7 @@ public static class WorldScenes
 		"-AchievementBar{TextName:UILabel, TextDescription:UILabel, Index:UILabel, Sound:AudioSource}";
 
 	// The four touch buttons, each with its collider, placed along the bottom of the screen (UI units are pixels).
-	const string Buttons = "ButtonLeft:UISprite+AnimatedAlpha{ButtonLeftCollider:BoxCollider}, ButtonRight:UISprite+AnimatedAlpha{ButtonRightCollider:BoxCollider}, " +
+	internal const string Buttons = "ButtonLeft:UISprite+AnimatedAlpha{ButtonLeftCollider:BoxCollider}, ButtonRight:UISprite+AnimatedAlpha{ButtonRightCollider:BoxCollider}, " +
 		"ButtonDig:UISprite+AnimatedAlpha{ButtonDigCollider:BoxCollider}, ButtonAction:UISprite+AnimatedAlpha{ButtonActionCollider:BoxCollider}";
 
 	// An NGUI root away from the level (so the game's physics queries never meet the UI's colliders), on the UI layer,
@@ -114,7 +125,6 @@ public static class WorldScenes
 	public static Transform Hud(Type manager, string spec)
 	{
 		Transform root = Wiring.Child(null, "UI Root").transform;
-		root.position = new Vector3(1000f, 0f, 0f);
 		GameObject camera = Wiring.Child(root, "Camera", typeof(Camera), typeof(UICamera));
 		Camera c = camera.GetComponent<Camera>();
 		c.orthographic = true;
@@ -130,8 +140,6 @@ public static class WorldScenes
 			b.localPosition = new Vector3(-270f + 180f * i, 140f - Screen.height / 2f, 0f);
 			b.GetComponentsInChildren<BoxCollider>(true)[0].size = new Vector3(160f, 160f, 1f);
 		}
-		foreach (Transform t in root.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = 5;
-
 		UIManagerHUD hud = (UIManagerHUD)Wiring.Add(camera, manager);
 		hud.m_tokensButton = Wiring.Find(ui, "ButtonMapPurchaseTokens");
 		GamePrefabs.Wire(hud, ui);
@@ -143,6 +151,9 @@ public static class WorldScenes
 			check.functionName = box.Split(':')[1];
 		}
 		Wiring.Buttons(hud, ui);
+		foreach (Transform t in root.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = 5;
+		// Moved once built: new children keep their world place (the origin), so the whole tree goes along now.
+		root.position = new Vector3(1000f, 0f, 0f);
 		return ui;
 	}
 }

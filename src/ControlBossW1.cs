@@ -163,7 +163,7 @@ public class ControlBossW1 : ControlBoss
 
 		}
 
-		SetVunerableFX( m_world.m_cutsceneState == CutsceneState.NoCutScene && m_bossHitTimer <= 0 && m_visual.GetComponent<Animation>().IsPlaying("Idle") );
+		SetVunerableFX( m_world.m_cutsceneState == CutsceneState.None && m_bossHitTimer <= 0 && m_visual.GetComponent<Animation>().IsPlaying("Idle") );
 	}
 
 	void DestroyRocks()

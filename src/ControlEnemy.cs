@@ -104,7 +104,7 @@ public class ControlEnemy : ControlBase
 			return;
 		}
 
-		if (m_world.m_waterSim && m_world.m_waterSim.TestDeadlyAtPosition(transform.position))
+		if (m_world.m_waterSim && m_world.m_waterSim.TestWaterAtPosition(transform.position) && m_world.m_waterSim.TestDeadlyAtPosition(transform.position))
 		{
 			Die(DieMode.Fire, this);
 			return;
@@ -231,7 +231,8 @@ public class ControlEnemy : ControlBase
 	void HitPlayer()
 	{
 		ControlPlayer player = m_world.m_playerInstance;
-		if (player == null || player.m_isDead)
+		// A dashing player rides the dash, which strikes what it reaches; one hidden inside a teleport cannot be touched.
+		if (player == null || player.m_isDead || player.m_isDashing || !player.gameObject.activeInHierarchy)
 			return;
 
 		Vector3 d = player.transform.position - transform.position;

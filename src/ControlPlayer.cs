@@ -59,8 +59,8 @@ public class ControlPlayer : ControlBase
 	/// <summary>
 	/// Seconds under water before the HUD shows the dive timer, and before the player drowns.
 	/// </summary>
-	public float m_divingMinSeconds = 3.0f;
-	public float m_divingMaxSeconds = 8.0f;
+	public int m_divingMinSeconds = 3;
+	public int m_divingMaxSeconds = 8;
 	/// <summary>
 	/// Grid row the Wings suit cannot fly above (bosses lower it); the default is no limit.
 	/// </summary>
@@ -137,6 +137,7 @@ public class ControlPlayer : ControlBase
 	bool m_superCharged;
 	bool m_victory;
 	bool m_introDig;
+	int m_row;
 	bool m_rawLeft, m_rawRight, m_rawDig, m_rawAction;
 	bool m_seenLeft, m_seenRight, m_seenDig, m_seenAction;
 
@@ -418,6 +419,19 @@ public class ControlPlayer : ControlBase
 			return;
 		UpdateTempTile();
 		UpdateVisual(dt);
+
+		// Falling out of a boss tile's cell starts the level's boss fight, or the fight's next part.
+		int row = -Mathf.RoundToInt(transform.position.y);
+		if (row == m_row + 1 && m_world.m_isBossLevel && IsBossTile(m_row, transform.position.x) && !m_world.StartBossFight())
+			m_world.ContinueBossFight();
+		m_row = row;
+	}
+
+	bool IsBossTile(int row, float x)
+	{
+		int[,] tiles = g_AllLevels.GetSelLevel().GetEntitiesLayer().m_tiles;
+		int col = Mathf.RoundToInt(x) + 4;
+		return row >= 0 && row < tiles.GetLength(0) && col >= 0 && col < tiles.GetLength(1) && tiles[row, col] == (int)IndexEntities.BOSS_FOREMAN;
 	}
 
 	/// <summary>

@@ -10,7 +10,10 @@ public class EndingDetector : ControlBase
 		ControlPlayer cp = other.GetComponent<ControlPlayer>();
 		if (cp != null && cp.m_isFlying == false)
 		{
-			m_world.EnterCutsceneState(CutsceneState.C2_Move);
+			if (m_world is GridWorldEndless)
+				m_world.EndOfLevelActivated();
+			else
+				m_world.EnterCutsceneState(CutsceneState.C2_Move);
 			enabled = false;
 		}
 	}

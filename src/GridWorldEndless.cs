@@ -729,7 +729,7 @@ public class GridWorldEndless : GridWorld {
 				// two minutes ago; before that num stays 0.
 				num = Mathf.Abs(m_distanceCounter - m_twoMinutesDist[m_twoMinutesCount%m_twoMinutesEntries]);
 			}
-			g_SaveData.m_curPlayer.GetAchievements().NewByEndlessDist(m_distanceCounter, m_distanceCounterPerSuit, num, m_isPlayerDie);
+			g_SaveData.m_curPlayer.GetAchievements().NewByEndlessDist(m_distanceCounter, m_distanceCounterPerSuit, num, !m_isPlayerDie);
 		}
 		g_SaveData.m_curPlayer.GetAchievements().NewByEndlessOpenedChests(m_openedChestsCounter);
 		g_SaveData.m_curPlayer.GetAchievements().NewByEndlessEnemies(m_killedEnemies);

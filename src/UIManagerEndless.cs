@@ -932,10 +932,9 @@ public class UIManagerEndless : UIManagerHUD
 							
 							EnterScoreState(ScoreState.ShowXP); 
 						}
-
 						// Runs after ShowXP. The counter falls from the total to 0 at speed 5, and
 						// reaching exactly 0 ends the count.
-						if (m_addXP)
+						else if (m_addXP)
 						{
 							if (m_endOfLevelXPValueTgt < (int)m_endOfLevelXPValueCur)
 							{

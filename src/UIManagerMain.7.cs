@@ -149,6 +149,7 @@ public partial class UIManagerMain : UIManager
         if (g_SaveData.m_game.GetLives() < 1)
         {
             ButtonMapRefillLives();
+            return;
         }
 
         g_Globals.m_gadget = m_selSuitInfo.m_gadget;

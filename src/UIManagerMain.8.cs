@@ -77,8 +77,8 @@ public partial class UIManagerMain : UIManager
 				}
 			}
 			// A menu load that opens on Start (every one while AMenu.off_ctr drops the requested
-			// state, back from a level too): one prompt at most, not over the comics promo.
-			if (m_prevState == GameState.Null && !m_isDialogComicBooksOpen && !OpenAskForReviewDialog() && !OpenAskForLikeDialog() && !OpenAskForSubscribeDialog())
+			// state, back from a level too): one prompt at most.
+			if (m_prevState == GameState.Null && !OpenAskForReviewDialog() && !OpenAskForLikeDialog() && !OpenAskForSubscribeDialog())
 				OpenAskForNewGameDialog();
 			break;
 		case GameState.Fall:

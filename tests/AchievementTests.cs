@@ -17,6 +17,20 @@ public class AchievementTests
 		return run.ToMenu();
 	}
 
+	// The player's Facebook account and friends, as the sync leaves them in the save.
+	static void Friends(PlayerSaveData me, params (string name, Action<PlayerSaveData> data)[] friends)
+	{
+		me.GetFacebook().SetId("100");
+		me.GetFacebook().SetName("Me");
+		for (int i = 0; i < friends.Length; i++)
+		{
+			var friend = new PlayerSaveData();
+			friend.GetFacebook().SetName(friends[i].name);
+			friends[i].data(friend);
+			g_SaveData.SetPlayerDataByFbId((101 + i).ToString(), friend);
+		}
+	}
+
 	[Fact]
 	public void AchievementsScreenListsTheNewOneAndClaimingItGivesItsXP()
 	{
@@ -60,16 +74,8 @@ public class AchievementTests
 	{
 		var run = Menu(p =>
 		{
-			p.GetFacebook().SetId("100");
-			p.GetFacebook().SetName("Me");
 			p.AddXP(5000);
-			foreach (var (id, name, xp) in new[] { ("101", "Ann", 9000), ("102", "Bob", 0), ("103", "Cid", 3000) })
-			{
-				var friend = new PlayerSaveData();
-				friend.GetFacebook().SetName(name);
-				friend.AddXP(xp);
-				g_SaveData.SetPlayerDataByFbId(id, friend);
-			}
+			Friends(p, ("Ann", f => f.AddXP(9000)), ("Bob", f => { }), ("Cid", f => f.AddXP(3000)));
 		});
 		run.Do("tap ButtonXPBarTopFriends", "wait 10");
 		UITopFriend[] rows = Engine.LiveComponents<UITopFriend>().OrderBy(r => int.Parse(r.m_place.text)).ToArray();
@@ -78,6 +84,7 @@ public class AchievementTests
 		Assert.Equal("TabRankingSelf", rows[1].transform.Find("Tab").GetComponent<UISprite>().spriteName);
 	}
 
+	// The menu's level ranking waits for a live Facebook session (g_FacebookSync's state), which nobody opens here.
 	[Fact]
 	public void LevelRankingOpensFromTheSuitsScreenOnTheFacebookInvite()
 	{
@@ -85,6 +92,41 @@ public class AchievementTests
 		run.Do("tap ButtonPlay", "wait 200", "tap ButtonLevel02", "wait 60", "tap ButtonLevelRanking", "wait 10");
 		Assert.True(GameObject.Find("GroupFBInvite") != null);
 		Assert.True(GameObject.Find("RankingList") == null);
+	}
+
+	// Level 1-1 played down to its end; a connected player's Next shows the ranking of that level.
+	[Fact]
+	public void EndOfLevelRankingListsTheFriendsWithAScoreOnThatLevel()
+	{
+		var run = Menu(p => Friends(p, ("Ann", f => f.GetLevel(0).SetNewScore(9000, Gadget.None, SuitType.Unlocked)), ("Bob", f => { }),
+			("Cid", f => f.GetLevel(0).SetNewScore(1000, Gadget.None, SuitType.Unlocked))));
+		run.Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 300");
+		GridWorld world = Engine.LiveComponents<GridWorld>().Single();
+		for (int i = 0; i < 40 && !world.m_endOfLevel; i++) // down, and right where stone stops the digging
+		{
+			float y = world.m_playerInstance.transform.position.y;
+			run.Do("hold dig 30");
+			if (world.m_playerInstance.transform.position.y == y) run.Do("hold right 20");
+		}
+		run.Do("wait 300", "tap ButtonNext", "wait 10");
+		UIRankingPlayer[] rows = Engine.LiveComponents<UIRankingPlayer>().OrderBy(r => int.Parse(r.m_place.text)).ToArray();
+		Assert.Equal(new[] { "Ann", "Me", "Cid" }, rows.Select(r => r.m_name.text));
+		Assert.Equal(g_Misc.PointsToString(g_SaveData.m_curPlayer.GetLevel(0).GetHighScore(), true), rows[1].m_score.text);
+	}
+
+	// World 1 level 6: three enemies side by side on a ledge, taken by the classic suit's super throw (left and right
+	// held until charged), each kill within two seconds of the last.
+	[Fact]
+	public void AComboOfThreeKillsInALevelUnlocksTheComboAndKillTiers()
+	{
+		var run = new GameRun();
+		PlayerSaveData p = g_SaveData.m_curPlayer;
+		for (int i = 0; i < 6; i++) p.GetLevel(i).Unlock();
+		for (int i = 0; i < 47; i++) p.AddKilledEnemy();
+		run.PlayLevel(1, 6).Do("wait 200", "press left right", "wait 70", "release left right", "wait 120");
+		Assert.Equal(50, p.GetKilledEnemies());
+		Assert.True(p.GetAchievements().IsUnread(Achievement.COMBO_3));
+		Assert.True(p.GetAchievements().IsUnread(Achievement.KILL_ENEMY_50));
 	}
 
 	[Fact]
@@ -107,19 +149,14 @@ public class AchievementTests
 	[Fact]
 	public void NewAchievementShowsItsToastOnceThenCountsAsShown()
 	{
-		AMenu.off_ctr = false;
-		try
-		{
-			var run = Menu(p => { });
-			Achievements a = g_SaveData.m_curPlayer.GetAchievements();
-			a.NewByComboMultiplier(3);
-			string toast = run.Do("wait 40", "screen");
-			Assert.Contains("TextName: " + Localization.Localize("Achievement_COMBO_3") + " [A7F853](check)", toast);
-			Assert.Contains("Index: " + ((int)Achievement.COMBO_3 + 1), toast);
-			Assert.DoesNotContain("TextName", run.Do("wait 150", "screen"));
-			Assert.Null(a.GetNextNew());
-			Assert.True(a.IsUnread(Achievement.COMBO_3));
-		}
-		finally { AMenu.off_ctr = true; }
+		var run = Menu(p => AMenu.off_ctr = false);
+		Achievements a = g_SaveData.m_curPlayer.GetAchievements();
+		a.NewByComboMultiplier(3);
+		string toast = run.Do("wait 40", "screen");
+		Assert.Contains("TextName: " + Localization.Localize("Achievement_COMBO_3") + " [A7F853](check)", toast);
+		Assert.Contains("Index: " + ((int)Achievement.COMBO_3 + 1), toast);
+		Assert.DoesNotContain("TextName", run.Do("wait 150", "screen"));
+		Assert.Null(a.GetNextNew());
+		Assert.True(a.IsUnread(Achievement.COMBO_3));
 	}
 }

@@ -60,8 +60,11 @@ public sealed class GameRun
 		return this;
 	}
 
-	// From the menu down into story level (world, level) as a player taps: the map, the level's button, then the
-	// first-time tutorial page or the suit screen. The level must be open in the save.
+	// From the menu down into story level (world, level) as a player taps: the map, the level's button, then the suit
+	// screen: the suit's card opens its page in the store, whose play button starts the level (a suit not yet owned is
+	// first unlocked there with tokens, as the suit tutorial of level 2 does for free); a first-time tutorial page
+	// (scene 10) on the way is passed with its OK. The level must be open in the save and the suit on offer there (level 2
+	// played the first time offers only the Arrow).
 	public GameRun PlayLevel(int world, int level, Gadget suit = Gadget.None)
 	{
 		ToMenu();
@@ -69,8 +72,13 @@ public sealed class GameRun
 		for (int i = 1; i < 8; i++) Do("tap ButtonMapPrev", "wait 20");
 		for (int i = 1; i < world; i++) Do("tap ButtonMapNext", "wait 20");
 		Do("tap ButtonLevel" + level.ToString("00"), "wait 150");
+		if (UnityEngine.Application.loadedLevel == 1)
+		{
+			Do("tap Suit" + suit + "/Buttons/Select", "wait 10");
+			if (!UIStoreScreen.m_instance.m_screenSuitDetails.m_buttonSetPlay.activeInHierarchy) Do("tap ButtonSuitDetailUnlockTokens", "wait 10", "tap ButtonStoreCompletedDone", "wait 10");
+			Do("tap ButtonSuitDetailPlay", "wait 200");
+		}
 		if (UnityEngine.Application.loadedLevel == 10) Do("tap ButtonOk", "wait 150");
-		else Do("tap Suit" + suit + "/Buttons/Select", "wait 30", "tap ButtonSuitPlay", "wait 200");
 		Assert.Equal(1 + world, UnityEngine.Application.loadedLevel);
 		return this;
 	}

@@ -44,8 +44,6 @@ public class ServerTests : IDisposable
 	static string EnterCode(GameRun run, string code) =>
 		run.Do(code.Select(c => "tap ButtonEnterCode0" + c).Prepend("tap ButtonPromoCode").Concat(new[] { "tap ButtonEnterCodeOk", "wait 10", "screen" }).ToArray());
 
-	static string SaveJson(PlayerSaveData p) => Json.Serialize(p.Serialize());
-
 	[Fact]
 	public void TheAddressComesFromTheMasterServerElseFromItsCachedCopy()
 	{
@@ -177,7 +175,7 @@ public class ServerTests : IDisposable
 		var friend = new PlayerSaveData();
 		friend.GetFacebook().SetId("2002");
 		friend.AddTokensFree(700);
-		GameRun run = Online(s => s.PutSave("2002", SaveJson(friend)));
+		GameRun run = Online(s => s.PutSave("2002", Json.Serialize(friend.Serialize())));
 		PlayerSaveData me = g_SaveData.m_curPlayer;
 		me.GetFacebook().SetId("1001");
 		me.AddFriend("2002");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Facebook.MiniJSON;
 using GameServer;
@@ -54,6 +55,42 @@ public class StoreTests : IDisposable
 	bool Called(string endpoint) { lock (m_calls) return m_calls.Contains(endpoint); }
 
 	static bool Shown(GameObject screen) => screen.activeInHierarchy;
+
+	// Level 1 from the map (its first three levels open), as the classic suit.
+	static void PlayLevel1(GameRun run)
+	{
+		run.Do("tap ButtonLevel01", "wait 60", "tap SuitNone/Buttons/Select", "wait 2", "tap ButtonSuitDetailPlay", "wait 300");
+		Assert.Equal(2, Application.loadedLevel);
+	}
+
+	static bool Continuing => GameObject.Find("ScreenContinue") != null;
+
+	// World 1 finished with every star (its stars open world 2), world 2 up to its boss level open.
+	static void World2Open()
+	{
+		for (int i = 0; i < 16; i++) Player.GetLevel(i).Unlock();
+		for (int i = 0; i < 8; i++)
+		{
+			Player.GetLevel(i).SetNewScore(100, Gadget.None, SuitType.Unlocked);
+			for (int s = 0; s < 3; s++) Player.GetLevel(i).SetStar(s);
+		}
+	}
+
+	// Digs down to world 2's boss and walks into it until every heart is lost; true when that was in the boss fight.
+	static bool LoseAllHeartsToTheBoss(GameRun run, GridWorld world)
+	{
+		for (int i = 0; i < 300 && !Continuing; i++)
+		{
+			ControlBossW2 boss = Engine.LiveComponents<ControlBossW2>().FirstOrDefault();
+			ControlPlayer player = Engine.LiveComponents<ControlPlayer>().FirstOrDefault();
+			run.Do("wait 10");
+			if (world.m_inBossFight && boss != null && player != null)
+				run.Do("hold " + (player.transform.position.x < boss.transform.position.x ? "ButtonRight" : "ButtonLeft") + " 20");
+			else run.Do(new[] { "hold ButtonDig 40", "hold ButtonLeft 30", "hold ButtonRight 30" }[i % 3]);
+		}
+		Assert.True(Continuing);
+		return world.m_inBossFight;
+	}
 
 	[Fact]
 	public void TheStoreOpensOnEachTabPausingTheGameAndClosesBackThroughThem()
@@ -200,38 +237,38 @@ public class StoreTests : IDisposable
 		Assert.Contains("m_lifesCounter: 5", run.Do("tap ButtonPlay", "wait 200", "screen"));
 	}
 
-	// Level 1 from the map (its first three levels open), as the classic suit.
-	static void PlayLevel1(GameRun run)
-	{
-		run.Do("tap ButtonLevel01", "wait 60", "tap SuitNone/Buttons/Select", "wait 2", "tap ButtonSuitDetailPlay", "wait 300");
-		Assert.Equal(2, Application.loadedLevel);
-	}
-
-	static bool Continuing => GameObject.Find("ScreenContinue") != null;
-
-	// Digs down into level 1's corridor, where its enemy walks, until every heart is lost.
-	static string LoseAllHearts(GameRun run)
-	{
-		for (int i = 0; i < 20 && !Continuing; i++) run.Do("hold ButtonDig 30", "wait 120", "hold ButtonRight 20", "wait 120");
-		Assert.True(Continuing);
-		return run.Do("screen");
-	}
-
 	[Fact]
-	public void AContinueIsBoughtWithTokensEachDearerAndRefusedWithTooFew()
+	public void ContinuesCostTokensAndTheSecondInAWorld2BossFightOffersASuitOnce()
 	{
-		GameRun run = Map(levels: 3);
-		PlayLevel1(run);
-		Assert.Contains("LabelPrize: 10\\token", LoseAllHearts(run));
-		Assert.False(UIStoreScreen.GetStoreState());   // no offer in world 1, the special offer is off
+		GameRun run = Map(setUp: World2Open);
+		run.Do("tap ButtonUnlockWorld", "wait 100", "tap ButtonLevel08", "wait 60", "tap SuitNone/Buttons/Select", "wait 2", "tap ButtonSuitDetailPlay", "wait 300");
+		Assert.Equal(3, Application.loadedLevel);
+		GridWorld world = Camera.main.GetComponent<GridWorld>();
+
+		Assert.True(LoseAllHeartsToTheBoss(run, world));
+		run.Do("wait 2");
+		Assert.Contains("LabelPrize: 10\\token", run.Do("screen"));
+		Assert.False(UIStoreScreen.GetStoreState());   // no offer yet; the special offer is off
 		run.Do("tap ButtonContinue", "wait 5");
 		Assert.False(Continuing);
 		Assert.Equal(10, Player.GetTokens());
-		Assert.Equal(g_SaveData.m_game.GetInitialHearts(), GridWorld.m_lifeCur);
 
-		Assert.Contains("LabelPrize: 20\\token", LoseAllHearts(run));
-		run.Do("tap ButtonContinue", "wait 5");
-		Assert.True(UIStoreScreen.GetStoreState());
+		Assert.True(LoseAllHeartsToTheBoss(run, world));
+		run.Do("wait 2");
+		Assert.True(Shown(Store.m_dialogOneTimeOffer.m_base));
+		Assert.Contains("m_suitName: " + Localization.Localize("Suits_Name_Dragon"), run.Do("screen"));
+		Assert.Equal(1, PlayerPrefs.GetInt("otoi"));   // the next offer is the next suit
+
+		run.Do("tap ButtonOneTimeOfferPurchase", "wait 2");
+		Assert.True(Shown(Store.m_purchaseErrorDlg));
+		Assert.Equal(SuitState.Locked, g_SaveData.m_game.GetSuitState(Gadget.Dragon));
+		run.Do("tap ButtonDialogError", "tap ButtonOneTimeClose", "wait 2");
+		Assert.Contains("m_screenDialogConfirmMessage: " + Localization.Localize("OneTimeOffer_ConfirmMsg"), run.Do("screen"));
+		run.Do("tap ButtonDialogConfirmNo", "wait 2");
+		Assert.False(UIStoreScreen.GetStoreState());
+
+		Assert.Contains("LabelPrize: 20\\token", run.Do("screen"));
+		run.Do("tap ButtonContinue", "wait 2");   // 10 tokens: the token packs instead
 		Assert.True(Shown(Store.m_screenGetTokens.m_base));
 		Assert.Equal(10, Player.GetTokens());
 		Assert.True(Continuing);

@@ -211,6 +211,15 @@ namespace UnityEngine
 			else { s_ignored.Remove((collider1, collider2)); s_ignored.Remove((collider2, collider1)); }
 		}
 
+		// The project's layer collision matrix (set by the host): pairs of layers whose colliders pass through each other.
+		static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			if (ignore) { s_ignoredLayers.Add((layer1, layer2)); s_ignoredLayers.Add((layer2, layer1)); }
+			else { s_ignoredLayers.Remove((layer1, layer2)); s_ignoredLayers.Remove((layer2, layer1)); }
+		}
+
 		// Enabled colliders of active scene objects on the layers of the mask.
 		static List<Collider> Live(int layerMask)
 		{
@@ -300,9 +309,12 @@ namespace UnityEngine
 					if ((ri == null && rj == null) || ReferenceEquals(ri, rj)) continue;
 					bool trigger = cols[i].isTrigger || cols[j].isTrigger;
 					if (!trigger && !Dynamic(ri) && !Dynamic(rj)) continue;
-					if (!Overlap(bounds[i], bounds[j]) || s_ignored.Contains((cols[i], cols[j]))) continue;
+					if (!Overlap(bounds[i], bounds[j]) || s_ignored.Contains((cols[i], cols[j])) || s_ignoredLayers.Contains((cols[i].gameObject.layer, cols[j].gameObject.layer))) continue;
 					now[Key(cols[i], cols[j])] = trigger;
-					if (!trigger) Separate(bounds[i], ri, bounds[j], rj);
+					if (trigger) continue;
+					Separate(bounds[i], ri, bounds[j], rj);
+					bounds[i] = cols[i].bounds; // a body apart from several others at once moves by each push in turn, not by all the overlaps it began with
+					bounds[j] = cols[j].bounds;
 				}
 			}
 

@@ -1,0 +1,163 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 14 (J38): the pickups and kills that reward the player, each in a room reached from the map. World 2 level 1: a
+// stamp, the hero's landing column 2, a key and a chest on the top row; a green monkey, a blue fruit (under the landing
+// column) and a blue monkey on row 3; the bottom (row 6) ends the level. World 2 level 2: a pool under the landing column
+// held back by earth from a flower. World 1 level 7: a boulder on the top row beside a shaft over an enemy (smash), one in
+// row 4 between the landing column and an enemy (squeeze), and a teleport under row 4's first cell whose twin lies under a
+// third enemy (telefrag).
+public class CollectTests
+{
+	static PlayerSaveData Player => g_SaveData.m_curPlayer;
+	static GridWorld World => Camera.main.GetComponent<GridWorld>();
+	static ControlPlayer Hero => World.m_playerInstance;
+
+	static InGameState HudState => (InGameState)typeof(UIManagerGame).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+		.GetValue(Engine.LiveComponents<UIManagerGame>().First());
+
+	// A save whose levels up to this one are open (and world 2 when it is there), then the level from the map.
+	static GameRun Play(int world, int level)
+	{
+		var run = new GameRun();
+		for (int i = 0; i < (world - 1) * 8 + level; i++) Player.GetLevel(i).Unlock();
+		if (world > 1) Player.GetWorld(1).Unlock(true);
+		g_SaveData.Save();
+		run.PlayLevel(world, level).Do("wait 200");
+		return run;
+	}
+
+	// The hero walks to the column (a turn takes a press of its own) or digs down to the row (world x = column - 4, y = -row).
+	static void Walk(GameRun run, int column)
+	{
+		for (int i = 0; i < 12 && Mathf.Abs(Hero.transform.position.x - (column - 4)) > 0.05f; i++)
+			run.Do("hold " + (Hero.transform.position.x < column - 4 ? "right" : "left") + " 10", "wait 20");
+	}
+
+	static void DigTo(GameRun run, int row)
+	{
+		for (int i = 0; i < 20 && Hero.transform.position.y > 0.05f - row; i++)
+		{
+			run.Do("hold dig 5", "wait 15");
+			for (int j = 0; j < 60 && !Hero.m_onGround && !Hero.m_onWater; j++) run.Do("wait 1");   // landed first
+		}
+	}
+
+	static void Until(GameRun run, Func<bool> done, int frames = 900)
+	{
+		for (int i = 0; i < frames && !done(); i++) run.Do("wait 1");
+		Assert.True(done());
+	}
+
+	// Down through the bottom row to the level's end, whose count saves the result.
+	static void ToTheEnd(GameRun run)
+	{
+		DigTo(run, 6);
+		Until(run, () => HudState == InGameState.EndOfLevelCount);
+	}
+
+	static int Gems => Engine.LiveComponents<ControlBonusGem>().Count();
+
+	[Fact]
+	public void AKeyOpensTheChestWhoseGemsAreCountedAndTheChestSaved()
+	{
+		var run = Play(2, 1);
+		Walk(run, 4);
+		Assert.Equal(1, GridWorld.m_keysCounter);
+		Assert.Contains("KeysLabel: 1", run.Do("screen"));
+		Walk(run, 6);
+		Assert.Equal((0, 1), (GridWorld.m_keysCounter, GridWorld.m_openedChestsCounter));
+		Assert.InRange(GridWorld.m_gemsTotal, 10, 19);
+		Assert.Contains("Label: Chest!", run.Do("screen"));
+		string hud = run.Do("wait 60", "screen");
+		Assert.Equal(GridWorld.m_gemsTotal, Gems + GridWorld.m_gemsTaken);   // the taken ones (most fall back on the hero) are counted
+		Assert.InRange(GridWorld.m_gemsTaken, 1, GridWorld.m_gemsTotal);
+		Assert.Contains("GemsLabel: " + GridWorld.m_gemsCounter + " \\c", hud);
+
+		ToTheEnd(run);
+		Assert.Equal(1, Player.GetOpenedChests());
+		Assert.Equal(GridWorld.m_gemsCounter + 2 * 1000, Player.GetLevel(8).GetHighScore());
+	}
+
+	[Fact]
+	public void AFruitFeedsOnlyTheMonkeyOfItsColourWhichGivesFiveGems()
+	{
+		var run = Play(2, 1);
+		DigTo(run, 3);
+		Assert.Equal(new[] { 0, 1, 0, 0 }, GridWorld.m_fruitsCounter);
+		UIFruitHUD fruits = Engine.LiveComponents<UIFruitHUD>().First();
+		Assert.Equal((0.2f, 1f), (fruits.m_monkeyKeyLabels[0].color.a, fruits.m_monkeyKeyLabels[1].color.a));
+		Walk(run, 1);   // the green one
+		Assert.Equal((1, 0), (GridWorld.FruitsCounter(MatchColor.Blue), Gems));
+		Walk(run, 5);   // the blue one
+		Assert.Equal((0, 5), (GridWorld.FruitsCounter(MatchColor.Blue), GridWorld.m_gemsTotal));
+		Assert.Contains("Label: Monkey!", run.Do("screen"));
+		run.Do("wait 60");
+		Assert.Equal(5, Gems + GridWorld.m_gemsTaken);   // the taken ones (those that fell back on the hero) are counted
+		Assert.InRange(GridWorld.m_gemsTaken, 1, 5);
+		Assert.Equal(0.2f, fruits.m_monkeyKeyLabels[1].color.a);
+	}
+
+	[Fact]
+	public void AStampGivesTheLevelsStickerPackAtItsEndAndIsAGemOnceTaken()
+	{
+		var run = Play(2, 1);
+		Walk(run, 1);
+		Assert.True(GridWorld.m_isStampCollectedInGame);
+		Assert.Contains("Label: Sticker!", run.Do("screen"));
+		ToTheEnd(run);
+		Assert.True(Player.GetLevel(8).CheckStickersPackTaken());
+		Assert.Equal(1, Player.GetStickerPacksToOpen());
+
+		// Played again, the stamp's place holds a gem.
+		new GameRun(run.Data).PlayLevel(2, 1).Do("wait 200");
+		Assert.Empty(Engine.LiveComponents<ControlBonusStamps>());
+		Assert.Contains(Engine.LiveComponents<ControlBonusGem>(), g => g.transform.position.x == -3f);
+	}
+
+	[Fact]
+	public void WaterLetInGrowsTheFlowerWhichGivesSuperMode()
+	{
+		var run = Play(2, 2);
+		ControlBonusFlower flower = Engine.LiveComponents<ControlBonusFlower>().Single();
+		var state = typeof(ControlBonusFlower).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		DigTo(run, 2);   // into the pool
+		Walk(run, 3);
+		Assert.Equal(FlowerState.Idle, state.GetValue(flower));
+		run.Do("hold right 10", "wait 30");   // through the earth: the water runs to the flower
+		Assert.Equal(FlowerState.Ready, state.GetValue(flower));
+		Walk(run, 6);
+		Assert.Equal(FlowerState.Taken, state.GetValue(flower));
+		Assert.True(Hero.m_isSuperTimer > 0f);
+		Assert.Matches("SpecialSeconds: 0[0-9]", run.Do("screen"));
+	}
+
+	[Fact]
+	public void SmashSqueezeAndTelefragKillsPayWithTheirTextAndAchievement()
+	{
+		var run = Play(1, 7);
+		// A boulder pushed into the shaft falls on the enemy.
+		Walk(run, 3);
+		Until(run, () => GridWorld.m_killedEnemies == 1, 120);
+		Assert.Contains("Label: Smash!\\n+100", run.Do("screen"));
+		// A boulder pushed against the next.
+		Walk(run, 2);
+		DigTo(run, 4);
+		run.Do("wait 120", "hold right 10", "wait 20", "hold right 10");   // a turn, then the push
+		Until(run, () => GridWorld.m_killedEnemies == 2, 120);
+		Assert.Contains("Label: Squeeze!\\n+100", run.Do("screen"));
+		// Through the teleport onto the third.
+		Walk(run, 1);
+		run.Do("wait 120", "hold dig 5");
+		Until(run, () => GridWorld.m_killedEnemies == 3, 120);
+		Assert.Contains("Label: Telefrag!\\n+100", run.Do("wait 10", "screen"));
+		Assert.False(Hero.m_isDead);
+
+		Assert.Equal((3, 300, 1), (GridWorld.m_killedEnemies, GridWorld.m_pointsCounter, World.m_comboMultiplier));
+		Assert.Equal(3, Player.GetKilledEnemies());
+		Achievements achievements = Player.GetAchievements();
+		Assert.True(achievements.IsUnlocked(Achievement.COMBO_SMASH) && achievements.IsUnlocked(Achievement.COMBO_SQUEEZE) && achievements.IsUnlocked(Achievement.COMBO_TELEFRAG));
+	}
+}
