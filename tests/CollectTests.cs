@@ -145,7 +145,7 @@ public class CollectTests
 		// A boulder pushed against the next.
 		Walk(run, 2);
 		DigTo(run, 4);
-		run.Do("wait 120", "hold right 10", "wait 20", "hold right 10");   // a turn, then the push
+		run.Do("wait 120", "hold right 10", "wait 20", "hold right 10");   // kills 2 s apart make no combo; a turn, then the push
 		Until(run, () => GridWorld.m_killedEnemies == 2, 120);
 		Assert.Contains("Label: Squeeze!\\n+100", run.Do("screen"));
 		// Through the teleport onto the third.
