@@ -66,9 +66,10 @@ public static class GamePrefabs
 			box.size = new Vector3(9f, 1f, 2f);
 		});
 
-		// Pickups: bodies resting on the tiles on layer 20 (GridWorld puts spilled gems there), which the player passes
-		// through (the project's collision matrix) and collects them by overlap.
+		// Pickups: bodies resting on the tiles on layer 20 (GridWorld puts spilled gems there), which the player and the
+		// other pickups pass through (the project's collision matrix); the player collects them by overlap.
 		Physics.IgnoreLayerCollision(10, 20);
+		Physics.IgnoreLayerCollision(20, 20);
 		const string pickup = "L20 Sphere:0.2 Body", visual = "Visual:Animation+MeshRenderer";
 		Add("BonusStar", pickup + " ControlBonusStar m_givePoints=250", visual);
 		Add("BonusStarGolden", pickup + " ControlBonusStar m_givePoints=1000 m_isGolden=true", visual);

@@ -1,10 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // Issue 16 (J40): the enemies and traps. Rooms of their own in world 5 (the Sand Tombs, whose second enemy is the mummy in
-// its sarcophagus), levels 1-5, the hero landing on column 2; the suits' weapons in the suit room of world 1 level 6
+// its sarcophagus), levels 1-6, the hero landing on column 2; the suits' weapons in the suit room of world 1 level 6
 // (SuitTests: the hero on (-2, -2) facing three enemies packed on a ledge at x 1..3).
 public class EnemyTests
 {

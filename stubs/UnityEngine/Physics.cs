@@ -311,10 +311,7 @@ namespace UnityEngine
 					if (!trigger && !Dynamic(ri) && !Dynamic(rj)) continue;
 					if (!Overlap(bounds[i], bounds[j]) || s_ignored.Contains((cols[i], cols[j])) || s_ignoredLayers.Contains((cols[i].gameObject.layer, cols[j].gameObject.layer))) continue;
 					now[Key(cols[i], cols[j])] = trigger;
-					if (trigger) continue;
-					Separate(bounds[i], ri, bounds[j], rj);
-					bounds[i] = cols[i].bounds; // a body apart from several others at once moves by each push in turn, not by all the overlaps it began with
-					bounds[j] = cols[j].bounds;
+					if (!trigger) Separate(bounds[i], ri, bounds[j], rj);
 				}
 			}
 
