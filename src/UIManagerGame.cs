@@ -477,6 +477,7 @@ public class UIManagerGame : UIManagerHUD
 		}
 
 		player.AddOpenedChests(GridWorld.m_openedChestsCounter);
+		player.AddTokensFree(GridWorld.m_tokensCounter);
 		Achievements achievements = player.GetAchievements();
 		achievements.NewByPoints(GridWorld.m_pointsCounter);
 		achievements.NewByGems(GridWorld.m_gemsCounter);

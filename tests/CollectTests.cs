@@ -104,10 +104,13 @@ public class CollectTests
 	public void AStampGivesTheLevelsStickerPackAtItsEndAndIsAGemOnceTaken()
 	{
 		var run = Play(2, 1);
+		int tokens = Player.GetTokens();
 		Walk(run, 1);
 		Assert.True(GridWorld.m_isStampCollectedInGame);
 		Assert.Contains("Label: Sticker!", run.Do("screen"));
 		ToTheEnd(run);
+		Assert.True(GridWorld.m_tokensCounter > 0);   // the token on the way down, saved with the level's result
+		Assert.Equal(tokens + GridWorld.m_tokensCounter, Player.GetTokens());
 		Assert.True(Player.GetLevel(8).CheckStickersPackTaken());
 		Assert.Equal(1, Player.GetStickerPacksToOpen());
 
