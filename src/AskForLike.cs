@@ -7,33 +7,26 @@ using UnityEngine;
 /// </summary>
 public static class AskForLike
 {
-	private const string m_prefsCount = "afl_count";
-	private const string m_prefsDone = "afl_done";
-	private const int m_showAfter = 8;
+	private static readonly PromptSchedule m_schedule = new PromptSchedule("afl", 8);
 
 	public static bool TestIfMustShowDialogNow()
 	{
-		if (PlayerPrefs.GetInt(m_prefsDone, 0) != 0)
-			return false;
-		int count = PlayerPrefs.GetInt(m_prefsCount, 0) + 1;
-		PlayerPrefs.SetInt(m_prefsCount, count);
-		return count >= m_showAfter;
+		return m_schedule.CountChance();
 	}
 
 	public static void UserSelected_Yes()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 1);
+		m_schedule.SetDone();
 		Application.OpenURL("https://www.facebook.com/" + g_Globals.m_facebookPageId);
 	}
 
 	public static void UserSelected_DontAskAgain()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 1);
+		m_schedule.SetDone();
 	}
 
 	public static void UserSelected_RemindMeLaterEvent()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 0);
-		PlayerPrefs.SetInt(m_prefsCount, 0);
+		m_schedule.RemindLater();
 	}
 }

@@ -7,18 +7,12 @@ using UnityEngine;
 /// </summary>
 public static class AskForNewGame
 {
-	private const string m_prefsCount = "afn_count";
-	private const string m_prefsDone = "afn_done";
+	private static readonly PromptSchedule m_schedule = new PromptSchedule("afn", 3);
 	private const string m_prefsGame = "afn_game";
-	private const int m_showAfter = 3;
 
 	public static bool TestIfMustShowDialogNow()
 	{
-		if (PlayerPrefs.GetInt(m_prefsDone, 0) != 0)
-			return false;
-		int count = PlayerPrefs.GetInt(m_prefsCount, 0) + 1;
-		PlayerPrefs.SetInt(m_prefsCount, count);
-		return count >= m_showAfter && GetNewGameURL(GetNewGameToShow()).Length > 0;
+		return m_schedule.CountChance() && GetNewGameURL(GetNewGameToShow()).Length > 0;
 	}
 
 	// After "yes" the next game is offered the next time.
@@ -26,18 +20,17 @@ public static class AskForNewGame
 	{
 		ShowNewGamePage(GetNewGameToShow());
 		SeekNextGameToShow();
-		PlayerPrefs.SetInt(m_prefsCount, 0);
+		m_schedule.RestartCount();
 	}
 
 	public static void UserSelected_DontAskAgain()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 1);
+		m_schedule.SetDone();
 	}
 
 	public static void UserSelected_RemindMeLaterEvent()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 0);
-		PlayerPrefs.SetInt(m_prefsCount, 0);
+		m_schedule.RemindLater();
 	}
 
 	public static NewGame GetNewGameDefault()

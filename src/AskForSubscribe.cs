@@ -7,33 +7,26 @@ using UnityEngine;
 /// </summary>
 public static class AskForSubscribe
 {
-	private const string m_prefsCount = "afs_count";
-	private const string m_prefsDone = "afs_done";
-	private const int m_showAfter = 12;
+	private static readonly PromptSchedule m_schedule = new PromptSchedule("afs", 12);
 
 	public static bool TestIfMustShowDialogNow()
 	{
-		if (PlayerPrefs.GetInt(m_prefsDone, 0) != 0)
-			return false;
-		int count = PlayerPrefs.GetInt(m_prefsCount, 0) + 1;
-		PlayerPrefs.SetInt(m_prefsCount, count);
-		return count >= m_showAfter;
+		return m_schedule.CountChance();
 	}
 
 	public static void UserSelected_Yes()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 1);
+		m_schedule.SetDone();
 		Application.OpenURL("http://www.game-site.example/subscribe");
 	}
 
 	public static void UserSelected_DontAskAgain()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 1);
+		m_schedule.SetDone();
 	}
 
 	public static void UserSelected_RemindMeLaterEvent()
 	{
-		PlayerPrefs.SetInt(m_prefsDone, 0);
-		PlayerPrefs.SetInt(m_prefsCount, 0);
+		m_schedule.RemindLater();
 	}
 }
