@@ -15,13 +15,19 @@ public class AnimatedAlpha : MonoBehaviour
 
 	void LateUpdate()
 	{
-		UIPanel panel = GetComponent<UIPanel>();
+		Apply(gameObject, alpha);
+	}
+
+	// Sets the alpha of the panel on go, or else of its widget.
+	public static void Apply(GameObject go, float alpha)
+	{
+		UIPanel panel = go.GetComponent<UIPanel>();
 		if (panel != null)
 		{
 			panel.alpha = alpha;
 			return;
 		}
-		UIWidget widget = GetComponent<UIWidget>();
+		UIWidget widget = go.GetComponent<UIWidget>();
 		if (widget != null)
 			widget.alpha = alpha;
 	}

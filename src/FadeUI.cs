@@ -46,14 +46,6 @@ public class FadeUI : IgnoreTimeScale
 
 	void SetAlpha(float alpha)
 	{
-		UIPanel panel = GetComponent<UIPanel>();
-		if (panel != null)
-		{
-			panel.alpha = alpha;
-			return;
-		}
-		UIWidget widget = GetComponent<UIWidget>();
-		if (widget != null)
-			widget.alpha = alpha;
+		AnimatedAlpha.Apply(gameObject, alpha);
 	}
 }
