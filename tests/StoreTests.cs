@@ -161,6 +161,7 @@ public class StoreTests : IDisposable
 		Assert.Equal(packs + 1, Player.GetStickerPacksToOpen());
 		Assert.Equal(10 - 5 + 100, Player.GetTokens());   // the first purchase's gift
 		Assert.True(Shown(Store.m_completedDialogPanel.gameObject));
+		Assert.Contains("m_tokensCounterLabel: 105\\token", run.Do("screen"));   // the open store's counter follows the save
 
 		run.Do("tap ButtonStoreCompletedDone", "wait 30", "tap ButtonMapPurchaseTokens", "tap ButtonStoreTabStickers", "wait 2",
 			"tap m_items3/ButtonPress", "wait 2");   // 60 tokens for 20 packs: 105 are enough
@@ -179,8 +180,8 @@ public class StoreTests : IDisposable
 		GameRun run = Map(online: true);
 		run.Do("tap ButtonMapPurchaseTokens", "wait 2", "tap m_items0/ButtonPress", "wait 2");
 		Assert.True(Shown(Store.m_purchaseErrorDlg));
-		Assert.Matches("LabelTitle: (" + Localization.Localize("Error_Billing_Title") + "|" + Localization.Localize("Error_Connection_Title") + ")",
-			run.Do("screen"));
+		// The connectivity test's request has no answer yet when it is read: every run shows the store's error.
+		Assert.Contains("LabelTitle: " + Localization.Localize("Error_Billing_Title"), run.Do("screen"));
 		Assert.Equal(20, Player.GetTokens());
 		Assert.False(g_BillingData.IsAwaitingResponse());
 		Assert.False(Called("vpp.php"));

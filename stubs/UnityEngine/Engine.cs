@@ -131,6 +131,7 @@ namespace UnityEngine
 			RunPhase(m => m.Update);
 			try { Animation.InternalAdvance(Time.deltaTime); } catch (Exception e) { Debug.LogException(e); }
 			RunCoroutines();
+			Time.AdvanceReal(FrameDelta / 2f);
 			RunPhase(m => m.LateUpdate);
 			FlushDestroys();
 			AsyncOperation ready = null;

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal static double s_time, s_fixedTime, s_realtime;
+		internal static double s_time, s_fixedTime, s_realtime, s_frameStart;
 		internal static float s_deltaTime;
 		internal static bool s_inFixed;
 		static int s_frameCount;
@@ -19,14 +19,18 @@ namespace UnityEngine
 		internal static void BeginFrame(float unscaledDelta)
 		{
 			s_frameCount++;
-			s_realtime += unscaledDelta;
+			s_frameStart += unscaledDelta;
+			s_realtime = s_frameStart;
 			s_deltaTime = unscaledDelta * timeScale;
 			s_time += s_deltaTime;
 		}
 
+		// The real clock goes on while a frame runs, between its phases.
+		internal static void AdvanceReal(double seconds) => s_realtime += seconds;
+
 		internal static void Reset()
 		{
-			s_time = s_fixedTime = s_realtime = 0;
+			s_time = s_fixedTime = s_realtime = s_frameStart = 0;
 			s_deltaTime = 0f;
 			s_inFixed = false;
 			s_frameCount = 0;

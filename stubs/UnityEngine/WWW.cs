@@ -13,6 +13,7 @@ namespace UnityEngine
 	{
 		static readonly HttpClient s_http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		volatile bool m_done;
+		readonly int m_frame = Time.frameCount;
 		string m_error;
 		byte[] m_bytes = new byte[0];
 
@@ -26,11 +27,12 @@ namespace UnityEngine
 		}
 
 		public string url { get; }
-		public bool isDone => m_done;
+		// As in the engine, a request is done a frame after it was made at the soonest.
+		public bool isDone => m_done && Time.frameCount > m_frame;
 		// Frames run faster than real time here: a coroutine waiting on a request gives it up to 5 s of real time in one frame.
-		internal bool WaitDone() => m_done || System.Threading.SpinWait.SpinUntil(() => m_done, 5000);
-		public string error => m_done ? m_error : null;
-		public byte[] bytes => m_done ? m_bytes : new byte[0];
+		internal bool WaitDone() => Time.frameCount > m_frame && (m_done || System.Threading.SpinWait.SpinUntil(() => m_done, 5000));
+		public string error => isDone ? m_error : null;
+		public byte[] bytes => isDone ? m_bytes : new byte[0];
 		public string text => new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');
 
 		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
