@@ -18,14 +18,14 @@ public static class EndlessScene
 		"  ButtonRestart:UIButton, ButtonInGameLevelSelect:UIButton}, " +
 		"-ScreenContinue_EndlessMode{ButtonContinue:UIButton{LabelPrize:UILabel}, ButtonContinueEndlessEnd:UIButton}, " +
 		"-ScreenLevelCleared_EndlessMode{EndOfLevelScoreLabel:UILabel, -EndOfLevelShareNewHighScore{ButtonHighScoreShare:UIButton}, " +
-		"  -EndOfLevelNewHighScoreLabel:UILabel, -EndOfLevelConnectToFB, -EndOfLevelPointsBonusLabel:UILabel, -EndOfLevelPointsCounter:UILabel, " +
+		"  -EndOfLevelNewHighScoreLabel:UILabel, -EndOfLevelConnectToFB{ButtonFBConnect:UIButton}, -EndOfLevelPointsBonusLabel:UILabel, -EndOfLevelPointsCounter:UILabel, " +
 		"  -EndOfLevelBonusLabel:UILabel, -EndOfLevelBonusCounter:UILabel, -EndOfLevelLifeBonusLabel:UILabel, -EnergyScore, -EndOfLevelXPCounter:UILabel, " +
 		"  EndOfLevelRankingLines, RankingList:UIPanel{EndOfLevelRankingGrid:UIGrid}, EndOfLevelButtonNext{ButtonNext:UIButton}, " +
 		"  ButtonTabInviteFriends:UIButton, UiReplayKitEnd{-Button}}, -ScreenLevelRankings, " +
 		"-LivesBar{LifesPanel{LifesCounter:UILabel, LifeTimer:UILabel, LifeBarFull, LifeBarFill:UISprite, ButtonMapRefillLives}, LifesInfinitePanel, " +
 		"  TokensPanel{TokensCounter:UILabel, ButtonMapPurchaseTokens:UIButton, LivesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
 		"-NotificationBarXP{ExpBarNotification{ExpBarSprite:UISprite+TweenAlpha, XpFeedback:UILabel+TweenAlpha, LevelUpParticles:ParticleSystem}}, " +
-		"-DialogBuyTokens, -DialogRefillLives, -DialogRefillLives_videos, -DialogError{LabelTitle:UILabel, LabelText:UILabel}, " +
+		Scenes.ManagerDialogs + ", " +
 		"-AchievementBar{TextName:UILabel, TextDescription:UILabel, Index:UILabel, Sound:AudioSource}, " +
 		// The ranking rows the end count instantiates (templates kept off).
 		"-Unplaced{EndOfLevelRankingTabSelf:EndlessTab, EndOfLevelRankingTabFriend:EndlessTab}";

@@ -10,13 +10,17 @@ public static class HostCommands
 	// The objects held by press/hold, each kept under a touch (finger id, whether it began) until released.
 	static readonly List<(GameObject go, int finger, bool began)> s_held = new List<(GameObject, int, bool)>();
 	static readonly List<Touch> s_ended = new List<Touch>();
+	// Out of focus (in the background) no frames run: a wait lets its real time pass instead.
+	static bool s_unfocused;
 
 	// Resets the engine on dataPath, registers the scenes, reports each scene change to output and loads scene 0.
 	public static void Start(string dataPath, TextWriter output)
 	{
 		s_held.Clear();
 		s_ended.Clear();
+		s_unfocused = false;
 		Engine.Reset(dataPath);
+		if (Program.Seed.HasValue) Engine.SeedRandom(Program.Seed.Value);
 		ServerOption.Apply(dataPath);
 		Scenes.RegisterAll();
 		Engine.OnSceneLoaded = index => output.WriteLine("[scene] " + index);
@@ -112,6 +116,14 @@ public static class HostCommands
 				Engine.PressKey(key);
 				Step();
 				break;
+			case "focus":
+				if (arg != "on" && arg != "off") { output.WriteLine("[host] usage: focus on|off"); break; }
+				s_unfocused = arg == "off";
+				// What the engine sends every active object when the app loses or regains focus.
+				foreach (GameObject go in Engine.LiveComponents<MonoBehaviour>().Select(b => b.gameObject).Distinct().Where(g => g.activeInHierarchy).ToList())
+					go.SendMessage("OnApplicationFocus", !s_unfocused, SendMessageOptions.DontRequireReceiver);
+				if (!s_unfocused) Step();
+				break;
 			case "screen":
 				PrintScreen(output);
 				break;
@@ -127,7 +139,8 @@ public static class HostCommands
 
 	static void Run(int frames)
 	{
-		for (int i = 0; i < frames; i++) Step();
+		if (s_unfocused) System.Threading.Thread.Sleep((int)(frames * Engine.FrameDelta * 1000f));
+		else for (int i = 0; i < frames; i++) Step();
 	}
 
 	// One frame, with a touch on every held object (at its screen point now) plus the given ones.
@@ -196,10 +209,12 @@ public static class HostCommands
 		return new Vector2(v.x * Screen.width, v.y * Screen.height);
 	}
 
-	// Delivers what a button's UIButtonMessage / NGUI's UICamera would send to the active object named (or at path) target.
+	// Delivers what a button's UIButtonMessage / NGUI's UICamera would send to the active object named (or at path) target,
+	// else to the active button whose UIButtonMessage calls the function target (a button named after its field).
 	static bool Send(string target, string message, object value, TextWriter output)
 	{
-		GameObject go = GameObject.Find(target);
+		GameObject go = GameObject.Find(target) ?? Engine.LiveComponents<UIButtonMessage>()
+			.FirstOrDefault(b => b.functionName == target && b.gameObject.activeInHierarchy)?.gameObject;
 		if (go == null)
 		{
 			output.WriteLine("[host] not found: " + target);
@@ -216,18 +231,16 @@ public static class HostCommands
 		return true;
 	}
 
-	// Every active, enabled UILabel with its text (read by reflection, so the host needs no NGUI type).
+	// Every active, enabled UILabel with its text and UICheckbox with its state.
 	static void PrintScreen(TextWriter output)
 	{
 		foreach (Component c in Engine.LiveComponents<Component>().ToList())
 		{
-			if (!IsLabel(c.GetType()) || !c.gameObject.activeInHierarchy || (c is Behaviour b && !b.enabled)) continue;
-			object text = c.GetType().GetProperty("text")?.GetValue(c);
-			output.WriteLine("[label] " + c.name + ": " + (text as string ?? "").Replace("\n", "\\n"));
+			if (!c.gameObject.activeInHierarchy || (c is Behaviour b && !b.enabled)) continue;
+			if (c is UILabel label) output.WriteLine("[label] " + c.name + ": " + (label.text ?? "").Replace("\n", "\\n"));
+			else if (c is UICheckbox box) output.WriteLine("[checkbox] " + c.name + ": " + (box.isChecked ? "on" : "off"));
 		}
 	}
-
-	static bool IsLabel(Type t) => IsType(t, "UILabel");
 
 	static bool IsType(Type t, string name)
 	{

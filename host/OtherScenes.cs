@@ -38,11 +38,11 @@ public static class OtherScenes
 		"-LivesBar{m_lifesPanel{m_lifesCounter:UILabel, m_lifeTimer:UILabel, m_lifeBarFull, m_lifeBarFill:UISprite, ButtonMapRefillLives}, -m_lifesInfinitePanel, " +
 		"  m_tokensPanel{m_tokensCounter:UILabel, Label+, ButtonMapPurchaseTokens:UIButton, m_livesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
 		"-NotificationBarXP{m_expBarNotification{m_expBarSprite:UISprite+TweenAlpha, m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem}}, " +
-		"-DialogError{LabelTitle:UILabel, LabelText:UILabel, ButtonCloseDialogError}, " +
+		Scenes.ManagerDialogs + ", " +
 		"-AchievementBar{TextName:UILabel, TextDescription:UILabel, Index:UILabel, Sound:AudioSource}, ";
 
 	// Adds manager T to the UI camera below its screens (spec), wires its fields and its buttons: `buttons` are
-	// "node:Handler" (a name, or a path below ui) for nodes named otherwise; the handlers with no node in the scene go to an inactive holder.
+	// "node:Handler" (a name, or a path below ui) for nodes named otherwise.
 	static T Manager<T>(Transform ui, string spec, string[] buttons, Action<T> setup, params (string, int)[] lengths) where T : UIManager
 	{
 		Wiring.Tree(ui, ManagerUI + spec);
@@ -52,11 +52,7 @@ public static class OtherScenes
 		Wiring.Fill(m, lengths.Append(("m_dialogRefillLivesTimers", 0)).ToArray());
 		foreach (string b in buttons)
 			Message((ui.Find(b.Split(':')[0]) ?? Wiring.Find(ui, b.Split(':')[0])).gameObject, m, b.Split(':')[1]);
-		var before = new HashSet<Transform>(ui.Cast<Transform>());
 		Wiring.Buttons(m, ui);
-		Transform unused = Wiring.Child(ui, "Unused").transform;
-		foreach (Transform t in ui.Cast<Transform>().Where(t => !before.Contains(t) && t != unused).ToList()) t.parent = unused;
-		unused.gameObject.SetActive(false);
 		return m;
 	}
 

@@ -1,9 +1,10 @@
-// The start: plays the engine's part. dotnet run --project host -- [--data DIR] [--script FILE] [--server-port N]
+// The start: plays the engine's part. dotnet run --project host -- [--data DIR] [--script FILE] [--server-port N] [--seed N]
 using System.IO;
 
 public static class Program
 {
 	public static int ServerPort;
+	public static int? Seed;
 
 	public static int Main(string[] args)
 	{
@@ -14,9 +15,10 @@ public static class Program
 			if (value != null && args[i] == "--data") data = value;
 			else if (value != null && args[i] == "--script") script = value;
 			else if (value != null && args[i] == "--server-port" && int.TryParse(value, out int port)) ServerPort = port;
+			else if (value != null && args[i] == "--seed" && int.TryParse(value, out int seed)) Seed = seed;
 			else
 			{
-				System.Console.Error.WriteLine("usage: host [--data DIR] [--script FILE] [--server-port N]");
+				System.Console.Error.WriteLine("usage: host [--data DIR] [--script FILE] [--server-port N] [--seed N]");
 				return 1;
 			}
 		}

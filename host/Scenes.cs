@@ -78,13 +78,14 @@ public static class Scenes
 		"  ButtonStartEndlessMode:UIButton{Label:UILabel, Help{Text:UILabel}, NewLabel}}, " +
 		"-XPBar{m_expBarStatic{m_barPanel, m_expBarSprite:TweenAlpha, -m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem, " +
 		"  ButtonXPBarConnectFB{m_startFBButtonLabel}, ButtonXPBarHelp, ButtonXPBarTopFriends, ButtonXPBarLevelUp:TweenPosition{m_startLevelUpLabel}, " +
-		"  ButtonXPBarAchievements{m_counterAchievementsPanel{m_counterAchievementsLabel}}}}, " +
+		"  ButtonXPBarAchievements{m_counterAchievementsPanel{m_counterAchievementsLabel}}, ButtonScreenMapReturn}}, " +
 		"-NotificationBarXP{m_expBarNotification{m_expBarSprite:TweenAlpha, m_xpFeedback:UILabel+TweenAlpha, m_levelUpParticles:ParticleSystem}}, " +
 		"-LivesBar{m_lifesPanel{m_lifesCounter:UILabel, m_lifeTimer:UILabel, m_lifeBarFull, m_lifeBarFill:UISprite, ButtonMapRefillLives}, m_lifesInfinitePanel, " +
 		"  m_tokensPanel{m_tokensCounter:UILabel, ButtonMapPurchaseTokens:UIButton, m_livesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
-		"-ScreenMap{m_mapWorldName, m_mapWorldArt, ButtonMapPrev:UIButton, ButtonMapNext:UIButton, ButtonScreenMapReturn, m_mapUnlockWorldParticle:ParticleSystem, " +
+		"-ScreenMap{m_mapWorldName, m_mapWorldArt, ButtonMapPrev:UIButton, ButtonMapNext:UIButton, m_mapUnlockWorldParticle:ParticleSystem, " +
 		"  m_mapStickersPackCounter{Counter:UILabel}, m_mapAlbumBalloon, m_mapAchievementsCounter, PanelLevelList:UIPanel{" + LevelButtons() + "}, " +
-		"  PanelLevelLocked:UIPanel{Tab{Counter:UILabel, CounterGold:UILabel}}, PanelLevelUnlock:UIPanel{ButtonUnlockWorld}}, " +
+		"  PanelLevelLocked:UIPanel{Tab{Counter:UILabel, CounterGold:UILabel}, ButtonCloseScreenMapPopupLevelLocked}, " +
+		"  PanelLevelUnlock:UIPanel{ButtonUnlockWorld, ButtonCloseScreenMapPopupUnlockLevel}}, " +
 		"-ScreenChallengesList{ChallengesPanel:UIPanel+UIDraggablePanel{m_challengesGrid:UIGrid}}, " +
 		"-ScreenChallengesMap{m_challengeMapTitle, ChallengesPortraits:UIPanel{m_challengeMapTextureGrid:UIGrid+UICenterOnChild}, ButtonChallengesMapPrev:UIButton, " +
 		"  ButtonChallengesMapNext:UIButton, m_challengeMapLocked{m_challengeMapLockedLabel}, m_challengeMapUnlock{m_challengeMapUnlockToken{ButtonUnlockChallenge, " +
@@ -92,9 +93,9 @@ public static class Scenes
 		"  m_challengeMapUnlockParticles, m_challengeMapLevels{" + LevelButtons() + "}}, " +
 		"-ScreenEndlessMode{LabelInfo:UILabel, ButtonConnect, ButtonInvite, ButtonPlayEndless, m_endlessModeBGGlass, m_endlessModeTutorialPanel{ButtonEndlessTutorialClose}, " +
 		"  m_endlessModeScrollView:UIPanel+UIDraggablePanel{m_endlessModeFriendGrid:UIGrid}}, " +
-		"-ScreenAchievements{m_achievementPercent:UILabel, m_achievementGoogleButton, m_achievementPanel:UIPanel{m_achievementList:UIGrid}}, " +
+		"-ScreenAchievements{m_achievementPercent:UILabel, m_achievementGoogleButton, m_achievementPanel:UIPanel{m_achievementList:UIGrid}, ButtonAchievementsReturn}, " +
 		"-ScreenSuits{PanelBG{Label:UILabel}, WorldName:UILabel, m_suitsList:UIGrid+UICenterOnChild+AdjustSuitsGrid, m_suitsFreePassBG{LabelTitle:UILabel, LabelMessage:UILabel}, " +
-		"  m_suitsTutorialDialog{LabelTitle:UILabel, LabelMessage:UILabel, LabelNoTitle:UILabel}, m_btCloseSuitsTutorialDialog, ButtonSuitPlay}, " +
+		"  m_suitsTutorialDialog{LabelTitle:UILabel, LabelMessage:UILabel, LabelNoTitle:UILabel}, m_btCloseSuitsTutorialDialog, ButtonSuitPlay, ButtonSuitsLevelSelect}, " +
 		"-ScreenSuitsBars{WorldName:UILabel, " + Star("CheckStar_1") + ", " + Star("CheckStar_2") + ", " + Star("CheckStar_3") + ", m_suitsScreenStars, m_suitStickerCheck{Yes, No}, " +
 		"  PanelAchievements{ButtonLevelRanking}, m_suitsEndlessButton:UIButton, m_suitsEndlessBaloonHelp}, " +
 		"-ScreenRanking{GroupFBInvite, ButtonFBShareRanking, RankingList:UIPanel+UIDraggablePanel{m_topRankingGrid:UIGrid}, ButtonRankingsReturn}, " +
@@ -103,11 +104,22 @@ public static class Scenes
 		"  ButtonDisconnectGoogle{LabelConn, LabelDiscon}, ButtonRestoreIAP, ButtonPromoCode, ButtonCredits, ButtonEULA, ButtonCloseSettingsDialog}, " +
 		"-ComicBooks{ButtonComicsGo, ButtonComicsClose}, -ComicBooksPromo, -DialogEnterCode{m_enterPlayerCode:UILabel, " + string.Join(", ", Enumerable.Range(0, 10).Select(n => "ButtonEnterCode0" + n)) +
 		", ButtonEnterCodeDel, ButtonEnterCodeOk, ButtonCloseEnterCodeDialog}, " +
-		"-DialogCredits{PanelClipped{LabelText:UILabel}, ButtonCloseCredits}, -DialogEULA{ButtonCloseEULA}, -DialogError{LabelTitle:UILabel, LabelText:UILabel}, " +
-		"-DialogGenericConfirm{LabelTitle:UILabel, LabelText:UILabel}, -DialogGenericInfo, -DialogFBStart, -DialogDailyRewards:DialogDailyRewards, " +
-		"-DialogAskForReview, -DialogAskForLike, -DialogAskForSubscribe, -DialogAskForNewGame{m_askForNewGameDesc, m_askForNewGameTex}, " +
-		"-DialogBuyTokens, -DialogRefillLives, -DialogRefillLives_videos, -ChineseNewYear, " +
+		"-DialogCredits{PanelClipped{LabelText:UILabel}, ButtonCloseCredits}, -DialogEULA{ButtonCloseEULA}, " + ManagerDialogs + ", " +
+		"-DialogGenericConfirm{LabelTitle:UILabel, LabelText:UILabel, ButtonGenericConfirmYes, ButtonGenericConfirmNo, ButtonGenericConfirmClose}, " +
+		"-DialogGenericInfo{ButtonGenericInfoClose}, -DialogFBStart{ButtonFBConnectStart, ButtonFBDialogClose}, " +
+		"-DialogDailyRewards:DialogDailyRewards{ButtonDailyRewardCollect, ButtonDailyRewardCollectAds}, " + Ask("Review") + Ask("Like") + Ask("Subscribe") +
+		"-DialogAskForNewGame{m_askForNewGameDesc, m_askForNewGameTex, ButtonAskForNewGameYes, ButtonAskForNewGameNo, ButtonAskForNewGameLater}, " +
+		"-ChineseNewYear{ButtonChineseNewYear}, " +
 		"-AchievementBar{TextName:UILabel, TextDescription:UILabel, Index:UILabel, Sound:AudioSource}";
+
+	// The dialogs every UIManager shows by name, with their buttons (the two refill dialogs: with and without videos).
+	internal const string ManagerDialogs = "-DialogBuyTokens{ButtonCloseDialogBuyTokens, ButtonDialogBuyTokensPurchase01, ButtonDialogBuyTokensPurchase02, " +
+		"ButtonDialogBuyTokensPurchase03, ButtonDialogBuyTokensPurchase04, ButtonDialogBuyTokensPurchase05}, " +
+		"-DialogRefillLives{ButtonCloseDialogRefillLives, ButtonDialogRefillLivesRefill}, " +
+		"-DialogRefillLives_videos{ButtonCloseDialogRefillLives, ButtonDialogRefillLivesRefill, ButtonDialogRefillLivesWatchVideo}, " +
+		"-DialogError{LabelTitle:UILabel, LabelText:UILabel, ButtonCloseDialogError}";
+
+	static string Ask(string what) => "-DialogAskFor" + what + "{ButtonAskFor" + what + "Yes, ButtonAskFor" + what + "No, ButtonAskFor" + what + "Later}, ";
 
 	// The eight level buttons of a world or challenge: the code reads the level number from characters 11-12 of the name.
 	static string LevelButtons() => string.Join(", ", Enumerable.Range(1, 8).Select(n =>
@@ -261,7 +273,7 @@ public static class Scenes
 	// One card a suit (the code removes the blocked ones): its SuitInfo, and the select and help buttons two levels below.
 	static Transform[] SuitCards(Transform list) => Enum.GetValues(typeof(Gadget)).Cast<Gadget>().Select(g =>
 	{
-		Transform card = Wiring.Tree(Wiring.Child(list, "Suit" + g).transform, "Buttons{Select:UIButton, Help:UIButton}");
+		Transform card = Wiring.Tree(Wiring.Child(list, "Suit" + g).transform, "Buttons{Select:UIButton, Help:UIButton}, m_blueTab{m_blueTabText:UILabel}, m_greyTab{m_greyTabText:UILabel}");
 		card.gameObject.AddComponent<SuitInfo>().m_gadget = g;
 		UISuitCard ui = card.gameObject.AddComponent<UISuitCard>();
 		ui.m_buttonSelect = Get<UIButton>(card, "Select");
@@ -297,14 +309,23 @@ public static class Scenes
 
 	// The store overlay (kept across scenes; a second copy destroys itself): its screens below its own UI root, which it
 	// shows only while open; each screen group's m_base is the group's object, which the store switches on and off.
+	// The suit page's button sets, which it switches on and off by the suit's state, hold its buttons.
 	const string StoreUI = "StoreCamera:Camera+UICamera, -m_purchasingOverlay, " +
-		"m_tokensLivesBar{m_livesPanel{m_livesCounter, m_livesBar, m_livesTimer, m_livesFull}, m_livesInfinitePanel, m_tokensCounterLabel, m_tokensAddButton, m_tokensParticles:ParticleSystem+ParticlesTimeScale}, " +
-		"-m_screenGetTokens{m_items0, m_items1, m_items2, m_items3}, -m_screenGetStickers{m_items0, m_items1, m_items2, m_items3}, " +
-		"-m_screenGetLives{m_items0, m_items1}, -m_screenSuitDetails, -m_dialogSpecialOffer, -m_dialogOneTimeOffer, -m_bannerSpecialOffer, -m_dialogXperiaPromo, " +
+		"m_tokensLivesBar{m_livesPanel{m_livesCounter, m_livesBar, m_livesTimer, m_livesFull}, m_livesInfinitePanel, m_tokensCounterLabel, m_tokensAddButton:UIButton, " +
+		"  m_tokensParticles:ParticleSystem+ParticlesTimeScale, ButtonStoreTabTokens, ButtonStoreTabStickers, ButtonStoreTabHealth}, " +
+		"-m_screenGetTokens{m_items0, m_items1, m_items2, m_items3, m_buttonClose:UIButton}, -m_screenGetStickers{m_items0, m_items1, m_items2, m_items3, m_buttonClose:UIButton}, " +
+		"-m_screenGetLives{m_items0, m_items1, m_buttonClose:UIButton}, " +
+		"-m_screenSuitDetails{m_buttonSetPlay{m_buttonPlay:UIButton}, m_buttonSetSelect{m_buttonSelect:UIButton{m_buttonSelectLabel:UILabel}}, " +
+		"  m_buttonSetTokensAndMoney{m_buttonExchange:UIButton{m_buttonExchangePrice:UILabel}, m_buttonPurchaseSmall:UIButton{m_buttonPurchaseSmallPrice:UILabel}}, " +
+		"  m_buttonSetMoneyOnly{m_buttonPurchaseLarge:UIButton{m_buttonPurchaseLargePrice:UILabel}}, " +
+		"  m_buttonSetTokensOnly{m_buttonExchangeTutorial:UIButton{m_buttonExchangeTutorialPrice:UILabel}}, m_buttonSetGift{ButtonSuitDetailUnlockGift}, m_buttonClose:UIButton}, " +
+		"-m_dialogSpecialOffer{m_purchaseButtonPanel{m_purchaseButton:UIButton}, m_buttonClose:UIButton}, " +
+		"-m_dialogOneTimeOffer{m_purchaseButtonPanel{m_purchaseButton:UIButton}, m_buttonClose:UIButton}, -m_bannerSpecialOffer{ButtonSpecialOfferBanner}, " +
+		"-m_dialogXperiaPromo{ButtonXperiaPromoOk}, " +
 		"m_completedDialogPanel{m_completedDialogTitlePurchase, m_completedDialogTitleGift, m_completedDialogTitleXperiaPromo, m_completedDialogGridPanel{m_completedDialogGrid:UIGrid}, " +
-		"  m_completedDialogBG, m_completedDialogParticles:ParticleSystem, m_completedDialogGiftBG, m_completedDialogGiftLabel, m_completedPurchaseTexture, m_completedPurchaseItemName}, " +
-		"-m_promoCodeDialog{m_promoCodeItemName}, -m_purchaseErrorDlg{LabelTitle:UILabel, LabelText:UILabel}, " +
-		"-m_screenDialogConfirmation{m_screenDialogConfirmMessage}, -m_screenDialogInfo{m_screenDialogInfoMessage}";
+		"  m_completedDialogBG, m_completedDialogParticles:ParticleSystem, m_completedDialogGiftBG, m_completedDialogGiftLabel, m_completedPurchaseTexture, m_completedPurchaseItemName, " +
+		"  ButtonStoreCompletedDone}, -m_promoCodeDialog{m_promoCodeItemName}, -m_purchaseErrorDlg{LabelTitle:UILabel, LabelText:UILabel, ButtonDialogError}, " +
+		"-m_screenDialogConfirmation{m_screenDialogConfirmMessage, ButtonDialogConfirmYes, ButtonDialogConfirmNo}, -m_screenDialogInfo{m_screenDialogInfoMessage, ButtonDialogInfoOk}";
 
 	static void Store()
 	{
@@ -322,8 +343,15 @@ public static class Scenes
 			}
 		Wiring.FillUnder(store, ui, ("m_tokensTextures", 4), ("m_stickersTextures", 4));
 		Golden(store.m_screenSuitDetails.m_goldenSwitch.transform, "Frame");
-		// The endless select button sits in its set, which the suit page shows only for an owned suit.
-		Wiring.Child(store.m_screenSuitDetails.m_buttonSetSelect.transform, "ButtonSuitDetailSelect");
+		UIStoreScreen.ScreenSuitDetails suit = store.m_screenSuitDetails;
+		foreach (var (button, handler) in new[] { (suit.m_buttonPlay, "ButtonSuitDetailPlay"), (suit.m_buttonSelect, "ButtonSuitDetailSelect"),
+			(suit.m_buttonExchange, "ButtonSuitDetailUnlockTokens"), (suit.m_buttonExchangeTutorial, "ButtonSuitDetailUnlockTokens"),
+			(suit.m_buttonPurchaseSmall, "ButtonSuitDetailUnlockMoney"), (suit.m_buttonPurchaseLarge, "ButtonSuitDetailUnlockMoney"), (suit.m_buttonClose, "ButtonScreenClose"),
+			(store.m_screenGetTokens.m_buttonClose, "ButtonScreenClose"), (store.m_screenGetStickers.m_buttonClose, "ButtonScreenClose"),
+			(store.m_screenGetLives.m_buttonClose, "ButtonScreenClose"), (store.m_dialogSpecialOffer.m_buttonClose, "ButtonScreenClose"),
+			(store.m_dialogOneTimeOffer.m_buttonClose, "ButtonOneTimeClose"), (store.m_dialogSpecialOffer.m_purchaseButton, "ButtonSpecialOfferPurchase"),
+			(store.m_dialogOneTimeOffer.m_purchaseButton, "ButtonOneTimeOfferPurchase"), (store.m_tokensAddButton, "ButtonStorePurchaseTokens") })
+			Message(button.gameObject, store, handler);
 		Wiring.Buttons(store, ui);
 		// Each entry's m_item says which product it sells: the token packs and sticker packs 0-3, the lives 2 (tokens) and 3.
 		for (int i = 0; i < 4; i++)
@@ -336,6 +364,6 @@ public static class Scenes
 		store.m_screenGetLives.m_items[0].m_item = 2;
 		store.m_screenGetLives.m_items[1].m_item = 3;
 		foreach (UIStoreItemBase item in go.GetComponentsInChildren<UIStoreItemBase>(true))
-			Wiring.Buttons(item, item.transform);
+			Wiring.Buttons(item, Wiring.Tree(item.transform, "ButtonPress"));
 	}
 }

@@ -171,9 +171,10 @@ public static class Wiring
 		(f.IsPublic || f.GetCustomAttributes().Any(a => a.GetType().Name == "SerializeField"))
 		&& !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsDefined(typeof(HideInInspector));
 
-	// For every handler Button*() or Button*(GameObject) of c's class and its bases: a child of parent named after it (or
-	// the existing descendant of that name) carrying a UIButtonMessage that calls it on c's object. Handlers that already
-	// have a button under c's object or parent are skipped.
+	// For every handler Button*() or Button*(GameObject) of c's class and its bases: a UIButtonMessage that calls it on c's
+	// object, on every descendant of parent named after it (the scene's buttons, inside what the game shows and hides for
+	// them). A handler with no such node goes to the inactive holder "Unplaced" below parent, which no screen shows.
+	// Handlers that already have a button under c's object or parent are skipped.
 	public static void Buttons(Component c, Transform parent)
 	{
 		var wired = new HashSet<string>(c.GetComponentsInChildren<UIButtonMessage>(true).Concat(parent.GetComponentsInChildren<UIButtonMessage>(true))
@@ -184,10 +185,19 @@ public static class Wiring
 				ParameterInfo[] ps = m.GetParameters();
 				if (!m.Name.StartsWith("Button") || ps.Length > 1 || (ps.Length == 1 && ps[0].ParameterType != typeof(GameObject)) || !wired.Add(m.Name))
 					continue;
-				GameObject go = Find(parent, m.Name)?.gameObject ?? Child(parent, m.Name);
-				UIButtonMessage bm = go.GetComponent<UIButtonMessage>() ?? (UIButtonMessage)Add(go, typeof(UIButtonMessage));
-				bm.target = c.gameObject;
-				bm.functionName = m.Name;
+				List<Transform> nodes = parent.GetComponentsInChildren<Transform>(true).Where(n => n.name == m.Name).ToList();
+				if (nodes.Count == 0)
+				{
+					Transform holder = parent.Find("Unplaced") ?? Child(parent, "Unplaced").transform;
+					holder.gameObject.SetActive(false);
+					nodes.Add(Child(holder, m.Name).transform);
+				}
+				foreach (Transform node in nodes)
+				{
+					UIButtonMessage bm = node.GetComponent<UIButtonMessage>() ?? (UIButtonMessage)Add(node.gameObject, typeof(UIButtonMessage));
+					bm.target = c.gameObject;
+					bm.functionName = m.Name;
+				}
 			}
 	}
 }

@@ -107,13 +107,13 @@ public static class WorldScenes
 		"-InGamePause{CheckboxSFX:UICheckbox, CheckboxMusic:UICheckbox, ButtonRestart:UIButton, ButtonInGameLevelSelect:UIButton}, " +
 		"-ScreenContinue{ButtonContinue:UIButton{LabelPrize:UILabel}, ButtonForfeit:UIButton}, " +
 		"-ScreenLevelCleared{EndOfLevelWorldName:UILabel, EndOfLevelLevelNum:UILabel, EndOfLevelScoreLabel:UILabel, -EndOfLevelShareNewHighScore, " +
-		"  -EndOfLevelNewHighScoreLabel:UILabel, -EndOfLevelConnectToFB, -EndOfLevelLifeBonusLabel:UILabel, -EndOfLevelBonusLabel:UILabel, " +
+		"  -EndOfLevelNewHighScoreLabel:UILabel, -EndOfLevelConnectToFB{ButtonFBConnect:UIButton}, -EndOfLevelLifeBonusLabel:UILabel, -EndOfLevelBonusLabel:UILabel, " +
 		"  -EndOfLevelBonusCounter:UILabel, -EnergyScore, ButtonNext:UIButton, ButtonHighScoreShare:UIButton, UiReplayKitEnd{-Button}}, " +
 		"-ScreenLevelRankings{RankingList:UIPanel+UIDraggablePanel{RankingGrid:UIGrid}, ButtonTabInviteFriends:UIButton}, " +
 		"-LivesBar{LifesPanel{LifesCounter:UILabel, LifeTimer:UILabel, LifeBarFull, LifeBarFill:UISprite, ButtonMapRefillLives}, LifesInfinitePanel, " +
 		"  TokensPanel{TokensCounter:UILabel, ButtonMapPurchaseTokens:UIButton, LivesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
 		"-NotificationBarXP{ExpBarNotification{ExpBarSprite:UISprite+TweenAlpha, XpFeedback:UILabel+TweenAlpha, LevelUpParticles:ParticleSystem}}, " +
-		"-DialogBuyTokens, -DialogRefillLives, -DialogRefillLives_videos, -DialogError{LabelTitle:UILabel, LabelText:UILabel}, " +
+		Scenes.ManagerDialogs + ", " +
 		"-AchievementBar{TextName:UILabel, TextDescription:UILabel, Index:UILabel, Sound:AudioSource}";
 
 	// The four touch buttons, each with its collider, placed along the bottom of the screen (UI units are pixels).

@@ -38,6 +38,11 @@ public class ChallengeTests
 		Assert.DoesNotContain("m_challengeMapTitle", run.Do("screen"));
 		run.Do("tap ChallengeTab_01/Button", "wait 5");
 		Assert.Contains("m_challengeMapTitle: First Steps", run.Do("screen"));
+		// The XP bar's back button: the map to the list, the list to the start screen.
+		run.Do("tap ButtonScreenMapReturn", "wait 60");
+		Assert.NotNull(GameObject.Find("ChallengeTab_01"));
+		run.Do("tap ButtonScreenMapReturn", "wait 60");
+		Assert.NotNull(GameObject.Find("ScreenStart"));
 	}
 
 	[Fact]

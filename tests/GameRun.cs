@@ -30,7 +30,7 @@ public sealed class GameRun
 		}
 		setUp?.Invoke();
 		// Runs repeat: the engine's random numbers start from the same seed in every run.
-		typeof(UnityEngine.Random).GetProperty("Seed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 1);
+		UnityEngine.Engine.SeedRandom(1);
 		HostCommands.Start(Data, m_out);
 		g_SaveData.Load();
 	}

@@ -126,6 +126,7 @@ public class MenuTests
 	public void NewGameReviewAndComicsPromptsComeOnTheirLaunches()
 	{
 		var run = new GameRun().ToMenu();
+		Assert.Contains("[host] not found: ButtonAskForReviewLater", run.Do("tap ButtonAskForReviewLater"));   // no prompt shown
 		string[] prompts = { "DialogAskForReview", "DialogAskForLike", "DialogAskForSubscribe", "DialogAskForNewGame", "ComicBooksPromo" };
 		for (int launch = 2; launch <= 3; launch++)
 		{

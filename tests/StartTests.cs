@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 // The start: boot splash, the main menu, Play down to the map (issue 11).
@@ -16,5 +17,20 @@ public class StartTests
 		Assert.Contains("[label] Label: Play", run.Do("screen"));
 		run.Do("tap ButtonPlay", "wait 200");
 		Assert.Contains("m_mapWorldName: " + Localization.Localize("Map_World_Name_1"), run.Do("screen"));
+	}
+
+	[Fact]
+	public void TheSeedOptionMakesTwoRunsOfAScriptDrawTheSameNumbers()
+	{
+		new GameRun();   // the game's statics are kept for the runs after this one before Program.Main changes them
+		string script = Path.GetTempFileName();
+		File.WriteAllText(script, "wait 400\ntap ButtonPlay\nwait 100\n");
+		int Run()
+		{
+			Program.Main(new[] { "--data", Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid().ToString("N")), "--seed", "1", "--script", script });
+			return UnityEngine.Random.Range(0, int.MaxValue);
+		}
+		try { Assert.Equal(Run(), Run()); }
+		finally { Program.Seed = null; }
 	}
 }

@@ -145,6 +145,22 @@ public class StoreTests : IDisposable
 	}
 
 	[Fact]
+	public void ASuitPageOffersOnlyTheButtonsOfTheSetItShows()
+	{
+		GameRun run = Map(levels: 6);
+		run.Do("tap ButtonLevel06", "wait 60", "tap SuitSnowball/Buttons/Select", "wait 2");   // a paid-pack suit: no buy set here
+		Assert.Contains("[host] not found: ButtonSuitDetailUnlockTokens", run.Do("tap ButtonSuitDetailUnlockTokens", "wait 30"));
+		Assert.Contains("[host] not found: ButtonSuitDetailPlay", run.Do("tap ButtonSuitDetailPlay", "wait 30"));
+		Assert.Equal(SuitState.Locked, g_SaveData.m_game.GetSuitState(Gadget.Snowball));
+		Assert.Equal(1, Application.loadedLevel);
+
+		run.Do("tap ButtonScreenClose", "wait 2", "tap SuitDragon/Buttons/Select", "wait 2");   // a golden suit: money only
+		Assert.Contains("[host] not found: ButtonSuitDetailPlay", run.Do("tap ButtonSuitDetailPlay"));
+		run.Do("tap ButtonSuitDetailUnlockMoney", "wait 2");
+		Assert.True(Shown(Store.m_purchaseErrorDlg));
+	}
+
+	[Fact]
 	public void TokensBuyALifeRefillAndStickerPacksAndTooFewOpenTheTokenPacks()
 	{
 		GameRun run = Map(setUp: () => { g_SaveData.m_game.UseLife(); g_SaveData.m_game.UseLife(); });
@@ -157,17 +173,17 @@ public class StoreTests : IDisposable
 		Assert.False(UIStoreScreen.GetStoreState());
 
 		int packs = Player.GetStickerPacksToOpen();
-		run.Do("tap ButtonMapPurchaseTokens", "tap ButtonStoreTabStickers", "wait 2", "tap m_items0/ButtonPress", "wait 30");
+		run.Do("tap ButtonMapPurchaseTokens", "wait 2", "tap ButtonStoreTabStickers", "wait 2", "tap m_items0/ButtonPress", "wait 30");
 		Assert.Equal(packs + 1, Player.GetStickerPacksToOpen());
 		Assert.Equal(10 - 5 + 100, Player.GetTokens());   // the first purchase's gift
 		Assert.True(Shown(Store.m_completedDialogPanel.gameObject));
 		Assert.Contains("m_tokensCounterLabel: 105\\token", run.Do("screen"));   // the open store's counter follows the save
 
-		run.Do("tap ButtonStoreCompletedDone", "wait 30", "tap ButtonMapPurchaseTokens", "tap ButtonStoreTabStickers", "wait 2",
+		run.Do("tap ButtonStoreCompletedDone", "wait 30", "tap ButtonMapPurchaseTokens", "wait 2", "tap ButtonStoreTabStickers", "wait 2",
 			"tap m_items3/ButtonPress", "wait 2");   // 60 tokens for 20 packs: 105 are enough
 		Assert.Equal(packs + 21, Player.GetStickerPacksToOpen());
 		Assert.Equal(45, Player.GetTokens());
-		run.Do("tap ButtonStoreCompletedDone", "wait 30", "tap ButtonMapPurchaseTokens", "tap ButtonStoreTabStickers", "wait 2",
+		run.Do("tap ButtonStoreCompletedDone", "wait 30", "tap ButtonMapPurchaseTokens", "wait 2", "tap ButtonStoreTabStickers", "wait 2",
 			"tap m_items3/ButtonPress", "wait 2");
 		Assert.Equal(packs + 21, Player.GetStickerPacksToOpen());
 		Assert.Equal(45, Player.GetTokens());

@@ -210,7 +210,7 @@ public class StoryTests
 		Assert.Equal(10, Application.loadedLevel);
 		run.Do("tap ButtonOk", "wait 200", "tap ButtonPlay", "wait 200");
 		Assert.Equal(1, Application.loadedLevel);
-		Assert.True(Active("ButtonLevel03/Unlocked/Star_1") && Checked("ButtonLevel03/Unlocked/Star_1"));
+		Assert.Contains("[checkbox] Star_1: on", run.Do("screen"));
 		run.Do("wait 100", "tap ButtonLevel04", "wait 60");
 		Assert.True(Active("ScreenSuits"));
 	}
@@ -323,6 +323,9 @@ public class StoryTests
 		run.Do("key Escape", "wait 5");   // the back key resumes
 		Assert.Equal((InGameState.Playing, 1f), (HudState, Time.timeScale));
 		Assert.False(Active("InGamePause"));
+		run.Do("focus off", "wait 150", "focus on", "wait 5");   // back after 2.5 s away: paused
+		Assert.Equal((InGameState.Pause, 0f), (HudState, Time.timeScale));
+		run.Do("key Escape", "wait 5");
 
 		run.Do("tap ButtonSettings", "wait 5", "tap ButtonRestart", "wait 200");
 		Assert.NotSame(world, World);

@@ -21,6 +21,7 @@ public class TileTests
 		var run = new GameRun();
 		for (int i = 0; i < 8 * world; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
 		for (int w = 1; w < world; w++) g_SaveData.m_curPlayer.GetWorld(w).Unlock(true);
+		if (suit != Gadget.None) g_SaveData.m_game.SuitPurchase(suit, false);
 		run.PlayLevel(world, level, suit);
 		Assert.Equal((2, 0), Cell);
 		return run;

@@ -259,6 +259,7 @@ namespace UnityEngine
 
 		// ---- input ----
 
+		public static void SeedRandom(int seed) => Random.Seed = seed;
 		public static void PressKey(KeyCode key) => Input.s_pressed.Add(key);
 		public static void SetTouches(params Touch[] touches) => Input.s_pendingTouches = touches;
 		public static void SetMouseButton(int button, bool down) => Input.s_mouseSet[button] = down;

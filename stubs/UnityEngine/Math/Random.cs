@@ -5,7 +5,7 @@ namespace UnityEngine
 	{
 		static System.Random s_rng = new System.Random();
 
-		// Set by the engine (Engine.Reset / tests) to make runs repeatable.
+		// Set through Engine.SeedRandom (the host's --seed, the tests) to make runs repeatable; else random as in the engine.
 		internal static int Seed { set => s_rng = new System.Random(value); }
 
 		// max is exclusive; if max < min the result lies in (max, min]; min == max gives min.
