@@ -195,6 +195,8 @@ public static class OtherScenes
 			album.m_swapStickerTabPrefab = AlbumPrefab("SwapTab");
 			album.m_swapStickerPanel = Wiring.Find(ui, "m_swapStickerPanelDrag").GetComponent<UIPanel>();
 			album.m_loadingOverlay = Wiring.Find(ui, "LoadingOverlay").gameObject;
+			album.m_albumShareLink = "http://www.game-site.example/";
+			album.m_albumShareImgLink = "http://www.game-site.example/share/album"; // + the picture's number
 			album.m_pageNextButton = Wiring.Find(ui, "ButtonAlbumNext").GetComponent<UIButton>();
 			album.m_pagePrevButton = Wiring.Find(ui, "ButtonAlbumPrev").GetComponent<UIButton>();
 			// The thumbnail sheet of a picture is 3x3 cells, cell 0 top left; flicks count within the page's band.

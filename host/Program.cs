@@ -1,4 +1,5 @@
 // The start: plays the engine's part. dotnet run --project host -- [--data DIR] [--script FILE] [--server-port N]
+// [--facebook ID:Name,FriendId:FriendName,...] [--google ACCOUNT]
 using System.IO;
 
 public static class Program
@@ -14,9 +15,11 @@ public static class Program
 			if (value != null && args[i] == "--data") data = value;
 			else if (value != null && args[i] == "--script") script = value;
 			else if (value != null && args[i] == "--server-port" && int.TryParse(value, out int port)) ServerPort = port;
+			else if (value != null && args[i] == "--facebook") Facebook.Unity.FB.Account = value;
+			else if (value != null && args[i] == "--google") GooglePlayGames.PlayGamesPlatform.AccountId = value;
 			else
 			{
-				System.Console.Error.WriteLine("usage: host [--data DIR] [--script FILE] [--server-port N]");
+				System.Console.Error.WriteLine("usage: host [--data DIR] [--script FILE] [--server-port N] [--facebook ID:Name,...] [--google ACCOUNT]");
 				return 1;
 			}
 		}

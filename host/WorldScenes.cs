@@ -109,7 +109,7 @@ public static class WorldScenes
 		"-ScreenLevelCleared{EndOfLevelWorldName:UILabel, EndOfLevelLevelNum:UILabel, EndOfLevelScoreLabel:UILabel, -EndOfLevelShareNewHighScore, " +
 		"  -EndOfLevelNewHighScoreLabel:UILabel, -EndOfLevelConnectToFB, -EndOfLevelLifeBonusLabel:UILabel, -EndOfLevelBonusLabel:UILabel, " +
 		"  -EndOfLevelBonusCounter:UILabel, -EnergyScore, ButtonNext:UIButton, ButtonHighScoreShare:UIButton, UiReplayKitEnd{-Button}}, " +
-		"-ScreenLevelRankings{RankingList:UIPanel+UIDraggablePanel{RankingGrid:UIGrid}, ButtonTabInviteFriends:UIButton}, " +
+		"-ScreenLevelRankings{RankingList:UIPanel+UIDraggablePanel{RankingGrid:UIGrid}, ButtonTabInviteFriends:UIButton, ButtonRankingsNext:UIButton}, " +
 		"-LivesBar{LifesPanel{LifesCounter:UILabel, LifeTimer:UILabel, LifeBarFull, LifeBarFill:UISprite, ButtonMapRefillLives}, LifesInfinitePanel, " +
 		"  TokensPanel{TokensCounter:UILabel, ButtonMapPurchaseTokens:UIButton, LivesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
 		"-NotificationBarXP{ExpBarNotification{ExpBarSprite:UISprite+TweenAlpha, XpFeedback:UILabel+TweenAlpha, LevelUpParticles:ParticleSystem}}, " +
@@ -151,6 +151,13 @@ public static class WorldScenes
 			check.functionName = box.Split(':')[1];
 		}
 		Wiring.Buttons(hud, ui);
+		// The rankings screen after a level (a connected player's) goes on with its own Next button.
+		Transform next = Wiring.Find(ui, "ButtonRankingsNext");
+		if (next != null)
+		{
+			var message = (UIButtonMessage)Wiring.Add(next.gameObject, typeof(UIButtonMessage));
+			(message.target, message.functionName) = (hud.gameObject, "ButtonNext");
+		}
 		foreach (Transform t in root.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = 5;
 		// Moved once built: new children keep their world place (the origin), so the whole tree goes along now.
 		root.position = new Vector3(1000f, 0f, 0f);

@@ -84,7 +84,7 @@ public class AchievementTests
 		Assert.Equal("TabRankingSelf", rows[1].transform.Find("Tab").GetComponent<UISprite>().spriteName);
 	}
 
-	// The menu's level ranking waits for a live Facebook session (g_FacebookSync's state), which nobody opens here.
+	// Not connected to Facebook, the menu's level ranking shows the Facebook invite instead of the list (see FacebookTests).
 	[Fact]
 	public void LevelRankingOpensFromTheSuitsScreenOnTheFacebookInvite()
 	{

@@ -178,40 +178,30 @@ public class AlbumTests : IDisposable
 		Assert.Equal("x5", Label("000_FirstItem/Pack/Counter"));
 	}
 
-	// The album's swap screens need a Facebook login (FB.IsLoggedIn), which the stand-in never gives; the swap itself
-	// (SyncGame's ssp.php call) needs only the save's Facebook id, so the test makes the call the swap tab would.
+	// Connected to Facebook (the account of the host's option) from the Start screen, with the friend Ann whose save on the
+	// server has a spare sticker 5 the player lacks: the player's spare stack opens the swap screen, whose tab for Ann asks
+	// the server for the swap (ssp.php).
 	[Fact]
 	public void SwappingWithAFriendThroughTheServerTradesTheTwoStickers()
 	{
 		string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		m_server = ServerOption.Start(0, data);
-		var run = new GameRun(data);
-		// The boot's address request, again: SyncGame makes it on its first update in the process only.
-		SyncGame.GetAddressFromMasterServer(g_SaveData.m_game.GetLanguageName());
-		var friend = new PlayerSaveData();
-		Album(p =>
-		{
-			p.GetFacebook().SetId("100");
-			p.AddFriend("200");
-			Stickers(p, 3, 3);
-			Stickers(friend, 5);
-			g_SaveData.SetPlayerDataByFbId("200", friend);
-			m_server.PutSave("200", Json.Serialize(friend.Serialize()));
-		}, run);
-		PlayerSaveData me = g_SaveData.m_curPlayer;
-		Assert.Equal(new[] { friend }, me.GetFriendsSwapSticker(5));
-		int mine = me.GetMyStickerNumForSwap(friend);
-		Assert.Equal(3, mine);
-
-		Assert.Equal(m_server.BaseAddress, g_Globals.m_serverBaseURL);
-		Assert.True(SyncGame.RequestFriendSwapStricker("200", mine, 5));
+		var friend = new PlayerSaveData("2002", "Ann");
+		Stickers(friend, 5);
+		m_server.PutSave("2002", Json.Serialize(friend.Serialize()));
+		var run = new GameRun(data, () => Facebook.Unity.FB.Account = FacebookTests.Account);
+		run.ToMenu().Do("tap ButtonXPBarConnectFB", "wait 60");
+		Album(p => Stickers(p, 3, 3), run);
+		run.Do("tap 00_Duplicates/m_button", "wait 2");
+		Assert.True(Shown("AlbumSwap"));
+		run.Do("tap SwapTab/Button");
 		for (int i = 0; i < 300 && SyncGame.g_stickerSwapStatus == SyncGame.StickerSwapStatus.Working; i++) run.Do("wait 1");
 		Assert.Equal(SyncGame.StickerSwapStatus.Ok, SyncGame.g_stickerSwapStatus);
-		me = g_SaveData.m_curPlayer;
+		PlayerSaveData me = g_SaveData.m_curPlayer;
 		Assert.Equal((1, 1), (me.GetStickerCount(3, true), me.GetStickerCount(5, true)));
-		PlayerSaveData theirs = g_SaveData.GetPlayerDataByFbId("200");
+		PlayerSaveData theirs = g_SaveData.GetPlayerDataByFbId("2002");
 		Assert.Equal((1, 0), (theirs.GetStickerCount(3, true), theirs.GetStickerCount(5, true)));
 		StickerSwap notice = theirs.GetStickerSwapList().Single();
-		Assert.Equal(("100", 5, 3), (notice.GetFriendFbId(), notice.GetMyStickerNum(), notice.GetFriendStickerNum()));
+		Assert.Equal(("1001", 5, 3), (notice.GetFriendFbId(), notice.GetMyStickerNum(), notice.GetFriendStickerNum()));
 	}
 }

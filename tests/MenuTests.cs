@@ -84,13 +84,13 @@ public class MenuTests
 		g_SaveData.m_curPlayer.AddTokensFree(500);
 		g_SaveData.m_curPlayer.GetLevel(3).Unlock();
 		int tokens = g_SaveData.m_curPlayer.GetTokens();
-		PlayGamesPlatform.TestAccountId = "player-1";
+		PlayGamesPlatform.AccountId = "player-1";
 		run.Do("wait 2", "tap ButtonSettings", "wait 5", "tap ButtonDisconnectGoogle", "wait 5");
 		Assert.True(Social.localUser.authenticated);
 
 		// A new phone: the local save is gone, the account keeps the cloud one.
 		File.Delete(Path.Combine(run.Data, "PlayerPrefs.json"));
-		run = Relaunch(run, () => PlayGamesPlatform.TestAccountId = "player-1");
+		run = Relaunch(run, () => PlayGamesPlatform.AccountId = "player-1");
 		Assert.False(g_SaveData.m_curPlayer.GetLevel(3).IsUnlocked());
 		run.Do("tap ButtonSettings", "wait 5");
 		Assert.True(Shown("ButtonDisconnectGoogle/LabelConn"));
@@ -101,21 +101,17 @@ public class MenuTests
 		Assert.True(Shown("ButtonDisconnectGoogle/LabelDiscon"));
 	}
 
-	// The Facebook stand-in never connects, so the share and invite buttons (shown once connected) stay hidden. Before
-	// connecting, the game probes the network: an offline answer shows the connection error (the probe's request runs on
-	// a thread, so either answer may come first).
+	// Without a Facebook account (the host's --facebook option) Facebook's site does not answer the game's probe: Connect
+	// shows the connection error, and the share and invite buttons (shown once connected) stay hidden.
 	[Fact]
-	public void FacebookConnectFromTheStartAndEndlessScreensLeavesThePlayerOffline()
+	public void FacebookConnectFromTheStartAndEndlessScreensWithoutAnAccountShowsTheConnectionError()
 	{
 		var run = new GameRun();
 		for (int i = 0; i <= 6; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
 		string screen = run.ToMenu().Do("tap ButtonXPBarConnectFB", "wait 5", "screen");
-		if (Shown("DialogError"))
-		{
-			Assert.Contains("LabelTitle: " + Localization.Localize("Error_Connection_Title"), screen);
-			run.Do("tap ButtonCloseDialogError", "wait 5");
-		}
+		Assert.Contains("LabelTitle: " + Localization.Localize("Error_Connection_Title"), screen);
 		Assert.Contains("m_startFBButtonLabel: " + Localization.Localize("Start_FBConnect"), screen);
+		run.Do("tap ButtonCloseDialogError", "wait 5");
 
 		Assert.Contains("m_name: " + Localization.Localize("XPBar_WelcomeBack_Offline"), run.Do("tap ButtonStartEndlessMode", "wait 200", "tap ButtonConnect", "wait 5", "screen"));
 		Assert.True(Shown("ButtonConnect") && !Shown("ButtonInvite"));

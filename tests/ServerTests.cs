@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Facebook.MiniJSON;
 using GameServer;
 using UnityEngine;
@@ -17,8 +16,6 @@ public class ServerTests : IDisposable
 
 	// The game's own master server address (a GameRun keeps the one a test's server set).
 	static readonly string s_masterServerURL = g_Globals.m_masterServerURL;
-
-	static void Set(Type t, string field, object value) => t.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
 
 	static string NewData() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
@@ -169,31 +166,29 @@ public class ServerTests : IDisposable
 		Assert.Null(SyncGame.m_dataDialog);
 	}
 
+	// Connected from the Start screen (the Facebook stand-in's account: the player 1001 and the friends 2002 and 3003).
 	[Fact]
 	public void TheSaveIsSyncedToTheServerAndFriendsSavesComeBack()
 	{
-		var friend = new PlayerSaveData();
-		friend.GetFacebook().SetId("2002");
+		var friend = new PlayerSaveData("2002", "Ann");
 		friend.AddTokensFree(700);
 		GameRun run = Online(s => s.PutSave("2002", Json.Serialize(friend.Serialize())));
-		PlayerSaveData me = g_SaveData.m_curPlayer;
-		me.GetFacebook().SetId("1001");
-		me.AddFriend("2002");
-		me.AddTokensFree(33);
-		// Signed in to Facebook: g_FacebookSync's bodies are empty in this build, so its state is set as a login leaves it.
-		Set(typeof(g_FacebookSync), "m_state", FacebookState.Ready);
-		run.ToMenu().Do("wait 30");
+		Facebook.Unity.FB.Account = FacebookTests.Account;
+		g_SaveData.m_curPlayer.AddTokensFree(33); // the local player's, merged into the Facebook player's save
+		int tokens = g_SaveData.m_curPlayer.GetTokens();
+		run.ToMenu().Do("tap ButtonXPBarConnectFB", "wait 30");
 
 		var mine = System.Text.Json.Nodes.JsonNode.Parse(m_server.GetSave("1001"));
-		Assert.Equal(me.GetTokens(), (int)mine["tk"]);
+		Assert.Equal(tokens, (int)mine["tk"]);
 		Assert.Equal(1, (int)mine["ssc"]); // the first sync of this player was counted (isc.php)
+		Assert.Equal(tokens, g_SaveData.m_curPlayer.GetTokens());
 		Assert.Equal(friend.GetTokens(), g_SaveData.GetPlayerDataByFbId("2002").GetTokens());
+		Assert.Null(g_SaveData.GetPlayerDataByFbId("3003")); // no save on the server
 		Assert.False(SyncGame.g_syncError);
 
 		g_SaveData.m_curPlayer.AddTokensFree(7);
 		run.Do("wait 300"); // synced again 4 s after the change
-		Assert.Equal(g_SaveData.m_curPlayer.GetTokens(), (int)System.Text.Json.Nodes.JsonNode.Parse(m_server.GetSave("1001"))["tk"]);
-		Assert.Equal(me.GetTokens() + 7, g_SaveData.m_curPlayer.GetTokens());
+		Assert.Equal(tokens + 7, (int)System.Text.Json.Nodes.JsonNode.Parse(m_server.GetSave("1001"))["tk"]);
 	}
 
 	[Fact]
@@ -212,11 +207,11 @@ public class ServerTests : IDisposable
 	public void WithoutTheServerEachJobFailsAsOfflineAndTheGameGoesOn()
 	{
 		g_Globals.m_masterServerURL = s_masterServerURL;
-		var run = new GameRun();
+		var run = new GameRun(setUp: () => Facebook.Unity.FB.Account = FacebookTests.Account);
 		ClaimedYesterday(0);
-		g_SaveData.m_curPlayer.GetFacebook().SetId("1001");
-		Set(typeof(g_FacebookSync), "m_state", FacebookState.Ready);
-		run.ToMenu().Do("wait 5", "tap ButtonSettings");
+		run.ToMenu().Do("wait 5", "tap ButtonXPBarConnectFB", "wait 5", "tap ButtonSettings");
+		Assert.Equal("1001", g_SaveData.m_curPlayer.GetFacebook().GetId()); // connected, and no sync starts
+		g_SaveData.m_curPlayer.GetLevel(1).Unlock(); // past the first level's tutorial
 		int tokens = g_SaveData.m_curPlayer.GetTokens();
 		EnterCode(run, "1000000004");
 		EnterCode(run, "123456789");

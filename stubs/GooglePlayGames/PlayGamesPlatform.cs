@@ -1,4 +1,4 @@
-// Stands in for the Google Play Games plugin's PlayGamesPlatform: nobody is signed in unless a test sets TestAccountId.
+// Stands in for the Google Play Games plugin's PlayGamesPlatform: nobody is signed in unless AccountId is set (the host's --google option).
 using System;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
@@ -9,8 +9,8 @@ namespace GooglePlayGames
 {
 	public class PlayGamesPlatform : ISocialPlatform
 	{
-		/// <summary>Test hook: the account a sign-in succeeds with; null (the default) makes every sign-in fail.</summary>
-		public static string TestAccountId;
+		/// <summary>The account a sign-in succeeds with; null (the default) makes every sign-in fail.</summary>
+		public static string AccountId;
 
 		static PlayGamesPlatform s_instance;
 		public static PlayGamesPlatform Instance { get { return s_instance ?? (s_instance = new PlayGamesPlatform()); } }
@@ -49,7 +49,7 @@ namespace GooglePlayGames
 
 			public void Authenticate(Action<bool> callback)
 			{
-				id = TestAccountId;
+				id = AccountId;
 				if (callback != null)
 					callback(authenticated);
 			}

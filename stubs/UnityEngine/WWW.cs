@@ -22,7 +22,15 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			Task.Run(() => Fetch(url, postData, headers));
+			// Only this machine answers (the host's game server), and the Facebook stand-in's site while it has an account;
+			// anything else fails at once, like a phone that is offline.
+			if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri) || !uri.IsLoopback)
+			{
+				m_error = Facebook.Unity.FB.AnswersUrl(uri) ? null : "Cannot resolve destination host";
+				m_done = true;
+			}
+			else
+				Task.Run(() => Fetch(uri, postData, headers));
 		}
 
 		public string url { get; }
@@ -35,13 +43,10 @@ namespace UnityEngine
 
 		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
 
-		// Only this machine answers (the host's game server); anything else fails like a phone that is offline.
-		async Task Fetch(string url, byte[] postData, Dictionary<string, string> headers)
+		async Task Fetch(Uri uri, byte[] postData, Dictionary<string, string> headers)
 		{
 			try
 			{
-				if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri) || !uri.IsLoopback)
-					throw new HttpRequestException("Cannot resolve destination host");
 				using var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
 				if (postData != null) request.Content = new ByteArrayContent(postData);
 				if (headers != null)
