@@ -109,7 +109,7 @@ public static class WorldScenes
 		"-ScreenLevelCleared{EndOfLevelWorldName:UILabel, EndOfLevelLevelNum:UILabel, EndOfLevelScoreLabel:UILabel, -EndOfLevelShareNewHighScore, " +
 		"  -EndOfLevelNewHighScoreLabel:UILabel, -EndOfLevelConnectToFB{ButtonFBConnect:UIButton}, -EndOfLevelLifeBonusLabel:UILabel, -EndOfLevelBonusLabel:UILabel, " +
 		"  -EndOfLevelBonusCounter:UILabel, -EnergyScore, ButtonNext:UIButton, ButtonHighScoreShare:UIButton, UiReplayKitEnd{-Button}}, " +
-		"-ScreenLevelRankings{RankingList:UIPanel+UIDraggablePanel{RankingGrid:UIGrid}, ButtonTabInviteFriends:UIButton}, " +
+		"-ScreenLevelRankings{RankingList:UIPanel+UIDraggablePanel{RankingGrid:UIGrid}, ButtonTabInviteFriends:UIButton, ButtonNext:UIButton}, " +
 		"-LivesBar{LifesPanel{LifesCounter:UILabel, LifeTimer:UILabel, LifeBarFull, LifeBarFill:UISprite, ButtonMapRefillLives}, LifesInfinitePanel, " +
 		"  TokensPanel{TokensCounter:UILabel, ButtonMapPurchaseTokens:UIButton, LivesBarTokensParticle:ParticleSystem+ParticlesTimeScale}}, " +
 		"-NotificationBarXP{ExpBarNotification{ExpBarSprite:UISprite+TweenAlpha, XpFeedback:UILabel+TweenAlpha, LevelUpParticles:ParticleSystem}}, " +
