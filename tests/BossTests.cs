@@ -163,7 +163,7 @@ public class BossTests
 	}
 
 	[Fact]
-	public void ADeathInTheFightEndsItAndFallingThroughTheBossTilesAgainStartsItAnew()
+	public void ADeathInTheFightEndsItAndFromTheCheckpointOnTheDugColumnTheFightStartsAnew()
 	{
 		GameRun run = ToFight(2);
 		Intro(run);
@@ -175,6 +175,8 @@ public class BossTests
 		run.Do("wait 200");
 		Assert.False(World.m_inBossFight || Boss != null || BossHud.gameObject.activeSelf);
 		Assert.Equal(hearts - 1, GridWorld.m_lifeCur);
+		Assert.Equal(new Vector3(-2f, -18f, 0f), World.m_lastPlayerPos); // the checkpoint over the arena, on the start's column
+		Assert.True(Vector3.Distance(World.m_lastPlayerPos, Hero.transform.position) < 0.5f);
 
 		Dig(run);
 		Intro(run);

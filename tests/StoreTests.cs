@@ -86,7 +86,7 @@ public class StoreTests : IDisposable
 			run.Do("wait 10");
 			if (world.m_inBossFight && boss != null && player != null)
 				run.Do("hold " + (player.transform.position.x < boss.transform.position.x ? "ButtonRight" : "ButtonLeft") + " 20");
-			else run.Do(new[] { "hold ButtonDig 40", "hold ButtonLeft 30", "hold ButtonRight 30" }[i % 3]);
+			else run.Do("hold ButtonDig 40");
 		}
 		Assert.True(Continuing);
 		return world.m_inBossFight;

@@ -246,11 +246,28 @@ public class StoryTests
 		var run = Game(3);
 		run.PlayLevel(1, 2).Do("wait 200");
 		Walk(run, 4);
-		DigTo(run, 14);
+		DigTo(run, 16);
 		Walk(run, 5);
 		DigTo(run, 23);
 		Walk(run, 4);
 		return run;
+	}
+
+	// World 1 level 2: going down column 4 the hero falls onto a drifting cloud, which settles with him in the open row
+	// above the clouds; digging, he leaves it alive.
+	[Fact]
+	public void ACloudCarriesTheHeroInTheOpenAndDiggingHeLeavesItAlive()
+	{
+		var run = Game(3);
+		run.PlayLevel(1, 2).Do("wait 404");
+		Walk(run, 4);
+		DigTo(run, 11);
+		run.Do("hold dig 5", "wait 200");
+		Assert.True(Hero.IsSnappedToObject());
+		Assert.Equal(13, Cell.Item2);
+		Assert.True(Tile(Cell.Item1, 13) is null or GridTileTemp { m_owner: ControlPlayer }); // nothing there but the hero's own place
+		run.Do("hold dig 5", "wait 120");
+		Assert.False(Hero.m_isDead);
 	}
 
 	[Fact]
