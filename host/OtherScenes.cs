@@ -27,7 +27,7 @@ public static class OtherScenes
 		GameObject cam = Wiring.Child(null, "Main Camera", typeof(Camera), typeof(AudioListener));
 		cam.tag = "MainCamera";
 		Wiring.Fill((SoundMan)Wiring.Need(cam, typeof(SoundMan)));
-		Transform ui = Wiring.Child(Wiring.Child(null, "UI Root").transform, "Camera", typeof(Camera), typeof(UICamera)).transform;
+		Transform ui = Wiring.Child(Wiring.Child(null, "UI Root", typeof(global::UIRoot)).transform, "Camera", typeof(Camera), typeof(UICamera)).transform;
 		Camera c = ui.GetComponent<Camera>();
 		c.orthographic = true;
 		c.orthographicSize = 1f;
@@ -69,21 +69,25 @@ public static class OtherScenes
 
 	// ---- 10: tutorials ----
 
-	// One page per TutorialState, each with its OK button (a label in Anchor_B); the star and sticker pages hold the labels
-	// of the manager's fields.
+	// One page per TutorialState, each with its OK button (a label in Anchor_B) and its texts, "label:Key" for UILocalize;
+	// the star and sticker pages' labels are the manager's fields.
 	static readonly (string page, string labels)[] TutorialPages = {
-		("TutorialHoldDevice", ""),
-		("TutorialStar", "m_tutorialStarTitleLabel:UILabel, m_tutorialStarMsg1Label:UILabel, m_tutorialStarMsg2Label:UILabel, "),
-		("TutorialSpecialStar", "m_tutorialSpecialStarTitleLabel:UILabel, m_tutorialSpecialStarMsg1Label:UILabel, m_tutorialSpecialStarMsg2Label:UILabel, "),
-		("TutorialSticker", "m_tutorialStickerTitleLabel:UILabel, m_tutorialStickerMsg1Label:UILabel, "),
-		("TutorialSuitPower", "") };
+		("TutorialHoldDevice", "Text:Tutorial_HoldDevice"),
+		("TutorialStar", "m_tutorialStarTitleLabel:Tutorial_Star_Title, m_tutorialStarMsg1Label:Tutorial_Star_Msg1, m_tutorialStarMsg2Label:Tutorial_Star_Msg2"),
+		("TutorialSpecialStar", "m_tutorialSpecialStarTitleLabel:Tutorial_SpecialStar_Title, m_tutorialSpecialStarMsg1Label:Tutorial_SpecialStar_Msg1, " +
+			"m_tutorialSpecialStarMsg2Label:Tutorial_SpecialStar_Msg2"),
+		("TutorialSticker", "m_tutorialStickerTitleLabel:Tutorial_Sticker_Title, m_tutorialStickerMsg1Label:Tutorial_Sticker_Msg1"),
+		("TutorialSuitPower", "Text:Tutorial_SuitPower") };
 
 	static void Tutorials()
 	{
 		Transform ui = UIRoot();
-		string pages = string.Join(", ", TutorialPages.Select(p => "-" + p.page + "{" + p.labels + "Anchor_B{ButtonOk:UIButton{Label:UILabel}}}"));
+		string pages = string.Join(", ", TutorialPages.Select(p => "-" + p.page + "{" + string.Concat(p.labels.Split(", ").Select(l => l.Split(':')[0] + ":UILabel, ")) +
+			"Anchor_B{ButtonOk:UIButton{Label:UILabel}}}"));
 		Manager<UIManagerTutorials>(ui, "_AppleFixer{" + pages + "}", TutorialPages.Select(p => "_AppleFixer/" + p.page + "/Anchor_B/ButtonOk:ButtonTutorialsOk").ToArray(),
 			m => m.m_loadingOverlay = Wiring.Find(ui, "LoadingOverlay").gameObject);
+		foreach (var p in TutorialPages)
+			Wiring.Localize(ui.Find("_AppleFixer/" + p.page), p.labels.Split(", ").Append("Anchor_B/ButtonOk/Label:Tutorials_Ok").ToArray());
 	}
 
 	// ---- 11: sticker album ----

@@ -31,7 +31,7 @@ public static class Scenes
 	}
 
 	// An NGUI root: "UI Root" with its camera; the UI managers sit on the camera object, their screens below it.
-	static Transform UIRoot() => Wiring.Child(Root("UI Root").transform, "Camera", typeof(Camera), typeof(UICamera)).transform;
+	static Transform UIRoot() => Wiring.Child(Root("UI Root", typeof(global::UIRoot)).transform, "Camera", typeof(Camera), typeof(UICamera)).transform;
 
 	// The suit art of the scene (banners, icons); colours stay at the getters' neutral value.
 	static void Suits() =>
@@ -94,7 +94,7 @@ public static class Scenes
 		"  m_endlessModeScrollView:UIPanel+UIDraggablePanel{m_endlessModeFriendGrid:UIGrid}}, " +
 		"-ScreenAchievements{m_achievementPercent:UILabel, m_achievementGoogleButton, m_achievementPanel:UIPanel{m_achievementList:UIGrid}}, " +
 		"-ScreenSuits{PanelBG{Label:UILabel}, WorldName:UILabel, m_suitsList:UIGrid+UICenterOnChild+AdjustSuitsGrid, m_suitsFreePassBG{LabelTitle:UILabel, LabelMessage:UILabel}, " +
-		"  m_suitsTutorialDialog{LabelTitle:UILabel, LabelMessage:UILabel, LabelNoTitle:UILabel}, m_btCloseSuitsTutorialDialog, ButtonSuitPlay}, " +
+		"  m_suitsTutorialDialog{LabelTitle:UILabel, LabelMessage:UILabel, LabelNoTitle:UILabel}, m_btCloseSuitsTutorialDialog, ButtonSuitPlay{Label:UILabel}}, " +
 		"-ScreenSuitsBars{WorldName:UILabel, " + Star("CheckStar_1") + ", " + Star("CheckStar_2") + ", " + Star("CheckStar_3") + ", m_suitsScreenStars, m_suitStickerCheck{Yes, No}, " +
 		"  PanelAchievements{ButtonLevelRanking}, m_suitsEndlessButton:UIButton, m_suitsEndlessBaloonHelp}, " +
 		"-ScreenRanking{GroupFBInvite, ButtonFBShareRanking, RankingList:UIPanel+UIDraggablePanel{m_topRankingGrid:UIGrid}, ButtonRankingsReturn}, " +
@@ -103,7 +103,7 @@ public static class Scenes
 		"  ButtonDisconnectGoogle{LabelConn, LabelDiscon}, ButtonRestoreIAP, ButtonPromoCode, ButtonCredits, ButtonEULA, ButtonCloseSettingsDialog}, " +
 		"-ComicBooks{ButtonComicsGo, ButtonComicsClose}, -ComicBooksPromo, -DialogEnterCode{m_enterPlayerCode:UILabel, " + string.Join(", ", Enumerable.Range(0, 10).Select(n => "ButtonEnterCode0" + n)) +
 		", ButtonEnterCodeDel, ButtonEnterCodeOk, ButtonCloseEnterCodeDialog}, " +
-		"-DialogCredits{PanelClipped{LabelText:UILabel}, ButtonCloseCredits}, -DialogEULA{ButtonCloseEULA}, -DialogError{LabelTitle:UILabel, LabelText:UILabel}, " +
+		"-DialogCredits{PanelClipped{LabelText:UILabel}, ButtonCloseCredits}, -DialogEULA{LabelTitle:UILabel, PanelClipped{LabelText:UILabel}, ButtonCloseEULA}, -DialogError{LabelTitle:UILabel, LabelText:UILabel}, " +
 		"-DialogGenericConfirm{LabelTitle:UILabel, LabelText:UILabel}, -DialogGenericInfo, -DialogFBStart, -DialogDailyRewards:DialogDailyRewards, " +
 		"-DialogAskForReview, -DialogAskForLike, -DialogAskForSubscribe, -DialogAskForNewGame{m_askForNewGameDesc, m_askForNewGameTex}, " +
 		"-DialogBuyTokens, -DialogRefillLives, -DialogRefillLives_videos, -ChineseNewYear, " +
@@ -128,6 +128,9 @@ public static class Scenes
 		cam.GetComponent<AnimCameraTakes>().m_targetCamera = cam.GetComponent<Camera>();
 
 		Transform ui = Wiring.Tree(UIRoot(), MenuUI);
+		Wiring.Localize(ui, "ScreenStart/ButtonStartChallenges/Label:Start_Button_Challenges", "ScreenStart/ButtonStartEndlessMode/Label:Start_Button_Endless",
+			"ScreenSuits/WorldName:Suits_Title", "ScreenSuits/PanelBG/Label:Suits_Choose", "ScreenSuits/m_suitsFreePassBG/LabelTitle:Suits_Card_Freepass",
+			"ScreenSuits/ButtonSuitPlay/Label:Start_Button_Play", "DialogEULA/LabelTitle:EULA_Title", "DialogEULA/PanelClipped/LabelText:EULA_Text");
 		// The menu's XP bar (the HUD's notification bar is the other kind) and the buttons it shows and hides.
 		UIExpBar xp = Wiring.Find(ui, "m_expBarStatic").gameObject.AddComponent<UIExpBar>();
 		xp.m_expBarType = ExpBarType.DoNotShow;

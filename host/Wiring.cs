@@ -163,6 +163,13 @@ public static class Wiring
 		return art;
 	}
 
+	// NGUI's UILocalize with its key on each label "path:Key" below root (a path), the text a scene file gives a label.
+	public static void Localize(Transform root, params string[] labels)
+	{
+		foreach (string l in labels)
+			((UILocalize)Need(root.Find(l.Split(':')[0]).gameObject, typeof(UILocalize))).key = l.Split(':')[1];
+	}
+
 	static bool IsObject(Type t) => typeof(UnityEngine.Object).IsAssignableFrom(t);
 
 	static bool IsGame(Type t) => t.Assembly == typeof(UIManagerMain).Assembly;

@@ -124,7 +124,7 @@ public static class WorldScenes
 	// with an orthographic camera of one unit a pixel; the manager sits on the camera object, its screens below it.
 	public static Transform Hud(Type manager, string spec)
 	{
-		Transform root = Wiring.Child(null, "UI Root").transform;
+		Transform root = Wiring.Child(null, "UI Root", typeof(UIRoot)).transform;
 		GameObject camera = Wiring.Child(root, "Camera", typeof(Camera), typeof(UICamera));
 		Camera c = camera.GetComponent<Camera>();
 		c.orthographic = true;

@@ -26,9 +26,10 @@ public class Billing
 	public static Dictionary<string, string> g_IAPP = new Dictionary<string, string>();
 
 	// Remote switches: stop this version from starting levels, show the more-games button, run the
-	// Xperia token promotion.
+	// Xperia token promotion. No reply of the server carries them, so they keep this build's values:
+	// the more-games button is on.
 	public static bool m_blockThisVersion = false;
-	public static int m_showNewGames = 0;
+	public static int m_showNewGames = 1;
 	public static bool m_xperiaPromo = false;
 
 	/// <summary>

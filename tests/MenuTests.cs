@@ -71,7 +71,7 @@ public class MenuTests
 		run.Do("key Escape", "wait 5");
 		Assert.True(Shown("SettingsDialog") && !Shown("DialogCredits"));
 
-		run.Do("tap ButtonEULA", "wait 5");
+		Assert.Contains("LabelTitle: " + Localization.Localize("EULA_Title"), run.Do("tap ButtonEULA", "wait 5", "screen"));
 		Assert.True(Shown("DialogEULA") && !Shown("SettingsDialog"));
 		run.Do("tap ButtonCloseEULA", "wait 5");
 		Assert.True(Shown("SettingsDialog") && !Shown("DialogEULA"));
@@ -149,18 +149,31 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void MoreGamesButtonShowsWhenTheServerSaysAndCyclesTheGames()
+	public void MoreGamesButtonShowsOnceTheEndlessLevelIsOpenAndCyclesTheGames()
 	{
+		new GameRun().ToMenu().Do("wait 5");
+		Assert.False(Shown("ButtonMoreGames"));
 		var run = new GameRun();
 		g_SaveData.m_curPlayer.GetLevel(g_Globals.m_endlessModeUnlockLevel).Unlock();
 		run.ToMenu().Do("wait 5");
-		Assert.False(Shown("ButtonMoreGames"));
-		run = Relaunch(run, () => Billing.m_showNewGames = 1); // the server's switch, which nothing in this build turns on
-		run.Do("wait 5");
 		UITexture icon = GameObject.Find("ButtonMoreGames/m_gameIconTex").GetComponent<UITexture>();
 		Assert.Equal("m_gameIcons0", icon.mainTexture.name);
 		Assert.Contains("Application.OpenURL: " + AskForNewGame.GetNewGameURL(NewGame.Game1), run.Do("tap ButtonMoreGames"));
 		Assert.Equal("m_gameIcons1", icon.mainTexture.name);
+	}
+
+	// The texts the scene files give their labels (UILocalize): the start screen's other buttons and the suit screen.
+	[Fact]
+	public void TheStartScreensButtonsAndTheSuitScreenShowTheirSceneTexts()
+	{
+		var run = new GameRun();
+		for (int i = 0; i <= 6; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
+		string start = run.ToMenu().Do("wait 2", "screen");
+		Assert.Contains("Label: " + Localization.Localize("Start_Button_Challenges"), start);
+		Assert.Contains("Label: " + Localization.Localize("Start_Button_Endless"), start);
+		string suits = run.Do("tap ButtonPlay", "wait 200", "tap ButtonLevel03", "wait 60", "screen");
+		Assert.Contains("WorldName: " + Localization.Localize("Suits_Title"), suits);
+		Assert.Contains("Label: " + Localization.Localize("Suits_Choose"), suits);
 	}
 
 	[Fact]
@@ -186,6 +199,7 @@ public class MenuTests
 		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100");
 		Assert.Equal(10, Application.loadedLevel);
 		Assert.True(Shown("TutorialHoldDevice") && !Shown("TutorialSuitPower"));
+		Assert.Contains("Text: " + Localization.Localize("Tutorial_HoldDevice"), run.Do("screen"));
 		run.Do("tap TutorialHoldDevice/Anchor_B/ButtonOk", "wait 100");
 		Assert.Equal(2, Application.loadedLevel);
 

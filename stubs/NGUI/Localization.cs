@@ -1,4 +1,5 @@
-// Stand-in for NGUI 2.x Localization: "key = value" text assets, one per language, under Resources/Localization.
+// Stand-in for NGUI 2.x Localization ("key = value" text assets, one per language, under Resources/Localization), UILocalize
+// (a label's fixed text by key) and UIRoot (the UI roots the language change is told to).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -44,6 +45,7 @@ public class Localization : MonoBehaviour
 			TextAsset asset = Find(value) ?? Find(Fallback);
 			mDictionary.Clear();
 			if (asset != null) Read(asset.text);
+			UIRoot.Broadcast("OnLocalize", this);
 		}
 	}
 
@@ -75,5 +77,46 @@ public class Localization : MonoBehaviour
 		if (loc.mLanguage == null) loc.currentLanguage = Fallback;
 		string val;
 		return key != null && loc.mDictionary.TryGetValue(key, out val) ? val : key;
+	}
+}
+
+/// <summary>Sets the text of its object's label from the key, when started, when enabled again and when the language changes.</summary>
+public class UILocalize : MonoBehaviour
+{
+	public string key;
+	string mLanguage;
+	bool mStarted;
+
+	void OnLocalize(Localization loc) { if (mLanguage != loc.currentLanguage) Localize(); }
+
+	void OnEnable() { if (mStarted) Localize(); }
+
+	void Start()
+	{
+		mStarted = true;
+		Localize();
+	}
+
+	public void Localize()
+	{
+		UILabel lbl = GetComponent<UILabel>();
+		if (lbl != null) lbl.text = string.IsNullOrEmpty(key) ? "" : Localization.Localize(key);
+		mLanguage = Localization.instance.currentLanguage;
+	}
+}
+
+/// <summary>The root of a UI tree; the roots of the loaded scenes hear what is broadcast to all UI.</summary>
+public class UIRoot : MonoBehaviour
+{
+	static readonly List<UIRoot> mRoots = new List<UIRoot>();
+
+	void Awake() { mRoots.Add(this); }
+
+	void OnDestroy() { mRoots.Remove(this); }
+
+	public static void Broadcast(string funcName, object param)
+	{
+		foreach (UIRoot root in mRoots.ToArray())
+			if (root != null) root.BroadcastMessage(funcName, param, SendMessageOptions.DontRequireReceiver);
 	}
 }
