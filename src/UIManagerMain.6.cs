@@ -346,7 +346,7 @@ public partial class UIManagerMain : UIManager
                         // Goes over every Gadget value and uses it as an index into m_suitTags.
                         // The tag array therefore needs an entry for each enum value.
                         foreach (Gadget suit in Enum.GetValues(typeof(Gadget)))
-                            if(SuitsAssets.m_suitTags[(int)suit] == SuitTag.Basic)
+                            if(SuitsAssets.m_suitTags[(int)suit] == SuitTag.Special)
                                 g_SaveData.m_curPlayer.SuitUnlock(suit, true);
                         g_SaveData.Save();
                         UIStoreScreen.OpenStore(StoreTab.PromoCodeSpecialSuits);

@@ -22,6 +22,15 @@ public class ServerTests : IDisposable
 
 	static string NewData() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
+	// A new data folder whose server.json holds this, as a user sets the server up before the start.
+	static string ServerJson(string json)
+	{
+		string data = NewData();
+		Directory.CreateDirectory(Path.Combine(data, "server"));
+		File.WriteAllText(Path.Combine(data, "server", "server.json"), json);
+		return data;
+	}
+
 	// Starts a server (set up by setUp) and the game on it, before its first frame (the save is loaded).
 	GameRun Online(Action<GameServerHost> setUp = null, string data = null)
 	{
@@ -83,7 +92,7 @@ public class ServerTests : IDisposable
 		Assert.Contains(Localization.Localize("Error_Invalid_Info"), EnterCode(run, "9999999999"));
 
 		g_SaveData.Load(); // what the answers saved
-		foreach (Gadget suit in new[] { Gadget.Dragon, Gadget.Unicorn, Gadget.Dino })
+		foreach (Gadget suit in new[] { Gadget.Snowball, Gadget.Wings, Gadget.Hook, Gadget.Diving, Gadget.Fire, Gadget.Electric, Gadget.Dragon, Gadget.Unicorn, Gadget.Dino })
 			Assert.Equal(SuitType.Unlocked, g_SaveData.m_curPlayer.GetSuitType(suit));
 		Assert.Equal(tokens + 2500, g_SaveData.m_curPlayer.GetTokens());
 		Assert.True(g_SaveData.m_game.HasInfiniteLives());
@@ -120,18 +129,17 @@ public class ServerTests : IDisposable
 	[Fact]
 	public void TheDailyRewardGoesOnWithTheStreakOnceADay()
 	{
-		int[] amounts = { 5, 10, 15, 20, 25 };
-		GameRun run = Online(s => s.DailyRewardAmounts = amounts);
+		GameRun run = Online(data: ServerJson("{\"DailyRewardAmounts\":[5,10,15,20,25]}"));
 		ClaimedYesterday(2);
 		string shown = run.ToMenu().Do("wait 5", "screen");
-		Assert.Contains(string.Format(Localization.Localize("DailyReward_Day"), 3), shown);
+		Assert.Contains("m_dayLabel: Day 3", shown);
 		Assert.Contains("15 \\token", shown);
 		int tokens = g_SaveData.m_curPlayer.GetTokens();
 		run.Do("tap ButtonDailyRewardCollect");
 		Assert.Equal(tokens + 15, g_SaveData.m_curPlayer.GetTokens());
 
 		// Started again the same day: nothing more.
-		Online(s => s.DailyRewardAmounts = amounts, run.Data).ToMenu().Do("wait 5");
+		Online(data: run.Data).ToMenu().Do("wait 5");
 		Assert.True(Called("rod.php"));
 		Assert.Null(SyncGame.m_dailyReward);
 		Assert.Equal(tokens + 15, g_SaveData.m_curPlayer.GetTokens());
@@ -140,14 +148,14 @@ public class ServerTests : IDisposable
 	[Fact]
 	public void AMissedDayRestartsTheStreakAndAClockSetBackGetsNoReward()
 	{
-		GameRun run = Online(s => { s.DailyRewardKind = "p"; s.DailyRewardAmounts = new[] { 2, 4, 6, 8, 10 }; });
+		GameRun run = Online(data: ServerJson("{\"DailyRewardKind\":\"p\",\"DailyRewardAmounts\":[2,4,6,8,10]}"));
 		ClaimedYesterday(3, 2);
 		int packs = g_SaveData.m_curPlayer.GetStickerPacksToOpen();
 		run.ToMenu().Do("wait 5", "tap ButtonDailyRewardCollect");
 		Assert.Equal(packs + 2, g_SaveData.m_curPlayer.GetStickerPacksToOpen());
 
 		// The day the game last saw is ahead of the clock: the server's day is not today for the game.
-		run = Online(s => s.DailyRewardAmounts = new[] { 5, 10, 15, 20, 25 });
+		run = Online(data: ServerJson("{\"DailyRewardAmounts\":[5,10,15,20,25]}"));
 		ClaimedYesterday(0);
 		PlayerPrefs.SetInt("cdmd", DailyRewardsInfo.Today() + 3);
 		run.ToMenu().Do("wait 5");
@@ -158,7 +166,7 @@ public class ServerTests : IDisposable
 	[Fact]
 	public void TheServersAnnouncementIsShownOnceAndItsLinkOpened()
 	{
-		GameRun run = Online(s => s.Announcement = "{\"Title\":\"News\",\"Text\":\"World 9 is out\",\"Link\":\"http://127.0.0.1/w9\"}").ToMenu();
+		GameRun run = Online(data: ServerJson("{\"Announcement\":{\"Title\":\"News\",\"Text\":\"World 9 is out\",\"Link\":\"http://127.0.0.1/w9\"}}")).ToMenu();
 		string map = run.Do("tap ButtonPlay", "wait 200", "screen");
 		Assert.Contains("LabelTitle: News", map);
 		Assert.Contains("LabelText: World 9 is out", map);

@@ -16,7 +16,8 @@ namespace GameServer
 	/// <summary>
 	/// A small HTTP server answering what the game asks, in the formats its client code parses. It keeps, in memory and in
 	/// dataFolder/server.json: the players' saves by Facebook id (as JSON), the sticker swaps a player's save does not show
-	/// yet, the migration codes it handed out and the promo codes it was given. It validates no purchase.
+	/// yet, the migration codes it handed out, the promo codes it was given, the daily reward and the announcement it
+	/// offers (set in the file before the start). It validates no purchase.
 	/// The key and IV texts are the game's; the host passes them, nothing here holds them.
 	/// </summary>
 	public sealed class GameServerHost : IDisposable
@@ -35,18 +36,18 @@ namespace GameServer
 			public Dictionary<string, List<Swap>> PendingSwaps { get; set; } = new();
 			public Dictionary<string, JsonObject> Migrations { get; set; } = new();
 			public Dictionary<string, string> PromoCodes { get; set; } = new();
+			/// The daily reward schedule rod.php hands out: kind "t" (tokens) or anything else (sticker packs), and the
+			/// amounts of the 5 days of a streak; no amounts = no reward on offer.
+			public string DailyRewardKind { get; set; } = "t";
+			public int[] DailyRewardAmounts { get; set; }
+			/// The object ann.php answers (Title, Text, Link); none = no announcement ("{}").
+			public JsonObject Announcement { get; set; }
 		}
 
 		readonly string m_file, m_addressKey, m_addressIv, m_saveKey, m_saveIv;
 		readonly Data m_data = new Data();
 		HttpListener m_listener;
 
-		/// <summary>The daily reward schedule rod.php hands out: kind "t" (tokens) or anything else (sticker packs), and the
-		/// amounts of the 5 days of a streak; null amounts = no reward on offer.</summary>
-		public string DailyRewardKind = "t";
-		public int[] DailyRewardAmounts;
-		/// <summary>The JSON object ann.php answers; "{}" = no announcement.</summary>
-		public string Announcement = "{}";
 		/// <summary>The analytics events sae.php received, each its query fields (lock the list to read it while the game runs).</summary>
 		public readonly List<Dictionary<string, string>> AnalyticsEvents = new();
 		/// <summary>Told the endpoint of each request.</summary>
@@ -152,7 +153,7 @@ namespace GameServer
 						case "ssp.php": reply = SwapSticker(fields); break;
 						case "pcv.php": reply = PromoCode(rawQuery); break;
 						case "rpd.php": reply = Migrate(fields); break;
-						case "ann.php": reply = Announcement ?? "{}"; break;
+						case "ann.php": reply = m_data.Announcement?.ToJsonString() ?? "{}"; break;
 						case "rod.php": reply = DailyReward(); break;
 						case "sae.php": lock (AnalyticsEvents) AnalyticsEvents.Add(fields); reply = "OK"; break;
 						case "vpp.php": reply = "{\"Ret\":\"Invalid\"}"; break;
@@ -236,10 +237,10 @@ namespace GameServer
 		// rod.php: "refDay|kind|a1|a2|a3|a4|a5", refDay = today in whole days since 2015-01-01.
 		string DailyReward()
 		{
-			int[] amounts = DailyRewardAmounts;
+			int[] amounts = m_data.DailyRewardAmounts;
 			if (amounts == null || amounts.Length != 5) return string.Empty;
 			int today = (int)Math.Floor((DateTime.Now - new DateTime(2015, 1, 1)).TotalSeconds / (24 * 60 * 60));
-			return today + "|" + DailyRewardKind + "|" + string.Join("|", amounts);
+			return today + "|" + m_data.DailyRewardKind + "|" + string.Join("|", amounts);
 		}
 
 		// The player's save as sent: kept, with the server's sync counter, and with the swaps made for the player that the
