@@ -186,13 +186,14 @@ public static class Wiring
 	{
 		var wired = new HashSet<string>(c.GetComponentsInChildren<UIButtonMessage>(true).Concat(parent.GetComponentsInChildren<UIButtonMessage>(true))
 			.Where(b => b.target == c.gameObject).Select(b => b.functionName));
+		ILookup<string, Transform> named = parent.GetComponentsInChildren<Transform>(true).ToLookup(n => n.name);
 		for (Type t = c.GetType(); t != null && IsGame(t); t = t.BaseType)
 			foreach (MethodInfo m in t.GetMethods(Members))
 			{
 				ParameterInfo[] ps = m.GetParameters();
 				if (!m.Name.StartsWith("Button") || ps.Length > 1 || (ps.Length == 1 && ps[0].ParameterType != typeof(GameObject)) || !wired.Add(m.Name))
 					continue;
-				List<Transform> nodes = parent.GetComponentsInChildren<Transform>(true).Where(n => n.name == m.Name).ToList();
+				List<Transform> nodes = named[m.Name].ToList();
 				if (nodes.Count == 0)
 				{
 					Transform holder = parent.Find("Unplaced") ?? Child(parent, "Unplaced").transform;
