@@ -235,8 +235,9 @@ public enum IndexScenery
 
 /// <summary>
 /// Entities layer tile ids. Fixed by the code: 9 golden star, 10 normal star, 14 boss wall,
-/// 54 key, 61/82 bonus-stage items, 79 suit power-up spot, 81 endless end bonus. GEM_RED and
-/// ENEMY_YELLOW start ranges as long as GridWorld's prefab arrays.
+/// 54 key, 79 suit power-up spot, 81 endless end bonus, and the bonus stage's two random items: 82 the chest
+/// (always placed; the stage's one key opens it) and 61 the sticker pack (the stamp, which the bonus stage always
+/// shows). GEM_RED and ENEMY_YELLOW start ranges as long as GridWorld's prefab arrays.
 /// </summary>
 public enum IndexEntities
 {
@@ -244,11 +245,11 @@ public enum IndexEntities
 	STAR_NORMAL = 10,
 	PILLAR_FIRST = 24,
 	BOSS_FOREMAN = 25,
-	CHEST = 26,
+	CHEST = 82,
 	CHECKPOINT = 27,
 	FLOWER = 28,
 	FLOWER_RESPAWN = 29,
-	COLLECTABLE = 30,
+	COLLECTABLE = 61,
 	TOKEN = 31,
 	GEM_RED = 33,
 	MONKEY_BLUE = 41,

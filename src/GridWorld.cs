@@ -1156,7 +1156,10 @@ public class GridWorld : MonoBehaviour
 
 			case GameMode.Endless:
 			{
+				// A run starts at 0 m: a restart's reset comes before the old scene's last frame counts its hero again.
 				m_starsTaken = 0;
+				m_distanceCounter = 0;
+				m_distanceCounterPerSuit = CreateEmptyArrayForSuits();
 			} break;
 		}
 		

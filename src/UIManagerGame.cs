@@ -278,6 +278,8 @@ public class UIManagerGame : UIManagerHUD
 				m_buttonsAlphaDelay = 2.0f;
 			}
 
+			// The hearts are shown anew (a continue refills them), so a blink still running from the last death ends here.
+			m_blinkLifePointTimer = -1.0f;
 			for (int i = 0; i < m_lifePoints.Length; i++)
 			{
 				Transform t = m_lifePoints[i].Find("On");

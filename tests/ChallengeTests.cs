@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -144,28 +145,47 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void ALevelUpPlaysTheBonusStageWhoseTokensAreSaved()
+	public void ALevelUpPlaysTheBonusStageToItsVictoryAndSavesItsTokens()
 	{
 		var run = ToChallenges(xp: 100000);
-		int tokens = Player.GetTokens(), lives = g_SaveData.m_game.GetLives();
+		int tokens = Player.GetTokens(), lives = g_SaveData.m_game.GetLives(), packs = Player.GetStickerPacksToOpen();
 		run.Do("tap ButtonXPBarLevelUp", "wait 260");
 		Assert.Equal(20, Application.loadedLevel);
 		Assert.Equal(1, Player.GetPlayerLevel());
 		Assert.Equal(1, GridWorld.m_keysCounter);
-		// Down through a block holding a token onto a chest, which the stage's key opens.
-		run.Do("hold ButtonDig 60");
-		Assert.True(Player.GetTokens() > tokens);
-		Assert.Equal(1, GridWorld.m_openedChestsCounter);
-		Assert.Equal(0, GridWorld.m_keysCounter);
+		// The stage's two random items stand on two of its three spots: the chest (for the stage's key) and a sticker pack.
+		(int, int) Cell(Component c) => (Mathf.RoundToInt(c.transform.position.x), Mathf.RoundToInt(c.transform.position.y));
+		var chest = Cell(Engine.LiveComponents<ControlBonusChest>().Single());
+		var pack = Cell(Engine.LiveComponents<ControlBonusStamps>().Single());
+		Assert.Contains(chest, new[] { (-1, -2), (1, -2), (1, -5) });
+		Assert.Contains(pack, new[] { (-1, -2), (1, -2), (1, -5) });
+		Assert.NotEqual(chest, pack);
 
-		// One step right, then down and out through the bottom door, back to the menu.
-		run.Do("wait 20", "hold ButtonRight 15", "wait 20", "hold ButtonDig 240", "wait 400");
+		// Down the rows of the spots and tokens (2 and 5), each walked end to end, then to the last token, in row 8.
+		GridWorld world = Camera.main.GetComponent<GridWorld>();
+		ControlPlayer Hero() => world.m_playerInstance;
+		void Walk(float x) { for (int i = 0; i < 40 && Mathf.Abs(Hero().transform.position.x - x) > 0.05f; i++) run.Do((Hero().transform.position.x < x ? "hold right " : "hold left ") + 4, "wait 4"); }
+		void Down(int row) { for (int i = 0; i < 40 && -Hero().transform.position.y < row - 0.05f; i++) run.Do("hold dig 2", "wait 20"); }
+		foreach (int row in new[] { 2, 5 })
+		{
+			Down(row);
+			Walk(-2);
+			Walk(2);
+		}
+		Assert.Equal((1, 0, 1), (GridWorld.m_openedChestsCounter, GridWorld.m_keysCounter, ControlBonusToken.m_totalTokens));
+		Assert.True(GridWorld.m_isStampCollectedInGame);
+		Down(8);
+		Walk(0);
+		Assert.Contains(world.m_cutsceneState, new[] { CutsceneState.C3_Victory, CutsceneState.C3_Wait });
+		run.Do("wait 400");
 		Assert.Equal(1, Application.loadedLevel);
+		Assert.True(Player.GetTokens() >= tokens + 4);
+		Assert.Equal(packs + 1, Player.GetStickerPacksToOpen());
 		// The stage asks for the list it was left from; the store build's menu opens on Start all the same (UIManagerMain.Start).
 		Assert.Equal(GameState.ChallengesList, UIManager.m_levelUpLastGameState);
 		int taken = Player.GetTokens();
 		new GameRun(run.Data);
-		Assert.Equal(taken, Player.GetTokens());
+		Assert.Equal((taken, packs + 1), (Player.GetTokens(), Player.GetStickerPacksToOpen()));
 		Assert.Equal(1, Player.GetPlayerLevel());
 		Assert.Equal(lives, g_SaveData.m_game.GetLives());
 	}

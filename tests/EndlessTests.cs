@@ -57,10 +57,10 @@ public class EndlessTests
 		}
 	}
 
-	// Walks into the highest enemy: down to the row above its corridor, into the corridor and along it.
+	// Walks into the highest enemy below the rows yet dug: down to the row above its corridor, into the corridor and along it.
 	static void MeetEnemy(GameRun run)
 	{
-		int row = Engine.LiveComponents<ControlEnemy>().Where(e => e.enabled).Min(e => Mathf.RoundToInt(-e.transform.position.y));
+		int row = Engine.LiveComponents<ControlEnemy>().Where(e => e.enabled).Select(e => Mathf.RoundToInt(-e.transform.position.y)).Where(r => r > GridWorld.m_distanceCounter + 1).Min();
 		DigTo(run, row - 1);
 		for (int i = 0; i < 100 && !Hero.m_isDead; i++) run.Do(Row < row ? "hold dig 10" : "hold right 10");
 		Assert.True(Hero.m_isDead);
@@ -202,15 +202,16 @@ public class EndlessTests
 	[Fact]
 	public void OutOfHeartsTheRunGoesOnForTokens()
 	{
-		GameRun run = Endless();
-		MeetEnemy(run);
-		run.Do("wait 200");
-		MeetEnemy(run);
-		run.Do("wait 200");
+		GameRun run = Endless(() => g_SaveData.m_game.BuyExtraEnergy()); // three hearts
+		for (int i = 0; i < 3; i++)
+		{
+			MeetEnemy(run);
+			run.Do("wait 200");
+		}
 		Assert.Equal(InGameState.Continue, UiState);
 		Assert.Contains("LabelPrize: 10\\token", run.Do("screen"));
 		int tokens = Player.GetTokens();
-		run.Do("tap ButtonContinue", "wait 30");
+		Assert.DoesNotContain("Exception", run.Do("tap ButtonContinue", "wait 90")); // past the blink of the heart lost last
 		Assert.Equal(InGameState.Playing, UiState);
 		Assert.Equal(tokens - 10, Player.GetTokens());
 		Assert.Equal(g_SaveData.m_game.GetInitialHearts(), GridWorld.m_lifeCur);
@@ -249,7 +250,7 @@ public class EndlessTests
 		run.Do("tap ButtonSettings", "tap ButtonRestart", "wait 150");
 		Assert.Equal(21, Application.loadedLevel);
 		Assert.NotSame(first, World);
-		Assert.Equal((InGameState.Playing, 0, lives - 1), (UiState, GridWorld.m_gemsCounter, g_SaveData.m_game.GetLives()));
+		Assert.Equal((InGameState.Playing, 0, 0, lives - 1), (UiState, GridWorld.m_gemsCounter, GridWorld.m_distanceCounter, g_SaveData.m_game.GetLives()));
 		run.Do("tap ButtonSettings", "tap ButtonInGameLevelSelect", "wait 200");
 		Assert.Equal(1, Application.loadedLevel);
 		Assert.NotNull(GameObject.Find("ScreenStart")); // the store build opens the menu on its start screen
