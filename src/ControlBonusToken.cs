@@ -15,8 +15,8 @@ public class ControlBonusToken : ControlBonus
     public AudioClip m_sndCollect;
     
     /// <summary>
-    /// Static count of tokens that are started but not yet collected; it is shared across all
-    /// instances and scenes.
+    /// Static count of tokens that are started and not yet collected or destroyed (a token left in
+    /// a scene that unloads no longer counts).
     /// </summary>
     public static int m_totalTokens;
     [HideInInspector]
@@ -54,6 +54,8 @@ public class ControlBonusToken : ControlBonus
 
 	void OnDestroy()
 	{
+		if (m_started)
+			m_totalTokens--;
 		if (m_world)
 			m_world.OptimizerDel(gameObject);
 	}

@@ -148,10 +148,13 @@ public class ChallengeTests
 	public void ALevelUpPlaysTheBonusStageToItsVictoryAndSavesItsTokens()
 	{
 		var run = ToChallenges(xp: 100000);
+		// A first stage left down the middle and out through the bottom door, its side tokens untaken.
+		run.Do("tap ButtonXPBarLevelUp", "wait 260", "hold ButtonDig 300", "wait 400");
+		Assert.Equal(1, Application.loadedLevel);
 		int tokens = Player.GetTokens(), lives = g_SaveData.m_game.GetLives(), packs = Player.GetStickerPacksToOpen();
-		run.Do("tap ButtonXPBarLevelUp", "wait 260");
+		run.Do("tap ButtonStartChallenges", "wait 120", "tap ButtonXPBarLevelUp", "wait 260");
 		Assert.Equal(20, Application.loadedLevel);
-		Assert.Equal(1, Player.GetPlayerLevel());
+		Assert.Equal(2, Player.GetPlayerLevel());
 		Assert.Equal(1, GridWorld.m_keysCounter);
 		// The stage's two random items stand on two of its three spots: the chest (for the stage's key) and a sticker pack.
 		(int, int) Cell(Component c) => (Mathf.RoundToInt(c.transform.position.x), Mathf.RoundToInt(c.transform.position.y));
@@ -186,7 +189,7 @@ public class ChallengeTests
 		int taken = Player.GetTokens();
 		new GameRun(run.Data);
 		Assert.Equal((taken, packs + 1), (Player.GetTokens(), Player.GetStickerPacksToOpen()));
-		Assert.Equal(1, Player.GetPlayerLevel());
+		Assert.Equal(2, Player.GetPlayerLevel());
 		Assert.Equal(lives, g_SaveData.m_game.GetLives());
 	}
 }
