@@ -27,8 +27,6 @@ public class AlbumTests : IDisposable
 		foreach (int n in nums) p.AddNewSticker(n);
 	}
 
-	static bool Shown(string name) => GameObject.Find(name) != null;
-
 	static string Label(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 
 	// The server's address as the game had it before a test's server (the game's statics outlive a run in this process).
@@ -184,7 +182,7 @@ public class AlbumTests : IDisposable
 	[Fact]
 	public void SwappingWithAFriendThroughTheServerTradesTheTwoStickers()
 	{
-		string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		string data = GameRun.NewData();
 		m_server = ServerOption.Start(0, data);
 		var friend = new PlayerSaveData("2002", "Ann");
 		Stickers(friend, 5);

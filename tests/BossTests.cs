@@ -8,9 +8,6 @@ using Xunit;
 // through its weak points, and the win: the golden star, the result saved, the world's challenge, the story cutscene.
 public class BossTests
 {
-	static PlayerSaveData Save => g_SaveData.m_curPlayer;
-	static GridWorld World => Engine.LiveComponents<GridWorld>().First();
-	static ControlPlayer Hero => World.m_playerInstance;
 	static ControlBoss Boss => World.m_bossFight.m_bossCharacter;
 	static UIComponentBoss BossHud => Engine.LiveComponents<UIManagerGame>().First().m_bossHUD;
 
@@ -21,8 +18,8 @@ public class BossTests
 	static GameRun ToFight(int w)
 	{
 		var run = new GameRun();
-		Save.GetWorld(w - 1).Unlock(true);
-		Save.GetLevel(w * 8 - 1).Unlock();
+		Player.GetWorld(w - 1).Unlock(true);
+		Player.GetLevel(w * 8 - 1).Unlock();
 		run.PlayLevel(w, 8);
 		Assert.True(World.m_isBossLevel && !World.m_inBossFight);
 		Dig(run);
@@ -114,14 +111,14 @@ public class BossTests
 		for (int i = 0; i < 10 && Application.loadedLevel == 1 + w; i++) run.Do("tap ButtonNext", "wait 100");
 		Assert.Equal(11 + w, Application.loadedLevel);
 
-		LevelSaveData level = Save.GetLevel(w * 8 - 1);
-		Assert.True(level.CheckLevelWasFinished() && Save.CheckBossWasDefeated(w - 1));
+		LevelSaveData level = Player.GetLevel(w * 8 - 1);
+		Assert.True(level.CheckLevelWasFinished() && Player.CheckBossWasDefeated(w - 1));
 		Assert.True(Enumerable.Range(0, 3).Any(level.HasStar));
-		Assert.True(Save.GetTotalGoldStars() > 0);
+		Assert.True(Player.GetTotalGoldStars() > 0);
 
 		for (int i = 0; i < 20 && Application.loadedLevel != 1; i++) run.Do("wait 60");
 		Assert.Equal(1, Application.loadedLevel);
-		Assert.True(Save.GetChallenge(s_challenges[w - 1]).IsUnlocked());
+		Assert.True(Player.GetChallenge(s_challenges[w - 1]).IsUnlocked());
 	}
 
 	static T Field<T>(object o, string name) => (T)o.GetType().GetField(name).GetValue(o);

@@ -4,8 +4,6 @@ using Xunit;
 // Challenges (list, map, unlock, play) and the bonus stage (issue 19).
 public class ChallengeTests
 {
-	static PlayerSaveData Player => g_SaveData.m_curPlayer;
-
 	// The saved state of the challenge at this position of g_ChallengesConfig (challenge num - 1).
 	static ChallengeState State(int index) => Player.GetChallenge(index).GetState();
 

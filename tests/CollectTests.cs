@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -11,46 +10,6 @@ using Xunit;
 // third enemy (telefrag).
 public class CollectTests
 {
-	static PlayerSaveData Player => g_SaveData.m_curPlayer;
-	static GridWorld World => Camera.main.GetComponent<GridWorld>();
-	static ControlPlayer Hero => World.m_playerInstance;
-
-	static InGameState HudState => (InGameState)typeof(UIManagerGame).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-		.GetValue(Engine.LiveComponents<UIManagerGame>().First());
-
-	// A save whose levels up to this one are open (and world 2 when it is there), then the level from the map.
-	static GameRun Play(int world, int level)
-	{
-		var run = new GameRun();
-		for (int i = 0; i < (world - 1) * 8 + level; i++) Player.GetLevel(i).Unlock();
-		if (world > 1) Player.GetWorld(1).Unlock(true);
-		g_SaveData.Save();
-		run.PlayLevel(world, level).Do("wait 200");
-		return run;
-	}
-
-	// The hero walks to the column (a turn takes a press of its own) or digs down to the row (world x = column - 4, y = -row).
-	static void Walk(GameRun run, int column)
-	{
-		for (int i = 0; i < 12 && Mathf.Abs(Hero.transform.position.x - (column - 4)) > 0.05f; i++)
-			run.Do("hold " + (Hero.transform.position.x < column - 4 ? "right" : "left") + " 10", "wait 20");
-	}
-
-	static void DigTo(GameRun run, int row)
-	{
-		for (int i = 0; i < 20 && Hero.transform.position.y > 0.05f - row; i++)
-		{
-			run.Do("hold dig 5", "wait 15");
-			for (int j = 0; j < 60 && !Hero.m_onGround && !Hero.m_onWater; j++) run.Do("wait 1");   // landed first
-		}
-	}
-
-	static void Until(GameRun run, Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++) run.Do("wait 1");
-		Assert.True(done());
-	}
-
 	// Down through the bottom row to the level's end, whose count saves the result.
 	static void ToTheEnd(GameRun run)
 	{
@@ -63,7 +22,8 @@ public class CollectTests
 	[Fact]
 	public void AKeyOpensTheChestWhoseGemsAreCountedAndTheChestSaved()
 	{
-		var run = Play(2, 1);
+		var run = Room(2, 1);
+		run.Do("wait 200");
 		Walk(run, 4);
 		Assert.Equal(1, GridWorld.m_keysCounter);
 		Assert.Contains("KeysLabel: 1", run.Do("screen"));
@@ -84,7 +44,8 @@ public class CollectTests
 	[Fact]
 	public void AFruitFeedsOnlyTheMonkeyOfItsColourWhichGivesFiveGems()
 	{
-		var run = Play(2, 1);
+		var run = Room(2, 1);
+		run.Do("wait 200");
 		DigTo(run, 3);
 		Assert.Equal(new[] { 0, 1, 0, 0 }, GridWorld.m_fruitsCounter);
 		UIFruitHUD fruits = Engine.LiveComponents<UIFruitHUD>().First();
@@ -103,7 +64,8 @@ public class CollectTests
 	[Fact]
 	public void AStampGivesTheLevelsStickerPackAtItsEndAndIsAGemOnceTaken()
 	{
-		var run = Play(2, 1);
+		var run = Room(2, 1);
+		run.Do("wait 200");
 		int tokens = Player.GetTokens();
 		Walk(run, 1);
 		Assert.True(GridWorld.m_isStampCollectedInGame);
@@ -123,7 +85,8 @@ public class CollectTests
 	[Fact]
 	public void WaterLetInGrowsTheFlowerWhichGivesSuperMode()
 	{
-		var run = Play(2, 2);
+		var run = Room(2, 2);
+		run.Do("wait 200");
 		ControlBonusFlower flower = Engine.LiveComponents<ControlBonusFlower>().Single();
 		var state = typeof(ControlBonusFlower).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		DigTo(run, 2);   // into the pool
@@ -140,7 +103,8 @@ public class CollectTests
 	[Fact]
 	public void SmashSqueezeAndTelefragKillsPayWithTheirTextAndAchievement()
 	{
-		var run = Play(1, 7);
+		var run = Room(1, 7);
+		run.Do("wait 200");
 		// A boulder pushed into the shaft falls on the enemy.
 		Walk(run, 3);
 		Until(run, () => GridWorld.m_killedEnemies == 1, 120);

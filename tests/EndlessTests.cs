@@ -1,17 +1,12 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // Endless mode from the main menu (issue 18): the lobby, the suit picking, the run (scene 21) and its end.
 public class EndlessTests
 {
-	static PlayerSaveData Player => g_SaveData.m_curPlayer;
 	static GridWorldEndless World => Camera.main.GetComponent<GridWorldEndless>();
-	static UIManagerEndless Hud => Engine.LiveComponents<UIManagerEndless>().First();
-	static InGameState UiState => (InGameState)typeof(UIManagerEndless).GetField("m_state", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Hud);
-	static ControlPlayer Hero => World.m_playerInstance;
 	static int Row => Mathf.RoundToInt(-Hero.transform.position.y);
 
 	// Endless opens with story level 7; tokens to unlock suits with.
@@ -190,12 +185,12 @@ public class EndlessTests
 		GameRun run = Endless();
 		DigTo(run, 3);
 		run.Do("tap ButtonSettings");
-		Assert.Equal((InGameState.Pause, 0f), (UiState, Time.timeScale));
+		Assert.Equal((InGameState.Pause, 0f), (HudState, Time.timeScale));
 		Vector3 at = Hero.transform.position;
 		run.Do("hold dig 60");
 		Assert.Equal(at, Hero.transform.position);
 		run.Do("tap ButtonPauseEndlessResume", "hold dig 40");
-		Assert.Equal((InGameState.Playing, 1f), (UiState, Time.timeScale));
+		Assert.Equal((InGameState.Playing, 1f), (HudState, Time.timeScale));
 		Assert.True(Hero.transform.position.y < at.y);
 	}
 
@@ -207,11 +202,11 @@ public class EndlessTests
 		run.Do("wait 200");
 		MeetEnemy(run);
 		run.Do("wait 200");
-		Assert.Equal(InGameState.Continue, UiState);
+		Assert.Equal(InGameState.Continue, HudState);
 		Assert.Contains("LabelPrize: 10\\token", run.Do("screen"));
 		int tokens = Player.GetTokens();
 		run.Do("tap ButtonContinue", "wait 30");
-		Assert.Equal(InGameState.Playing, UiState);
+		Assert.Equal(InGameState.Playing, HudState);
 		Assert.Equal(tokens - 10, Player.GetTokens());
 		Assert.Equal(g_SaveData.m_game.GetInitialHearts(), GridWorld.m_lifeCur);
 		Assert.False(Hero.m_isDead);
@@ -225,8 +220,8 @@ public class EndlessTests
 		int points = GridWorld.m_pointsCounter, gems = GridWorld.m_gemsCounter, hearts = GridWorld.m_lifeCur, distance = GridWorld.m_distanceCounter, xp = Player.GetXP();
 		Assert.True(gems > 0 && distance > 0);
 		run.Do("tap ButtonSettings", "tap ButtonPauseEndlessEnd");
-		for (int i = 0; i < 30 && UiState != InGameState.EndOfLevelHighScore; i++) run.Do("wait 30");
-		Assert.Equal(InGameState.EndOfLevelHighScore, UiState);
+		for (int i = 0; i < 30 && HudState != InGameState.EndOfLevelHighScore; i++) run.Do("wait 30");
+		Assert.Equal(InGameState.EndOfLevelHighScore, HudState);
 		Assert.Equal(xp + points + gems + 1000 * hearts, Player.GetXP());
 		Assert.Equal(distance, Player.GetEndlessRecord());
 		string screen = run.Do("screen");
@@ -249,7 +244,7 @@ public class EndlessTests
 		run.Do("tap ButtonSettings", "tap ButtonRestart", "wait 150");
 		Assert.Equal(21, Application.loadedLevel);
 		Assert.NotSame(first, World);
-		Assert.Equal((InGameState.Playing, 0, lives - 1), (UiState, GridWorld.m_gemsCounter, g_SaveData.m_game.GetLives()));
+		Assert.Equal((InGameState.Playing, 0, lives - 1), (HudState, GridWorld.m_gemsCounter, g_SaveData.m_game.GetLives()));
 		run.Do("tap ButtonSettings", "tap ButtonInGameLevelSelect", "wait 200");
 		Assert.Equal(1, Application.loadedLevel);
 		Assert.NotNull(GameObject.Find("ScreenStart")); // the store build opens the menu on its start screen

@@ -3,35 +3,10 @@ using UnityEngine;
 using Xunit;
 
 // Issue 16 (J40): the enemies and traps. Rooms of their own in world 5 (the Sand Tombs, whose second enemy is the mummy in
-// its sarcophagus), levels 1-6, the hero landing on column 2; the suits' weapons in the suit room of world 1 level 6
-// (SuitTests: the hero on (-2, -2) facing three enemies packed on a ledge at x 1..3).
+// its sarcophagus), levels 1-6, the hero landing on column 2 (of row 2 in levels 1-4); the suits' weapons in the suit room of world 1 level 6
+// (Play.SuitRoom: the hero on (-2, -2) facing three enemies packed on a ledge at x 1..3).
 public class EnemyTests
 {
-	static GridWorld World => Camera.main.GetComponent<GridWorld>();
-	static ControlPlayer Hero => World.m_playerInstance;
-	static ControlEnemy[] Enemies => Engine.LiveComponents<ControlEnemy>().ToArray();
-
-	// World 5 level `level` from the map, the worlds before it done.
-	static GameRun Room(int level)
-	{
-		var run = new GameRun();
-		for (int i = 0; i < 40; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
-		for (int w = 1; w < 5; w++) g_SaveData.m_curPlayer.GetWorld(w).Unlock(true);
-		return run.PlayLevel(5, level);
-	}
-
-	// The suit room with the suit bought.
-	static GameRun SuitRoom(Gadget suit)
-	{
-		var run = new GameRun();
-		for (int i = 0; i < 6; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
-		g_SaveData.m_game.SuitPurchase(suit, false);
-		run.PlayLevel(1, 6, suit).Do("wait 200");
-		return run;
-	}
-
-	static void Action(GameRun run, int frames = 60) => run.Do("press action", "wait 1", "release action", "wait " + frames);
-
 	// The kills so far, on the level and in the player's save, and the points they gave.
 	static void Kills(int kills, int points)
 	{
@@ -47,7 +22,7 @@ public class EnemyTests
 	[Fact]
 	public void AnEnemyWalksTurnsAtTheWallHurtsTheHeroAndIsBackOnItsCellWhenHeRespawns()
 	{
-		GameRun run = Room(1);
+		GameRun run = Room(5, 1, row: 2);
 		ControlEnemy enemy = Enemies.Single();
 		float x0 = enemy.transform.position.x;
 		run.Do("wait 10");
@@ -67,7 +42,7 @@ public class EnemyTests
 	[Fact]
 	public void APushedBoulderSqueezesAnEnemyThenFallsAndSmashesAnotherInACombo()
 	{
-		GameRun run = Room(2);
+		GameRun run = Room(5, 2, row: 2);
 		run.Do("hold right 20");
 		Kills(1, 100);
 		Assert.True(Unlocked(Achievement.COMBO_SQUEEZE));
@@ -82,7 +57,7 @@ public class EnemyTests
 	[Fact]
 	public void TheMummyWakesWhenTheHeroComesNearAndBreaksItsSarcophagus()
 	{
-		GameRun run = Room(3);
+		GameRun run = Room(5, 3, row: 2);
 		ControlEnemy mummy = Enemies.Single();
 		ControlSarcophagus sarcophagus = mummy.m_sarcophagus;
 		Renderer[] body = mummy.m_visual.GetComponentsInChildren<Renderer>();
@@ -106,7 +81,7 @@ public class EnemyTests
 	[Fact]
 	public void TheHeroTeleportingOntoAnEnemyTelefragsIt()
 	{
-		GameRun run = Room(4);
+		GameRun run = Room(5, 4, row: 2);
 		run.Do("hold dig 5", "wait 60");
 		Kills(1, 100);
 		Assert.True(Unlocked(Achievement.COMBO_TELEFRAG));
@@ -119,7 +94,7 @@ public class EnemyTests
 	[Fact]
 	public void AnEnemyReachedByLavaBurns()
 	{
-		GameRun run = Room(5);
+		GameRun run = Room(5, 5);
 		run.Do("wait 60");
 		Kills(0, 0);   // dry in the lava area's rows
 		run.Do("hold left 20", "wait 30", "hold right 15", "wait 30", "hold right 20", "wait 20");
@@ -132,7 +107,7 @@ public class EnemyTests
 	[Fact]
 	public void ACratePushedIntoASawBreaksItForItsPoints()
 	{
-		GameRun run = Room(6);
+		GameRun run = Room(5, 6);
 		ControlTrapSaw saw = Engine.LiveComponents<ControlTrapSaw>().Single();
 		Assert.True(saw.enabled);
 		run.Do("hold right 20");
@@ -146,8 +121,6 @@ public class EnemyTests
 	// A weapon's kill gives the enemy's points, each kill chained to the one before (under the combo time) once more, and
 	// counts in the save. A frozen enemy dies when a second snowball breaks its ice.
 	[Theory]
-	[InlineData(Gadget.Arrow, false, 1)]
-	[InlineData(Gadget.Electric, false, 3)]
 	[InlineData(Gadget.Snowball, false, 1)]
 	[InlineData(Gadget.Bomb, true, 2)]
 	public void WeaponKillsGivePointsWithCombosAndCountInTheSave(Gadget suit, bool super, int kills)
@@ -158,7 +131,8 @@ public class EnemyTests
 			Action(run);
 			Kills(0, 0);
 		}
-		run.Do(super ? new[] { "press left right", "wait 70", "release left right", "wait 60" } : new[] { "press action", "wait 1", "release action", "wait 60" });
+		if (super) Super(run);
+		else Action(run);
 		Kills(kills, 100 * kills * (kills + 1) / 2);
 		Assert.Equal(kills, World.m_comboMultiplier);
 	}

@@ -25,7 +25,7 @@ public class FacebookTests : IDisposable
 	// `friends`); the local save is first set up by `save`.
 	GameRun Start(Action<PlayerSaveData, PlayerSaveData> friends = null, Action<PlayerSaveData> save = null)
 	{
-		string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		string data = GameRun.NewData();
 		m_server = ServerOption.Start(0, data);
 		PlayerSaveData ann = new PlayerSaveData("2002", "Ann"), bob = new PlayerSaveData("3003", "Bob");
 		friends?.Invoke(ann, bob);
@@ -58,6 +58,22 @@ public class FacebookTests : IDisposable
 		Assert.False(FB.IsLoggedIn);
 		Assert.Equal(FacebookState.Null, g_FacebookSync.GetState());
 		Assert.Contains("m_startFBButtonLabel: " + Localization.Localize("Start_FBConnect"), run.Do("screen"));
+	}
+
+	// Without a Facebook account (the host's --facebook option) the login is cancelled: the player stays local, and the
+	// share and invite buttons (shown once connected) stay hidden.
+	[Fact]
+	public void FacebookConnectFromTheStartAndEndlessScreensWithoutAnAccountLeavesThePlayerLocal()
+	{
+		var run = new GameRun();
+		for (int i = 0; i <= 6; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
+		string screen = run.ToMenu().Do("tap ButtonXPBarConnectFB", "wait 5", "screen");
+		Assert.Contains("FB.LogInWithReadPermissions: cancelled", screen);
+		Assert.Contains("m_startFBButtonLabel: " + Localization.Localize("Start_FBConnect"), screen);
+
+		Assert.Contains("m_name: " + Localization.Localize("XPBar_WelcomeBack_Offline"), run.Do("tap ButtonStartEndlessMode", "wait 200", "tap ButtonConnect", "wait 5", "screen"));
+		Assert.True(Shown("ButtonConnect") && !Shown("ButtonInvite"));
+		Assert.False(g_SaveData.m_curPlayer.GetFacebook().IsConnected());
 	}
 
 	// Level 2's ranking from the suits screen: the friends whose saves came from the server, by score, with the player.

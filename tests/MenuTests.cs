@@ -5,11 +5,9 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// The rest of the menu: back key, settings, language, credits, sign-ins, Facebook, prompts, small parts (issue 24).
+// The rest of the menu: back key, settings, language, credits, sign-ins, prompts, small parts (issue 24); Facebook in FacebookTests.
 public class MenuTests
 {
-	static bool Shown(string name) => GameObject.Find(name) != null;
-
 	static GameRun Relaunch(GameRun run, Action setUp = null) => new GameRun(run.Data, setUp).ToMenu();
 
 	[Fact]
@@ -99,22 +97,6 @@ public class MenuTests
 		Assert.Equal(tokens, g_SaveData.m_curPlayer.GetTokens());
 		run.Do("tap ButtonSettings", "wait 5");
 		Assert.True(Shown("ButtonDisconnectGoogle/LabelDiscon"));
-	}
-
-	// Without a Facebook account (the host's --facebook option) the login is cancelled: the player stays local, and the
-	// share and invite buttons (shown once connected) stay hidden.
-	[Fact]
-	public void FacebookConnectFromTheStartAndEndlessScreensWithoutAnAccountLeavesThePlayerLocal()
-	{
-		var run = new GameRun();
-		for (int i = 0; i <= 6; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
-		string screen = run.ToMenu().Do("tap ButtonXPBarConnectFB", "wait 5", "screen");
-		Assert.Contains("FB.LogInWithReadPermissions: cancelled", screen);
-		Assert.Contains("m_startFBButtonLabel: " + Localization.Localize("Start_FBConnect"), screen);
-
-		Assert.Contains("m_name: " + Localization.Localize("XPBar_WelcomeBack_Offline"), run.Do("tap ButtonStartEndlessMode", "wait 200", "tap ButtonConnect", "wait 5", "screen"));
-		Assert.True(Shown("ButtonConnect") && !Shown("ButtonInvite"));
-		Assert.False(g_SaveData.m_curPlayer.GetFacebook().IsConnected());
 	}
 
 	[Fact]

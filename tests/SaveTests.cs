@@ -30,21 +30,4 @@ public class SaveTests
 		Assert.Equal(lives, g_SaveData.m_game.GetLives());
 		Assert.True(lives < g_SaveData.m_game.GetMaxLives());
 	}
-
-	[Fact]
-	public void PlayerDataRoundTripsThroughTheServerText()
-	{
-		new GameRun();
-		PlayerSaveData p = g_SaveData.m_curPlayer;
-		p.AddTokensFree(55);
-		p.GetLevel(3).Unlock();
-		p.GetLevel(3).SetNewScore(900, Gadget.None, SuitType.Unlocked);
-		p.DataToString(out string v, out string m, "test-key", "test-iv-16-chars");
-
-		var copy = new PlayerSaveData();
-		Assert.True(copy.LoadFromData(v + ";" + m, "test-key", "test-iv-16-chars"));
-		Assert.Equal(p.GetTokens(), copy.GetTokens());
-		Assert.Equal(900, copy.GetLevel(3).GetHighScore());
-		Assert.False(new PlayerSaveData().LoadFromData(v + ";" + m + "x", "test-key", "test-iv-16-chars"));
-	}
 }

@@ -17,12 +17,10 @@ public class ServerTests : IDisposable
 	// The game's own master server address (a GameRun keeps the one a test's server set).
 	static readonly string s_masterServerURL = g_Globals.m_masterServerURL;
 
-	static string NewData() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-
 	// A new data folder whose server.json holds this, as a user sets the server up before the start.
 	static string ServerJson(string json)
 	{
-		string data = NewData();
+		string data = GameRun.NewData();
 		Directory.CreateDirectory(Path.Combine(data, "server"));
 		File.WriteAllText(Path.Combine(data, "server", "server.json"), json);
 		return data;
@@ -31,7 +29,7 @@ public class ServerTests : IDisposable
 	// Starts a server (set up by setUp) and the game on it, before its first frame (the save is loaded).
 	GameRun Online(Action<GameServerHost> setUp = null, string data = null)
 	{
-		m_servers.Add(m_server = ServerOption.Start(0, data ??= NewData()));
+		m_servers.Add(m_server = ServerOption.Start(0, data ??= GameRun.NewData()));
 		lock (m_calls) m_calls.Clear();
 		m_server.Log = endpoint => { lock (m_calls) m_calls.Add(endpoint); };
 		setUp?.Invoke(m_server);
@@ -59,7 +57,7 @@ public class ServerTests : IDisposable
 		Assert.True(Called("ms.php"));
 
 		// Next start: the master server is down (its port closed); the cached address still reaches the server.
-		ServerOption.Start(0, NewData()).Dispose();
+		ServerOption.Start(0, GameRun.NewData()).Dispose();
 		new GameRun(run.Data).ToMenu();
 		Assert.Equal(address, g_Globals.m_serverBaseURL);
 	}

@@ -27,7 +27,7 @@ public class StartTests
 		File.WriteAllText(script, "wait 400\ntap ButtonPlay\nwait 100\n");
 		int Run()
 		{
-			Program.Main(new[] { "--data", Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid().ToString("N")), "--seed", "1", "--script", script });
+			Program.Main(new[] { "--data", GameRun.NewData(), "--seed", "1", "--script", script });
 			return UnityEngine.Random.Range(0, int.MaxValue);
 		}
 		try { Assert.Equal(Run(), Run()); }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Facebook.MiniJSON;
 using GameServer;
 using UnityEngine;
@@ -12,7 +11,6 @@ using Xunit;
 public class StoreTests : IDisposable
 {
 	static UIStoreScreen Store => UIStoreScreen.m_instance;
-	static PlayerSaveData Player => g_SaveData.m_curPlayer;
 
 	GameServerHost m_server;
 	readonly List<string> m_calls = new List<string>();
@@ -36,25 +34,12 @@ public class StoreTests : IDisposable
 		setUp?.Invoke();
 		for (int i = 0; i < levels; i++) Player.GetLevel(i).Unlock();
 		g_SaveData.Save();
-		if (online) Until(run, () => ManagerIAP.instance.IsInitialized());
+		if (online) Until(run, () => ManagerIAP.instance.IsInitialized(), 500, millisecondsAFrame: 10);   // the server answers in real time
 		run.ToMenu().Do("tap ButtonPlay", "wait 200");
 		return run;
 	}
 
-	// Runs frames until done (the server answers in real time).
-	static void Until(GameRun run, Func<bool> done)
-	{
-		for (int i = 0; i < 500 && !done(); i++)
-		{
-			run.Do("wait 1");
-			Thread.Sleep(10);
-		}
-		Assert.True(done());
-	}
-
 	bool Called(string endpoint) { lock (m_calls) return m_calls.Contains(endpoint); }
-
-	static bool Shown(GameObject screen) => screen.activeInHierarchy;
 
 	// Level 1 from the map (its first three levels open), as the classic suit.
 	static void PlayLevel1(GameRun run)
@@ -213,7 +198,7 @@ public class StoreTests : IDisposable
 		GameRun run = Map(online: true);
 		TestStore.Pay = true;
 		run.Do("tap ButtonMapPurchaseTokens", "wait 2", "tap m_items0/ButtonPress");
-		Until(run, () => !g_BillingData.IsAwaitingResponse());
+		Until(run, () => !g_BillingData.IsAwaitingResponse(), 500, millisecondsAFrame: 10);
 		run.Do("wait 2");
 		Assert.True(Called("vpp.php"));
 		Assert.True(Shown(Store.m_purchaseErrorDlg));

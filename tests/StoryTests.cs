@@ -6,9 +6,6 @@ using Xunit;
 // Story levels from the main menu to their end (issue 12): each job from the host's start, typed to the host.
 public class StoryTests
 {
-	static PlayerSaveData Player => g_SaveData.m_curPlayer;
-	static GridWorld World => Engine.LiveComponents<GridWorld>().First();
-
 	// A new game whose save opens the first `levels` story levels (setUp changes the save first), at the main menu.
 	static GameRun Game(int levels = 0, Action setUp = null)
 	{
@@ -26,42 +23,7 @@ public class StoryTests
 		foreach (int s in stars) Player.GetLevel(index).SetStar(s);
 	}
 
-	static ControlPlayer Hero => World.m_playerInstance;
-
-	// The hero's grid cell (column, row): world x = column - 4, y = -row.
-	static (int, int) Cell => (Mathf.RoundToInt(Hero.transform.position.x) + 4, -Mathf.RoundToInt(Hero.transform.position.y));
-
-	static InGameState HudState => (InGameState)typeof(UIManagerGame).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-		.GetValue(Engine.LiveComponents<UIManagerGame>().First());
-
-	// The hero walks (a tap a cell) to the column, or digs down (short presses, a tile each) to the row.
-	static void Walk(GameRun run, int column)
-	{
-		for (int i = 0; i < 12 && Mathf.Abs(Hero.transform.position.x - (column - 4)) > 0.05f; i++)
-			run.Do("hold " + (Hero.transform.position.x < column - 4 ? "right" : "left") + " 10", "wait 20");
-	}
-
-	static void DigTo(GameRun run, int row)
-	{
-		for (int i = 0; i < 60 && !Hero.m_isDead && Hero.transform.position.y > 0.05f - row; i++)
-		{
-			run.Do("hold dig 5", "wait 10");
-			for (int f = 0; f < 60 && !Hero.m_isDead && !Hero.m_onGround && !Hero.m_onWater; f++) run.Do("wait 1");   // the fall
-		}
-	}
-
-	// Runs frames until done (at most `frames`).
-	static void Until(GameRun run, Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++) run.Do("wait 1");
-		Assert.True(done());
-	}
-
-	static GridTile Tile(int column, int row) => World.GetTile(new GridPos(column, row));
-
 	static T[] Live<T>() where T : Component => Engine.LiveComponents<T>().ToArray();
-
-	static bool Active(string name) => GameObject.Find(name) != null;
 
 	static bool Checked(string path) => GameObject.Find(path).GetComponent<UICheckbox>().isChecked;
 
@@ -72,15 +34,15 @@ public class StoryTests
 		string map = run.Do("tap ButtonPlay", "wait 200", "screen");
 		Assert.Contains("m_mapWorldName: " + Localization.Localize("Map_World_Name_1"), map);
 		Assert.True(Checked("ButtonLevel01/Unlocked/Star_1") && !Checked("ButtonLevel01/Unlocked/Star_2") && Checked("ButtonLevel01/Unlocked/Star_3"));
-		Assert.True(Active("ButtonLevel03/Locked"));
+		Assert.True(Shown("ButtonLevel03/Locked"));
 		Assert.Contains("not tappable", run.Do("tap ButtonLevel03"));
 
 		Assert.Contains("m_mapWorldName: " + Localization.Localize("Map_World_Name_2"), run.Do("tap ButtonMapNext", "wait 60", "screen"));
-		Assert.True(Active("PanelLevelLocked") && !Active("PanelLevelList"));
+		Assert.True(Shown("PanelLevelLocked") && !Shown("PanelLevelList"));
 		Assert.Contains("m_mapWorldName: " + Localization.Localize("Map_World_Name_1"), run.Do("tap ButtonMapPrev", "wait 60", "screen"));
 		run.Do("tap ButtonLevel02", "wait 60");
 		Assert.Equal(1, g_AllLevels.GetSelLevelIndex());
-		Assert.True(Active("ScreenSuits"));
+		Assert.True(Shown("ScreenSuits"));
 	}
 
 	[Fact]
@@ -99,9 +61,9 @@ public class StoryTests
 		Assert.Equal(WorldState.UnlockedNew, Player.GetWorld(1).GetState());
 		run.Do("wait 150");    // the map turns to the new world by itself
 		Assert.Equal(2, g_AllWorlds.GetSelWorldNum());
-		Assert.True(Active("PanelLevelUnlock"));
+		Assert.True(Shown("PanelLevelUnlock"));
 		run.Do("tap ButtonUnlockWorld", "wait 70");   // its first level's button opens after a second
-		Assert.True(Active("PanelLevelList") && Active("ButtonLevel01/Unlocked") && !Active("ButtonLevel01/Locked"));
+		Assert.True(Shown("PanelLevelList") && Shown("ButtonLevel01/Unlocked") && !Shown("ButtonLevel01/Locked"));
 		run.Do("tap ButtonLevel01", "wait 60");
 		Assert.Equal(8, g_AllLevels.GetSelLevelIndex());
 	}
@@ -163,11 +125,11 @@ public class StoryTests
 
 		// The intro: the camera takes, the player falls in; the HUD comes after it with the level's title.
 		Assert.NotEqual(CutsceneState.None, World.m_cutsceneState);
-		Assert.False(Active("InGameButtons"));
+		Assert.False(Shown("InGameButtons"));
 		for (int i = 0; i < 600 && World.m_cutsceneState != CutsceneState.None; i++) run.Do("wait 1");
 		Assert.Equal(CutsceneState.None, World.m_cutsceneState);
 		string hud = run.Do("wait 2", "screen");
-		Assert.True(Active("InGameButtons"));
+		Assert.True(Shown("InGameButtons"));
 		Assert.Contains("InGameTitle: Level 2", hud);
 
 		float camera = Camera.main.transform.position.y;
@@ -195,7 +157,7 @@ public class StoryTests
 		});
 		run.Do("release dig");
 		Assert.Equal(new[] { CutsceneState.None, CutsceneState.C2_Move, CutsceneState.C2_Dig, CutsceneState.C2_Open, CutsceneState.C2_End, CutsceneState.C2_Wait }, ending);
-		Assert.True(Active("ScreenLevelCleared"));
+		Assert.True(Shown("ScreenLevelCleared"));
 		Until(run, () => HudState == InGameState.EndOfLevelHighScore);
 		// 250 for the star, 1000 for each of the two hearts left.
 		Assert.Contains("EndOfLevelScoreLabel: 2,250 pts", run.Do("screen"));
@@ -212,7 +174,7 @@ public class StoryTests
 		Assert.Equal(1, Application.loadedLevel);
 		Assert.Contains("[checkbox] Star_1: on", run.Do("screen"));
 		run.Do("wait 100", "tap ButtonLevel04", "wait 60");
-		Assert.True(Active("ScreenSuits"));
+		Assert.True(Shown("ScreenSuits"));
 	}
 
 	[Fact]
@@ -220,7 +182,7 @@ public class StoryTests
 	{
 		var run = Game(3);
 		run.PlayLevel(1, 2).Do("wait 200");
-		Assert.True(Active("TutorialBasicButtons"));
+		Assert.True(Shown("TutorialBasicButtons"));
 		Assert.Equal((2, 0), Cell);
 
 		Walk(run, 4);
@@ -229,7 +191,7 @@ public class StoryTests
 		Assert.Null(Tile(4, 1));
 		Assert.Equal((4, 5), Cell);
 		run.Do("wait 60");
-		Assert.False(Active("TutorialBasicButtons"));
+		Assert.False(Shown("TutorialBasicButtons"));
 
 		// Facing left, a push breaks the ice past the boulder, the next moves it and the hero steps after it.
 		run.Do("hold left 10", "wait 20", "hold left 10", "wait 20");
@@ -334,12 +296,12 @@ public class StoryTests
 
 		run.Do("tap ButtonSettings", "wait 5");
 		Assert.Equal((InGameState.Pause, 0f), (HudState, Time.timeScale));
-		Assert.True(Active("InGamePause"));
+		Assert.True(Shown("InGamePause"));
 		run.Do("hold dig 10", "wait 30");
 		Assert.Equal((2, 1), Cell);
 		run.Do("key Escape", "wait 5");   // the back key resumes
 		Assert.Equal((InGameState.Playing, 1f), (HudState, Time.timeScale));
-		Assert.False(Active("InGamePause"));
+		Assert.False(Shown("InGamePause"));
 		run.Do("focus off", "wait 150", "focus on", "wait 5");   // back after 2.5 s away: paused
 		Assert.Equal((InGameState.Pause, 0f), (HudState, Time.timeScale));
 		run.Do("key Escape", "wait 5");

@@ -8,35 +8,12 @@ using Xunit;
 // and three enemies packed on the ledge of columns 5-7 (they cannot move).
 public class SuitTests
 {
-	static GridWorld World => Camera.main.GetComponent<GridWorld>();
-	static ControlPlayer Hero => World.m_playerInstance;
 	static int Killed => GridWorld.m_killedEnemies;
-	static GridTile Tile(int x, int y) => World.GetTile(new GridPos(x, y));
-	static ControlEnemy[] Enemies => Engine.LiveComponents<ControlEnemy>().ToArray();
-
-	// The suit bought (as a purchase records it), then the room from the map through the suit screen.
-	static GameRun Play(Gadget suit)
-	{
-		var run = new GameRun();
-		for (int i = 0; i < 6; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
-		g_SaveData.m_game.SuitPurchase(suit, false);
-		g_SaveData.Save();
-		run.PlayLevel(1, 6, suit).Do("wait 200");
-		Assert.Equal("ControlSuit" + suit, Hero.m_controlSuit.GetType().Name);
-		Assert.True(Hero.m_onGround);
-		Assert.Equal(new Vector3(-2f, -2f, 0f), Hero.transform.position);
-		Assert.Equal(0, Killed);
-		return run;
-	}
-
-	static void Action(GameRun run, int frames = 60) => run.Do("press action", "wait 1", "release action", "wait " + frames);
-
-	static void Super(GameRun run, int frames = 60) => run.Do("press left right", "wait 70", "release left right", "wait " + frames);
 
 	[Fact]
 	public void NoneJumpsAndThrowsABoomerang()
 	{
-		GameRun run = Play(Gadget.None);
+		GameRun run = SuitRoom(Gadget.None);
 		Action(run, 10);
 		Assert.True(Hero.transform.position.y > -1.5f);
 		run.Do("wait 60");
@@ -47,7 +24,7 @@ public class SuitTests
 	[Fact]
 	public void ArrowShootsAnArrowAndASuperArrowThroughAll()
 	{
-		GameRun run = Play(Gadget.Arrow);
+		GameRun run = SuitRoom(Gadget.Arrow);
 		Action(run);
 		Assert.Equal(1, Killed);
 		Super(run);
@@ -57,7 +34,7 @@ public class SuitTests
 	[Fact]
 	public void AnUnchargedSuperFiresNothing()
 	{
-		GameRun run = Play(Gadget.Arrow);
+		GameRun run = SuitRoom(Gadget.Arrow);
 		run.Do("press left right", "wait 40", "release left right", "wait 60");
 		Assert.Empty(Engine.LiveComponents<ControlArrow>());
 		Assert.Equal(new Vector3(-2f, -2f, 0f), Hero.transform.position);
@@ -67,7 +44,7 @@ public class SuitTests
 	[Fact]
 	public void BombThrowsASuperBombAndDropsABombThatBlastsTheEarth()
 	{
-		GameRun run = Play(Gadget.Bomb);
+		GameRun run = SuitRoom(Gadget.Bomb);
 		Super(run, 90);
 		Assert.True(Killed > 0);
 		Action(run, 30);
@@ -80,7 +57,7 @@ public class SuitTests
 	[Fact]
 	public void SnowballFreezesAnEnemyAndDropsAnIceCube()
 	{
-		GameRun run = Play(Gadget.Snowball);
+		GameRun run = SuitRoom(Gadget.Snowball);
 		Action(run);
 		Assert.Single(Enemies, e => e.IsFrozen());
 		Assert.IsType<GridTileIce>(Tile(5, 2));
@@ -92,7 +69,7 @@ public class SuitTests
 	[Fact]
 	public void WingsFlyAndShootASuperArrow()
 	{
-		GameRun run = Play(Gadget.Wings);
+		GameRun run = SuitRoom(Gadget.Wings);
 		run.Do("press action", "wait 30");
 		Assert.True(Hero.m_isFlying);
 		Assert.True(Hero.transform.position.y > -1f);
@@ -105,7 +82,7 @@ public class SuitTests
 	[Fact]
 	public void HookStrikesAndPullsThenSuperJumps()
 	{
-		GameRun run = Play(Gadget.Hook);
+		GameRun run = SuitRoom(Gadget.Hook);
 		Action(run, 90);
 		Assert.Equal(3, Killed);
 		Assert.Equal(3f, Hero.transform.position.x, 1);
@@ -116,7 +93,7 @@ public class SuitTests
 	[Fact]
 	public void DivingTrapsAnEnemyInABubbleThenFloatsInOne()
 	{
-		GameRun run = Play(Gadget.Diving);
+		GameRun run = SuitRoom(Gadget.Diving);
 		Action(run);
 		Assert.Equal(1, Killed);
 		Assert.Single(Enemies, e => e.InBubble());
@@ -128,7 +105,7 @@ public class SuitTests
 	[Fact]
 	public void FireBlastsAroundThenThrowsAFireballBehind()
 	{
-		GameRun run = Play(Gadget.Fire);
+		GameRun run = SuitRoom(Gadget.Fire);
 		Action(run);
 		Assert.Null(Tile(1, 2));
 		run.Do("hold left 3", "wait 60");
@@ -140,7 +117,7 @@ public class SuitTests
 	[Fact]
 	public void ElectricBoltChainsThenShocksAllAround()
 	{
-		GameRun run = Play(Gadget.Electric);
+		GameRun run = SuitRoom(Gadget.Electric);
 		Action(run);
 		Assert.Equal(3, Killed);
 		Assert.IsType<GridTileCrystal>(Tile(1, 2));
@@ -151,7 +128,7 @@ public class SuitTests
 	[Fact]
 	public void DragonTrapsInALanternThenThrowsAFireball()
 	{
-		GameRun run = Play(Gadget.Dragon);
+		GameRun run = SuitRoom(Gadget.Dragon);
 		Action(run);
 		Assert.Equal(1, Killed);
 		Assert.Single(Enemies, e => e.InBubble());
@@ -162,7 +139,7 @@ public class SuitTests
 	[Fact]
 	public void UnicornDashesThroughThenFloatsInABubble()
 	{
-		GameRun run = Play(Gadget.Unicorn);
+		GameRun run = SuitRoom(Gadget.Unicorn);
 		Action(run);
 		Assert.Equal(3, Killed);
 		Assert.False(Hero.m_isDead);
@@ -174,7 +151,7 @@ public class SuitTests
 	[Fact]
 	public void DinoThrowsABoneThenDashes()
 	{
-		GameRun run = Play(Gadget.Dino);
+		GameRun run = SuitRoom(Gadget.Dino);
 		Action(run);
 		Assert.Equal(1, Killed);
 		Assert.Empty(Engine.LiveComponents<ControlBoomerang>());
@@ -187,7 +164,7 @@ public class SuitTests
 	[Fact]
 	public void CNSchoolThrowsABagThenDashes()
 	{
-		GameRun run = Play(Gadget.None);
+		GameRun run = SuitRoom(Gadget.None);
 		typeof(GridWorld).GetField("m_playerSuit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
 			.SetValue(World, ((GameObject)Resources.Load("Suits/PlayerCNSchool")).transform);
 		World.SpawnPlayer(Hero.transform.position, false);

@@ -7,25 +7,9 @@ using Xunit;
 // (2, 0).
 public class TileTests
 {
-	static GridWorld World => Camera.main.GetComponent<GridWorld>();
-	static ControlPlayer Hero => World.m_playerInstance;
-	static GridTile Tile(int x, int y) => World.m_grid[y, x];
-	static (int, int) Cell => (Mathf.RoundToInt(Hero.transform.position.x) + 4, -Mathf.RoundToInt(Hero.transform.position.y));
 	static float Water(int x, int y) => World.m_waterSim.GetWaterAmount(x, y);
 	// No tile, or only the cell the hero keeps for itself.
 	static bool Open(int x, int y) => Tile(x, y) == null || (Tile(x, y) as GridTileTemp)?.m_owner == Hero;
-
-	// A new game whose save opens the worlds up to `world`, in level (world, level) with the suit, the hero on its start.
-	static GameRun Room(int world, int level, Gadget suit = Gadget.None)
-	{
-		var run = new GameRun();
-		for (int i = 0; i < 8 * world; i++) g_SaveData.m_curPlayer.GetLevel(i).Unlock();
-		for (int w = 1; w < world; w++) g_SaveData.m_curPlayer.GetWorld(w).Unlock(true);
-		if (suit != Gadget.None) g_SaveData.m_game.SuitPurchase(suit, false);
-		run.PlayLevel(world, level, suit);
-		Assert.Equal((2, 0), Cell);
-		return run;
-	}
 
 	static void Killed(DieMode mode)
 	{
