@@ -5,8 +5,6 @@ using Xunit;
 // Challenges (list, map, unlock, play) and the bonus stage (issue 19).
 public class ChallengeTests
 {
-	static PlayerSaveData Player => g_SaveData.m_curPlayer;
-
 	// The saved state of the challenge at this position of g_ChallengesConfig (challenge num - 1).
 	static ChallengeState State(int index) => Player.GetChallenge(index).GetState();
 
@@ -157,29 +155,26 @@ public class ChallengeTests
 		Assert.Equal(2, Player.GetPlayerLevel());
 		Assert.Equal(1, GridWorld.m_keysCounter);
 		// The stage's two random items stand on two of its three spots: the chest (for the stage's key) and a sticker pack.
-		(int, int) Cell(Component c) => (Mathf.RoundToInt(c.transform.position.x), Mathf.RoundToInt(c.transform.position.y));
-		var chest = Cell(Engine.LiveComponents<ControlBonusChest>().Single());
-		var pack = Cell(Engine.LiveComponents<ControlBonusStamps>().Single());
-		Assert.Contains(chest, new[] { (-1, -2), (1, -2), (1, -5) });
-		Assert.Contains(pack, new[] { (-1, -2), (1, -2), (1, -5) });
+		(int, int) CellOf(Component c) => (Mathf.RoundToInt(c.transform.position.x) + 4, -Mathf.RoundToInt(c.transform.position.y));
+		var chest = CellOf(Engine.LiveComponents<ControlBonusChest>().Single());
+		var pack = CellOf(Engine.LiveComponents<ControlBonusStamps>().Single());
+		Assert.Contains(chest, new[] { (3, 2), (5, 2), (5, 5) });
+		Assert.Contains(pack, new[] { (3, 2), (5, 2), (5, 5) });
 		Assert.NotEqual(chest, pack);
 
 		// Down the rows of the spots and tokens (2 and 5), each walked end to end, then to the last token, in row 8.
-		GridWorld world = Camera.main.GetComponent<GridWorld>();
-		ControlPlayer Hero() => world.m_playerInstance;
-		void Walk(float x) { for (int i = 0; i < 40 && Mathf.Abs(Hero().transform.position.x - x) > 0.05f; i++) run.Do((Hero().transform.position.x < x ? "hold right " : "hold left ") + 4, "wait 4"); }
-		void Down(int row) { for (int i = 0; i < 40 && -Hero().transform.position.y < row - 0.05f; i++) run.Do("hold dig 2", "wait 20"); }
 		foreach (int row in new[] { 2, 5 })
 		{
-			Down(row);
-			Walk(-2);
-			Walk(2);
+			DigTo(run, row);
+			Walk(run, 2);
+			Walk(run, 6);
 		}
 		Assert.Equal((1, 0, 1), (GridWorld.m_openedChestsCounter, GridWorld.m_keysCounter, ControlBonusToken.m_totalTokens));
 		Assert.True(GridWorld.m_isStampCollectedInGame);
-		Down(8);
-		Walk(0);
-		Assert.Contains(world.m_cutsceneState, new[] { CutsceneState.C3_Victory, CutsceneState.C3_Wait });
+		DigTo(run, 8);
+		run.Do("press left");
+		Until(run, () => World.m_cutsceneState == CutsceneState.C3_Victory, 120);
+		run.Do("release left");
 		run.Do("wait 400");
 		Assert.Equal(1, Application.loadedLevel);
 		Assert.True(Player.GetTokens() >= tokens + 4);
