@@ -155,7 +155,6 @@ public class ChallengeTests
 		Assert.Equal(2, Player.GetPlayerLevel());
 		Assert.Equal(1, GridWorld.m_keysCounter);
 		// The stage's two random items stand on two of its three spots: the chest (for the stage's key) and a sticker pack.
-		(int, int) CellOf(Component c) => (Mathf.RoundToInt(c.transform.position.x) + 4, -Mathf.RoundToInt(c.transform.position.y));
 		var chest = CellOf(Engine.LiveComponents<ControlBonusChest>().Single());
 		var pack = CellOf(Engine.LiveComponents<ControlBonusStamps>().Single());
 		Assert.Contains(chest, new[] { (3, 2), (5, 2), (5, 5) });

@@ -103,8 +103,9 @@ public static class Play
 	public static ControlEnemy[] Enemies => Engine.LiveComponents<ControlEnemy>().ToArray();
 	public static GridTile Tile(int column, int row) => World.GetTile(new GridPos(column, row));
 
-	// The hero's grid cell (column, row): world x = column - 4, y = -row.
-	public static (int, int) Cell => (Mathf.RoundToInt(Hero.transform.position.x) + 4, -Mathf.RoundToInt(Hero.transform.position.y));
+	// The grid cell (column, row) of an object, and the hero's: world x = column - 4, y = -row.
+	public static (int, int) CellOf(Component c) => (Mathf.RoundToInt(c.transform.position.x) + 4, -Mathf.RoundToInt(c.transform.position.y));
+	public static (int, int) Cell => CellOf(Hero);
 
 	// The state of the level's HUD (a story level's or the endless run's).
 	public static InGameState HudState
