@@ -30,7 +30,7 @@ public static class GamePrefabs
 		["m_bossPartPosition"] = 4, ["m_bossExtraGameObjects"] = 0, ["m_tileTeleport"] = 4, ["m_floorCover"] = 3, ["m_roofCover"] = 3,
 		["m_enemies"] = 2, ["m_bonusGems"] = 3, ["m_bonusMonkeys"] = 3, ["m_bonusFruits"] = 4, ["m_backgrounds"] = 0,
 		["m_antlers"] = 2, ["m_turretVisuals"] = 4, ["m_signals"] = 4, ["ControlBossW6.m_particles"] = 5, ["m_attackDoors"] = 4, ["m_buttons"] = 4,
-		["m_attackDoorsParticles"] = 4, ["m_tentacles"] = 3, ["m_eyeMaterials"] = 5, ["m_pipes"] = 7, ["m_lookAtPlayer"] = 2, ["m_dashEffect"] = 2,
+		["m_attackDoorsParticles"] = 4, ["m_tentacles"] = 3, ["m_eyeMaterials"] = 5, ["m_pipes"] = 7, ["m_fireballSounds"] = 7, ["m_lookAtPlayer"] = 2, ["m_dashEffect"] = 2,
 		["m_animations"] = 0, ["m_animMaterials"] = 0, ["m_animSequences"] = 0, ["m_animSounds"] = 0,
 	};
 
