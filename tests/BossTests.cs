@@ -14,36 +14,37 @@ public class BossTests
 	// Each world's ChallengeForWorld, by its place in g_ChallengesConfig.
 	static readonly int[] s_challenges = { 0, 1, 5, 13, 14, 15, 16, 17 };
 
-	// World w's boss level open in the save (as after the world's level 7), played with its first suit, down to the fight.
-	static GameRun ToFight(int w)
+	// World w's boss level open in the save (as after the world's level 7), played with its first suit, down to the fight;
+	// without the shield the hero goes down by play alone.
+	static GameRun ToFight(int w, bool shield = true)
 	{
 		var run = new GameRun();
 		Player.GetWorld(w - 1).Unlock(true);
 		Player.GetLevel(w * 8 - 1).Unlock();
 		run.PlayLevel(w, 8);
 		Assert.True(World.m_isBossLevel && !World.m_inBossFight);
-		Dig(run);
+		Dig(run, shield);
 		Assert.Equal(CutsceneState.C4_WaitPlayer, World.m_cutsceneState);
 		return run;
 	}
 
 	// Down the level's column until the hero falls out of the boss tiles' row (the level's enemy can't stop it).
-	static void Dig(GameRun run)
+	static void Dig(GameRun run, bool shield = true)
 	{
 		for (int i = 0; i < 150 && !World.m_inBossFight; i++)
 		{
-			Shield();
+			if (shield) Shield();
 			run.Do("hold dig 20");
 		}
 	}
 
 	// The intro: the camera goes to the boss and back, then the boss's HUD shows its name and hit points.
-	static void Intro(GameRun run)
+	static void Intro(GameRun run, bool shield = true)
 	{
 		var states = new List<CutsceneState>();
 		for (int i = 0; i < 300 && World.m_cutsceneState != CutsceneState.None; i++)
 		{
-			Shield();
+			if (shield) Shield();
 			if (!states.Contains(World.m_cutsceneState)) states.Add(World.m_cutsceneState);
 			run.Do("wait 5");
 		}
