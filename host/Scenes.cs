@@ -95,7 +95,7 @@ public static class Scenes
 		"  m_endlessModeScrollView:UIPanel+UIDraggablePanel{m_endlessModeFriendGrid:UIGrid}}, " +
 		"-ScreenAchievements{m_achievementPercent:UILabel, m_achievementGoogleButton, m_achievementPanel:UIPanel{m_achievementList:UIGrid}, ButtonAchievementsReturn}, " +
 		"-ScreenSuits{PanelBG{Label:UILabel}, WorldName:UILabel, m_suitsList:UIGrid+UICenterOnChild+AdjustSuitsGrid, m_suitsFreePassBG{LabelTitle:UILabel, LabelMessage:UILabel}, " +
-		"  m_suitsTutorialDialog{LabelTitle:UILabel, LabelMessage:UILabel, LabelNoTitle:UILabel}, m_btCloseSuitsTutorialDialog, ButtonSuitPlay{Label:UILabel}, ButtonSuitsLevelSelect}, " +
+		"  m_suitsTutorialDialog{LabelTitle:UILabel, LabelMessage:UILabel, LabelNoTitle:UILabel}, m_btCloseSuitsTutorialDialog, ButtonSuitsLevelSelect}, " +
 		"-ScreenSuitsBars{WorldName:UILabel, " + Star("CheckStar_1") + ", " + Star("CheckStar_2") + ", " + Star("CheckStar_3") + ", m_suitsScreenStars, m_suitStickerCheck{Yes, No}, " +
 		"  PanelAchievements{ButtonLevelRanking}, m_suitsEndlessButton:UIButton, m_suitsEndlessBaloonHelp}, " +
 		"-ScreenRanking{GroupFBInvite, ButtonFBShareRanking, RankingList:UIPanel+UIDraggablePanel{m_topRankingGrid:UIGrid}, ButtonRankingsReturn}, " +
@@ -142,7 +142,7 @@ public static class Scenes
 		Transform ui = Wiring.Tree(UIRoot(), MenuUI);
 		Wiring.Localize(ui, "ScreenStart/ButtonStartChallenges/Label:Start_Button_Challenges", "ScreenStart/ButtonStartEndlessMode/Label:Start_Button_Endless",
 			"ScreenSuits/WorldName:Suits_Title", "ScreenSuits/PanelBG/Label:Suits_Choose", "ScreenSuits/m_suitsFreePassBG/LabelTitle:Suits_Card_Freepass",
-			"ScreenSuits/ButtonSuitPlay/Label:Start_Button_Play", "DialogEULA/LabelTitle:EULA_Title", "DialogEULA/PanelClipped/LabelText:EULA_Text");
+			"DialogEULA/LabelTitle:EULA_Title", "DialogEULA/PanelClipped/LabelText:EULA_Text");
 		// The menu's XP bar (the HUD's notification bar is the other kind) and the buttons it shows and hides.
 		UIExpBar xp = Wiring.Find(ui, "m_expBarStatic").gameObject.AddComponent<UIExpBar>();
 		xp.m_expBarType = ExpBarType.DoNotShow;
@@ -327,7 +327,7 @@ public static class Scenes
 		"-m_dialogXperiaPromo{ButtonXperiaPromoOk}, " +
 		"m_completedDialogPanel{m_completedDialogTitlePurchase, m_completedDialogTitleGift, m_completedDialogTitleXperiaPromo, m_completedDialogGridPanel{m_completedDialogGrid:UIGrid}, " +
 		"  m_completedDialogBG, m_completedDialogParticles:ParticleSystem, m_completedDialogGiftBG, m_completedDialogGiftLabel, m_completedPurchaseTexture, m_completedPurchaseItemName, " +
-		"  ButtonStoreCompletedDone}, -m_promoCodeDialog{m_promoCodeItemName}, -m_purchaseErrorDlg{LabelTitle:UILabel, LabelText:UILabel, ButtonDialogError}, " +
+		"  ButtonStoreCompletedDone}, -m_promoCodeDialog{m_promoCodeItemName, ButtonStoreCompletedDone}, -m_purchaseErrorDlg{LabelTitle:UILabel, LabelText:UILabel, ButtonDialogError}, " +
 		"-m_screenDialogConfirmation{m_screenDialogConfirmMessage, ButtonDialogConfirmYes, ButtonDialogConfirmNo}, -m_screenDialogInfo{m_screenDialogInfoMessage, ButtonDialogInfoOk}";
 
 	static void Store()

@@ -82,7 +82,10 @@ public class ServerTests : IDisposable
 		GameRun run = Online(s => { for (int i = 0; i < results.Length; i++) s.AddPromoCode("100000000" + i, results[i]); }).ToMenu();
 		int tokens = g_SaveData.m_curPlayer.GetTokens();
 		run.Do("tap ButtonSettings");
-		string[] shown = results.Select((r, i) => EnterCode(run, "100000000" + i) + run.Do("tap ButtonStoreCompletedDone")).ToArray();
+		// Each reward's dialog is closed by its Done, which closes the store too.
+		string[] shown = results.Select((r, i) => EnterCode(run, "100000000" + i) + run.Do("tap ButtonStoreCompletedDone", "wait 2")).ToArray();
+		Assert.All(shown, s => Assert.DoesNotContain("not found", s));
+		Assert.False(UIStoreScreen.GetStoreState());
 		Assert.Contains("m_promoCodeItemName: " + Localization.Localize("Suits_Tutorial_Special_Title"), shown[0]);
 		Assert.Contains(Localization.Localize("Error_Invalid_Info"), EnterCode(run, "9999999999"));
 
@@ -202,7 +205,7 @@ public class ServerTests : IDisposable
 	{
 		GameRun run = Online();
 		g_SaveData.m_curPlayer.GetLevel(1).Unlock(); // past the first level's tutorial
-		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100", "tap ButtonSuitPlay", "wait 200");
+		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100", "tap SuitNone/Buttons/Select", "wait 10", "tap ButtonSuitDetailPlay", "wait 200");
 		Assert.Equal(2, Application.loadedLevel);
 		Dictionary<string, string> e;
 		lock (m_server.AnalyticsEvents) e = m_server.AnalyticsEvents.Single();
@@ -221,7 +224,7 @@ public class ServerTests : IDisposable
 		int tokens = g_SaveData.m_curPlayer.GetTokens();
 		EnterCode(run, "1000000004");
 		EnterCode(run, "123456789");
-		run.Do("tap ButtonCloseSettingsDialog", "tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100", "tap ButtonSuitPlay", "wait 200");
+		run.Do("tap ButtonCloseSettingsDialog", "tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100", "tap SuitNone/Buttons/Select", "wait 10", "tap ButtonSuitDetailPlay", "wait 200");
 
 		Assert.Equal(string.Empty, g_Globals.m_serverBaseURL);
 		Assert.Equal(tokens, g_SaveData.m_curPlayer.GetTokens());
