@@ -201,6 +201,22 @@ public class ServerTests : IDisposable
 	}
 
 	[Fact]
+	public void ANewDeviceConnectingToAnAccountGetsItsStoredSave()
+	{
+		var other = new PlayerSaveData("1001", "Me"); // synced from another device
+		other.AddTokensFree(280);
+		other.AddXP(5000);
+		var json = (Dictionary<string, object>)other.Serialize();
+		json["ssc"] = 1;
+		GameRun run = Online(s => s.PutSave("1001", Json.Serialize(json)));
+		Facebook.Unity.FB.Account = FacebookTests.Account;
+		run.ToMenu().Do("tap ButtonXPBarConnectFB", "wait 30");
+
+		Assert.Equal((300, 5000), (g_SaveData.m_curPlayer.GetTokens(), g_SaveData.m_curPlayer.GetXP()));
+		Assert.Equal(300, (int)System.Text.Json.Nodes.JsonNode.Parse(m_server.GetSave("1001"))["tk"]);
+	}
+
+	[Fact]
 	public void StartingALevelSendsItsAnalyticsEventThroughTheWebCallQueue()
 	{
 		GameRun run = Online();

@@ -36,6 +36,8 @@ namespace GameServer
 			public Dictionary<string, List<Swap>> PendingSwaps { get; set; } = new();
 			public Dictionary<string, JsonObject> Migrations { get; set; } = new();
 			public Dictionary<string, string> PromoCodes { get; set; } = new();
+			/// The accounts whose first save a device has just merged with its own (isc.php): the save it sends next is kept.
+			public HashSet<string> Merged { get; set; } = new();
 			/// The daily reward schedule rod.php hands out: kind "t" (tokens) or anything else (sticker packs), and the
 			/// amounts of the 5 days of a streak; no amounts = no reward on offer.
 			public string DailyRewardKind { get; set; } = "t";
@@ -191,6 +193,7 @@ namespace GameServer
 			string id = Get(f, "I");
 			if (Md5(id + "/" + id) != Get(f, "H").ToLowerInvariant() || !m_data.Saves.TryGetValue(id, out JsonObject save)) return "ERROR";
 			save["ssc"] = Int(save["ssc"]) + 1;
+			m_data.Merged.Add(id);
 			Write();
 			return "OK";
 		}
@@ -244,10 +247,16 @@ namespace GameServer
 		}
 
 		// The player's save as sent: kept, with the server's sync counter, and with the swaps made for the player that the
-		// save does not show yet made again (a reset drops them).
+		// save does not show yet made again (a reset drops them). A device that has not synced the stored save yet (its
+		// counter below the stored one, and not the device that has just merged it) gets the stored save instead, unless
+		// it resets it.
 		JsonObject Keep(string id, JsonObject save, bool reset)
 		{
-			if (m_data.Saves.TryGetValue(id, out JsonObject old)) save["ssc"] = Math.Max(Int(save["ssc"]), Int(old["ssc"]));
+			if (m_data.Saves.TryGetValue(id, out JsonObject old))
+			{
+				if (!m_data.Merged.Remove(id) && !reset && Int(old["ssc"]) > Int(save["ssc"])) save = old;
+				else save["ssc"] = Math.Max(Int(save["ssc"]), Int(old["ssc"]));
+			}
 			if (m_data.PendingSwaps.TryGetValue(id, out List<Swap> pending))
 			{
 				List<Swap> shown = Swaps(save);
