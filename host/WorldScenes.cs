@@ -132,6 +132,8 @@ public static class WorldScenes
 		c.nearClipPlane = -10f;
 		c.farClipPlane = 10f;
 		Transform ui = Wiring.Tree(camera.transform, spec);
+		// The end screen's new-record label (the story's and the endless run's) carries its text.
+		Wiring.Localize(Wiring.Find(ui, "EndOfLevelNewHighScoreLabel").parent, "EndOfLevelNewHighScoreLabel:EndOfLevel_NewHighScore");
 		string[] buttons = { "Left", "Right", "Dig", "Action" };
 		for (int i = 0; i < buttons.Length; i++)
 		{

@@ -169,6 +169,21 @@ public class EndlessTests
 	}
 
 	[Fact]
+	public void AStampTakenInAStretchIsAStickerPackWhenTheNextLoadsAndTheBlocksHoldNoTokens()
+	{
+		GameRun run = Endless();
+		int tokens = Player.GetTokens();
+		DigTo(run, 1000);
+		Assert.True(GridWorld.m_isStampCollectedInGame);
+		Until(run, () => World.m_cutsceneState == CutsceneState.None); // the next stretch has started
+		Assert.Equal(1, Player.GetStickerPacksToOpen());
+		run.Do("tap ButtonSettings", "tap ButtonPauseEndlessEnd"); // the run's end saves it
+		Until(run, () => HudState == InGameState.EndOfLevelHighScore);
+		g_SaveData.Load();
+		Assert.Equal((1, 0, tokens), (Player.GetStickerPacksToOpen(), GridWorld.m_tokensCounter, Player.GetTokens()));
+	}
+
+	[Fact]
 	public void AFriendsRecordIsMarkedUntilPassed()
 	{
 		GameRun run = Endless(() => Friend(14));
@@ -227,7 +242,7 @@ public class EndlessTests
 		Assert.Equal(distance, Player.GetEndlessRecord());
 		string screen = run.Do("screen");
 		Assert.Contains($"EndOfLevelScoreLabel: {distance} m", screen);
-		Assert.Contains("EndOfLevelNewHighScoreLabel", screen);
+		Assert.Contains("EndOfLevelNewHighScoreLabel: " + Localization.Localize("EndOfLevel_NewHighScore"), screen);
 		Assert.Equal(new[] { $"1 {Localization.Localize("XPBar_WelcomeBack_Offline")} {distance} m (me)" }, Tabs("EndOfLevelRankingGrid"));
 		run.Do("tap ButtonNext", "wait 200"); // to the start screen (the store build drops the lobby as start state)
 		Assert.Equal(1, Application.loadedLevel);

@@ -159,8 +159,10 @@ public class StoryTests
 		Assert.Equal(new[] { CutsceneState.None, CutsceneState.C2_Move, CutsceneState.C2_Dig, CutsceneState.C2_Open, CutsceneState.C2_End, CutsceneState.C2_Wait }, ending);
 		Assert.True(Shown("ScreenLevelCleared"));
 		Until(run, () => HudState == InGameState.EndOfLevelHighScore);
-		// 250 for the star, 1000 for each of the two hearts left.
-		Assert.Contains("EndOfLevelScoreLabel: 2,250 pts", run.Do("screen"));
+		// 250 for the star, 1000 for each of the two hearts left: a new high score.
+		string screen = run.Do("screen");
+		Assert.Contains("EndOfLevelScoreLabel: 2,250 pts", screen);
+		Assert.Contains("EndOfLevelNewHighScoreLabel: " + Localization.Localize("EndOfLevel_NewHighScore"), screen);
 		LevelSaveData level = Player.GetLevel(2);
 		Assert.Equal((true, 2250, 1), (level.HasStar(0), level.GetHighScore(), level.GetPlayedTimes()));
 		Assert.True(Player.GetLevel(3).IsUnlocked());
