@@ -69,11 +69,14 @@ public static class BossPrefabs
 		GamePrefabs.Add("ControlBossW8Part2.ShotPrefab", Shot + " ControlBossW8Part2Shot", Visual);
 	}
 
-	// World 3: the boss at the arena's centre, 3 rows above its floor; its tentacles (left, middle, right third of the
-	// floor) hide under the floor and strike up through it where the player walks over their tip; a struck tentacle
-	// stays up, its weak point on top, until it draws back.
+	// World 3: the boss at the arena's centre, 4 rows above the floor's row (WorldScenes.s_arenas: 24, the level's floor 28).
+	// Its tentacles (left, middle, right third of the floor) rest 4 rows under the floor's row and strike up, their pivot into
+	// that row, where the player walks over their tip: a sensor in the row above the floor, for the player alone (layer 2,
+	// which the project's collision matrix lets meet only the player's layer 10). A struck tentacle stays up, its weak point
+	// out of the floor: the player standing beside it is not above its pivot by his height (SmashAttackPlayer), a jump is.
 	static void W3(GameObject go)
 	{
+		for (int l = 0; l < 32; l++) Physics.IgnoreLayerCollision(2, l, l != 10);
 		ControlBossW3 boss = go.GetComponent<ControlBossW3>();
 		for (int i = 0; i < boss.m_tentacles.Length; i++)
 		{
@@ -83,9 +86,11 @@ public static class BossPrefabs
 			t.m_slideMinX = slide[2 * i];
 			t.m_slideMaxX = slide[2 * i + 1];
 			t.m_initSlide = 0.5f;
-			t.m_attackMinY = -6f;
-			t.m_attackMaxX = -2f;
-			Box(t.m_tentacle.Find("Tip"), new Vector3(0f, 2.5f, 0f), new Vector3(0.6f, 2f, 1f));
+			t.m_attackMinY = -8f;
+			t.m_attackMaxX = -4f;
+			t.m_debrisDist = 8.5f; // the debris where the tentacle breaks the floor's surface
+			Box(t.m_tentacle.Find("Tip"), new Vector3(0f, 5f, 0f), new Vector3(0.6f, 1f, 1f));
+			t.m_tentacle.Find("Tip").gameObject.layer = 2;
 			Box(t.m_tentacle.Find("Hit"), new Vector3(0f, 1f, 0f), new Vector3(0.8f, 2f, 1f));
 			t.m_tentacle.Find("WeakPoint").localPosition = new Vector3(0f, 1.2f, 0f);
 		}

@@ -184,7 +184,6 @@ public class BossTests
 	[Theory]
 	[InlineData(1)]
 	[InlineData(2)]
-	[InlineData(3)]
 	[InlineData(4)]
 	[InlineData(5)]
 	[InlineData(6)]
@@ -194,8 +193,59 @@ public class BossTests
 	{
 		GameRun run = ToFight(w);
 		Intro(run);
-		if (w == 3) run.Do("hold right 10", "wait 30"); // off the ledge it fell on, over the tentacles
 		Beat(run, WeakPoint(w));
 		Win(run, w);
 	}
+
+	// World 3 by play (issue 39): the hero walks onto a tentacle's tip, steps a tile off the tentacle while it winds up, and
+	// once it stands struck beside him jumps onto its weak point with a step towards it; four smashes, each in a jump.
+	[Fact]
+	public void TheKrakenIsBeatenByPlayJumpingOntoEachTentacleThatStruckBesideTheHero()
+	{
+		GameRun run = ToFight(3, false);
+		Intro(run, false);
+		var boss = (ControlBossW3)Boss;
+		int energy = boss.m_curEnergy;
+		for (int i = 0; i < 3000 && !World.m_bossFightWon; i++)
+		{
+			Assert.False(Hero.m_isDead);
+			run.Do(KrakenMove(boss) ?? "wait 1");
+			if (boss.m_curEnergy < energy) Assert.True(!Hero.m_onGround && (--energy == 0 || BossHud.hitPoints == energy)); // a smash in a jump
+		}
+		Assert.Equal(0, energy);
+		Win(run, 3);
+		Assert.True(Player.GetLevel(24).IsUnlocked()); // world 4's first level
+	}
+
+	// The hero's next input against the kraken (null: none this frame): in a jump, the step onto the struck tentacle; on a
+	// cell, off any tentacle that winds up or strikes (a tile from it), else towards the struck one and up, else onto a tip.
+	static string KrakenMove(ControlBossW3 boss)
+	{
+		float x = Hero.transform.position.x;
+		float X(Tentacle t) => t.m_tentacle.position.x;
+		Tentacle struck = boss.m_tentacles.FirstOrDefault(t => t.m_state == TentacleState.AttackStay);
+		if (struck != null && !Hero.m_onGround && Hero.GetComponent<Rigidbody>().velocity.y > 0f && Mathf.Abs(X(struck) - x) > 0.9f)
+			return Step(X(struck) - x);
+		if (!Hero.m_onGround || Mathf.Abs(x - Mathf.Round(x)) > 0.02f) return null;
+		int cell = Mathf.RoundToInt(x);
+		var danger = boss.m_tentacles.Where(t => t.m_state == TentacleState.Waiting || t.m_state == TentacleState.AttackForward).Select(X).ToList();
+		var up = boss.m_tentacles.Where(t => t.m_state != TentacleState.Searching && t.m_state != TentacleState.Waiting && t.m_tentacle.position.y > -29.5f).Select(X).ToList();
+		bool Free(int c) => c >= -3 && c <= 3 && danger.All(d => Mathf.Abs(d - c) >= 1f) && up.All(u => Mathf.Abs(u - c) >= 0.9f);
+		string Toward(float to, bool through = false) =>
+			Mathf.Abs(to - cell) < 0.5f || !(through || Free(cell + (to > cell ? 1 : -1))) ? null : Step(to - cell);
+		if (!Free(cell)) // through a tentacle's tile while it only winds up
+			return Toward(Enumerable.Range(-3, 7).Where(Free).OrderBy(c => Mathf.Abs(c - x)).First(), true);
+		if (struck != null)
+		{
+			float dx = X(struck) - x;
+			return Mathf.Abs(dx) >= 1.85f ? Toward(cell + (dx > 0f ? 1 : -1)) : Hero.m_dir * dx < 0f ? Step(dx) : "hold action 2";
+		}
+		if (danger.Count > 0) return null;
+		Tentacle lure = boss.m_tentacles.Where(t => t.m_state == TentacleState.Searching).OrderBy(t => Mathf.Abs(X(t) - x)).FirstOrDefault();
+		if (lure == null) return null;
+		int to = Mathf.Clamp(Mathf.RoundToInt(X(lure)), -3, 3);
+		return to != cell ? Toward(to) : Mathf.Abs(X(lure) - x) < 0.7f ? Toward(cell + (x > X(lure) ? 1 : -1)) ?? Toward(cell + (x > X(lure) ? -1 : 1)) : null;
+	}
+
+	static string Step(float dx) => dx > 0f ? "hold right 2" : "hold left 2";
 }
