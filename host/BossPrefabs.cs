@@ -26,7 +26,7 @@ public static class BossPrefabs
 				"WeakPoint:ControlBossW3WeakPoint+SphereCollider+TriggerParent+m_methodSuffix=WeakPointPlayer_" + side + "+m_parentingCount=9+m_collisionOnEnter=true}, " +
 				"Debris, DebrisFXPosition, DebrisFX:ParticleSystem, DebrisSignalFX:ParticleSystem}")),
 			"Idle Hit:0.5"),
-		("ControlBossW4", "Visual{W04_Boss_Head{Anim:Animation+clips=Walk;Hit:0.5}}, " + Relay("HitZone", "PlayerHit"), "Hit:0.5"),
+		("ControlBossW4", "Visual{W04_Boss_Head{Anim:Animation+clips=Walk;Hit:0.5}}", "Hit:0.5"),
 		("ControlBossW5", "TelescopeBase{TurretBase{" + Parts("TurretVisuals", 4, "") + "}}, HeadBase, EyeControl:AnimLookAtPlayer, " + Relay("HitZone", "PlayerHit"),
 			"Intro:2 Popup:0.5 Idle:2 Hit:0.5 PopAway:0.5 Die:2"),
 		("ControlBossW6", "Head{HeadHit:ControlBossW6WeakPoint+m_type=HeadHit+BoxCollider+isTrigger=true}, EyeColors:MeshRenderer, ParticlePosition, Sand, " +
@@ -56,13 +56,16 @@ public static class BossPrefabs
 			{
 				go.GetComponent<ControlBoss>().m_bossName = name;
 				if (go.name == "BossW3") W3(go);
+				if (go.name == "BossW4") W4(go);
 				if (go.name == "BossW6") W6(go);
 				if (go.name == "BossW8") W8(go);
 			});
 		}
 		GamePrefabs.Add("ControlBossW2.ProjectilePrefab", "L13 " + Shot + " ControlBossW2Antler", Visual);
+		// World 4's body segments: a ball of the head's reach (the 0.45 of its OverlapSphere), so a segment hurts in its own
+		// cell and not the next, however it is turned (a turned box's bounds grow).
 		GamePrefabs.Add("TrailPrefab", "", "W04_Boss_Body{Anim:Animation+clips=Walk;Hit:0.5}, -W04_Boss_Tail{Anim:Animation+clips=Walk;Hit:0.5}, " +
-			Relay("HitZone", "PlayerHit"));
+			"HitZone:SphereCollider+radius=0.45+isTrigger=true+TriggerParent+m_methodSuffix=PlayerHit+m_parentingCount=9+m_triggerOnExit=false");
 		GamePrefabs.Add("ControlBossW5.ShotPrefab", Shot + " ControlBossW5Shot", Visual);
 		GamePrefabs.Add("FireballPrefab", Shot + " ControlBossW7Fireball", Visual);
 		GamePrefabs.Add("EyePrefab", "L23 Sphere:0.4 Trigger ControlBossW8WeakPoint AudioSource", Visual + ", Particles:ParticleSystem+MeshRenderer, VulnerableFX0:ParticleSystem");
@@ -90,6 +93,12 @@ public static class BossPrefabs
 			t.m_tentacle.Find("WeakPoint").localPosition = new Vector3(0f, 1.2f, 0f);
 		}
 	}
+
+	// World 4: the head's box (no relay of its own) is what the player's weapons hit and what hurts by touch
+	// (OnTriggerEnter); the head's own check (ControlBossW4.FixedUpdate) tells a jump onto it (the player over 0.5 higher,
+	// within its 0.45 sphere) from a blow. Half the box (0.2) stays inside that sphere by more than the player's fastest
+	// fall in a step (m_maxFallSpeed 12 x 0.02 s), so one coming down on the head meets the check before the box.
+	static void W4(GameObject go) => go.GetComponent<BoxCollider>().size = Vector3.one * 0.4f;
 
 	// World 6, 5 rows above the arena's floor: the four colour buttons on the floor (x -3, -1, 1, 3), over each a door that
 	// drops onto that quarter of the floor, and the head that comes down 3 rows when it shows.

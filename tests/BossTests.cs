@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -185,7 +186,6 @@ public class BossTests
 	[InlineData(1)]
 	[InlineData(2)]
 	[InlineData(3)]
-	[InlineData(4)]
 	[InlineData(5)]
 	[InlineData(6)]
 	[InlineData(7)]
@@ -198,4 +198,42 @@ public class BossTests
 		Beat(run, WeakPoint(w));
 		Win(run, w);
 	}
+
+	// World 4 by play, the hero on the arena's floor: the worm runs after him, and he jumps as its head comes at him along
+	// the floor or down the next column, to come down on it (a hit, then 2.5 s in which the worm hurts no one); while it is
+	// stunned he walks back along its body to the far wall, out of the dash that follows; a head over him he steps aside from.
+	[Fact]
+	public void World4sWormIsBeatenByJumpsOntoItsHeadThenItsStarOpensWorld5()
+	{
+		GameRun run = ToFight(4, false);
+		Intro(run, false);
+		for (int i = 0; i < 1000 && !World.m_bossFightWon; i++)
+		{
+			Assert.False(Hero.m_isDead);
+			run.Do(WormDodge((ControlBossW4)Boss));
+		}
+		Assert.Equal(0, Boss.m_curEnergy);
+		Win(run, 4);
+		Assert.True(Player.GetLevel(32).IsUnlocked()); // world 5's first level (the map opens the world once its stars are paid)
+	}
+
+	static string[] WormDodge(ControlBossW4 boss)
+	{
+		Vector3 h = Hero.transform.position, b = boss.transform.position;
+		Vector3 heading = Private<GridPos>(boss, "m_tgtPos").GridToVector3() - Private<GridPos>(boss, "m_curPos").GridToVector3();
+		bool harmless = Private<float>(boss, "m_bossInvulnerableTime") > 0f;
+		float speed = Private<float>(boss, "m_doubleSpeedTimer") > 0f ? 2f * boss.m_speed : boss.m_speed;
+		// How far the head has to go to reach him: along his row, or down the next column and then along the row.
+		float way = Mathf.Abs(b.y - h.y) < 0.05f && heading.x * (h.x - b.x) > 0f ? Mathf.Abs(h.x - b.x)
+			: heading.y < 0f && Mathf.Abs(Mathf.Abs(b.x - h.x) - 1f) < 0.05f && b.y > h.y ? b.y - h.y + 1f : float.MaxValue;
+		float wall = heading.x > 0f ? -3f : 3f;
+		if (!Hero.m_onGround) return new[] { "wait 2" };
+		if (harmless && heading.x != 0f && Mathf.Abs(wall - h.x) > 0.05f) return new[] { "hold " + (wall < h.x ? "left" : "right") + " 2" };
+		// A jump (up 9 units/s, down by 30/s²) comes down on a head that had about 0.65 s to go.
+		if (!harmless && way <= 0.65f * speed) return new[] { "press action", "wait 1", "release action" };
+		if (Mathf.Abs(b.x - h.x) < 0.9f && b.y > h.y + 0.5f) return new[] { "hold " + (h.x > 0f ? "left" : "right") + " 2" };
+		return new[] { "wait 2" };
+	}
+
+	static T Private<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 }
