@@ -27,7 +27,7 @@ public static class BossPrefabs
 				"Debris, DebrisFXPosition, DebrisFX:ParticleSystem, DebrisSignalFX:ParticleSystem}")),
 			"Idle Hit:0.5"),
 		("ControlBossW4", "Visual{W04_Boss_Head{Anim:Animation+clips=Walk;Hit:0.5}}, " + Relay("HitZone", "PlayerHit"), "Hit:0.5"),
-		("ControlBossW5", "TelescopeBase{TurretBase{" + Parts("TurretVisuals", 4, "") + "}}, HeadBase, EyeControl:AnimLookAtPlayer, " + Relay("HitZone", "PlayerHit"),
+		("ControlBossW5", "TelescopeBase{" + Relay("HitZone", "PlayerHit") + "}, TurretBase{" + Parts("TurretVisuals", 4, "") + "}, HeadBase, EyeControl:AnimLookAtPlayer",
 			"Intro:2 Popup:0.5 Idle:2 Hit:0.5 PopAway:0.5 Die:2"),
 		("ControlBossW6", "Head{HeadHit:ControlBossW6WeakPoint+m_type=HeadHit+BoxCollider+isTrigger=true}, EyeColors:MeshRenderer, ParticlePosition, Sand, " +
 			"SandVisual:MeshRenderer, BodyVisual:MeshRenderer+AnimDeath+enabled=false, " + Parts("Signals", 4, "") + ", " +
@@ -56,6 +56,7 @@ public static class BossPrefabs
 			{
 				go.GetComponent<ControlBoss>().m_bossName = name;
 				if (go.name == "BossW3") W3(go);
+				if (go.name == "BossW5") W5(go);
 				if (go.name == "BossW6") W6(go);
 				if (go.name == "BossW8") W8(go);
 			});
@@ -89,6 +90,19 @@ public static class BossPrefabs
 			Box(t.m_tentacle.Find("Hit"), new Vector3(0f, 1f, 0f), new Vector3(0.8f, 2f, 1f));
 			t.m_tentacle.Find("WeakPoint").localPosition = new Vector3(0f, 1.2f, 0f);
 		}
+	}
+
+	// World 5, in the middle of the arena's floor, on the hero's row: the head rises 2 rows out of it to the hero's height
+	// (m_headMinY to m_headMaxY), the turret from 1 row under it to its stops over the arena (m_telescopeMinY, MaxY). The
+	// telescope, the turret's sibling, is a 1-unit tube hanging from the turret's height that the code stretches by the
+	// raise, so it always reaches down to 2 rows under the boss: touching it hurts (its HitZone). The body (the boss's own
+	// trigger) is the tomb under the floor, where the head hides.
+	static void W5(GameObject go)
+	{
+		BoxCollider tomb = go.GetComponent<BoxCollider>();
+		tomb.center = new Vector3(0f, -1.5f, 0f);
+		tomb.size = Vector3.one;
+		Box(go.transform.Find("TelescopeBase/HitZone"), new Vector3(0f, -0.5f, 0f), Vector3.one);
 	}
 
 	// World 6, 5 rows above the arena's floor: the four colour buttons on the floor (x -3, -1, 1, 3), over each a door that

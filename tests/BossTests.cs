@@ -186,7 +186,6 @@ public class BossTests
 	[InlineData(2)]
 	[InlineData(3)]
 	[InlineData(4)]
-	[InlineData(5)]
 	[InlineData(6)]
 	[InlineData(7)]
 	[InlineData(8)]
@@ -197,5 +196,38 @@ public class BossTests
 		if (w == 3) run.Do("hold right 10", "wait 30"); // off the ledge it fell on, over the tentacles
 		Beat(run, WeakPoint(w));
 		Win(run, w);
+	}
+
+	// World 5 by play: the boss lies in the arena's floor and its turret's volleys start from the turret's stops over the
+	// arena; the hero shelters under the stone ledge at the arena's right and, each time the head shows, walks out to the
+	// next cell and jumps onto it. No shot and no part of the boss touches it; the win opens world 6's first level.
+	[Fact]
+	public void WorldFivesTurretShootsOverTheArenaWhileTheHeroSheltersAndEachHeadShownIsStompedByPlay()
+	{
+		GameRun run = ToFight(5, false);
+		Intro(run, false);
+		var boss = (ControlBossW5)Boss;
+		float at = boss.transform.position.y;
+		int hearts = GridWorld.m_lifeCur, stomps = 0;
+		var shots = new HashSet<ControlBossW5Shot>();
+		var starts = new List<(Vector3 shot, Vector3 turret)>();
+		Walk(run, 7);
+		for (int i = 0; i < 400 && boss.m_curEnergy > 0 && !Hero.m_isDead; i++)
+		{
+			run.Do("wait 5");
+			foreach (ControlBossW5Shot shot in Engine.LiveComponents<ControlBossW5Shot>())
+				if (shots.Add(shot)) starts.Add((shot.transform.position, boss.m_turretBase.position));
+			if (!Glows(boss)) continue;
+			Walk(run, 5);
+			run.Do("press action", "wait 1", "release action", "wait 8", "hold left 6", "wait 40");
+			stomps++;
+			Walk(run, 7);
+		}
+		Assert.Equal((0, boss.m_maxEnergy, hearts), (boss.m_curEnergy, stomps, GridWorld.m_lifeCur));
+		// Each shot starts at the turret, inside the arena (rows 20 to 27), the turret at one of its stops (fx 0.15, 0.4, 0.7).
+		Assert.All(starts, s => Assert.True(Vector3.Distance(s.shot, s.turret) < 0.5f && s.shot.y > -27.5f && s.shot.y < -19.5f));
+		Assert.Equal(new[] { 65, 340, 670 }, starts.Select(s => Mathf.RoundToInt((s.turret.y - at) * 100f)).Distinct().OrderBy(h => h));
+		Win(run, 5);
+		Assert.True(Player.GetLevel(40).IsUnlocked());
 	}
 }
