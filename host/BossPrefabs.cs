@@ -34,7 +34,7 @@ public static class BossPrefabs
 			Parts("AttackDoors", 4, ":ControlBossW6Attack+m_type=#+BoxCollider+isTrigger=true{Visual}") + ", " +
 			Parts("Buttons", 4, ":ControlBossW6WeakPoint+m_type=#+BoxCollider+isTrigger=true{Visual:Animation+clips=Activate:0.5}") + ", " +
 			Parts("AttackDoorsParticles", 4, ":ParticleSystem"),
-			"Sleep:2 Intro:3 RerollTimer:1 Idle SmackRed:0.5 SmackGreen:0.5 SmackBlue:0.5 SmackYellow:0.5 Attack:1 DropDown:1 Hit:0.5 Raise:0.5 Vulnerable:2 Die:2"),
+			"Sleep:2 Intro:3 RerollTimer:1 Idle SmackRed:0.5 SmackGreen:0.5 SmackBlue:0.5 SmackYellow:0.5 Attack:4 DropDown:1 Hit:0.5 Raise:0.5 Vulnerable:2 Die:2"),
 		("ControlBossW7", "CharVisual:MeshRenderer+AudioSource, CharRenderer:MeshRenderer+AnimDeath+enabled=false, " +
 			Parts("Pipes", 7, ":Animation+clips=Shoot:0.5{Fx:ParticleSystem}") + ", WeakPoint:ControlBossW7WeakPoint+BoxCollider+isTrigger=true",
 			"Play Up:0.5 OpenGuard:0.5 Intro:3 Sit:1 Eureka:1 Hit:0.5 Die:2"),
@@ -92,7 +92,8 @@ public static class BossPrefabs
 	}
 
 	// World 6, 5 rows above the arena's floor: the four colour buttons on the floor (x -3, -1, 1, 3), over each a door that
-	// drops onto that quarter of the floor, and the head that comes down 3 rows when it shows.
+	// drops onto that quarter of the floor, and the head that comes down 3 rows when it shows. Its Attack clip lasts the
+	// Attack state's 4 s: DoSwitch waits for it, so it reaches the doors' reopening at 3.2 s.
 	static void W6(GameObject go)
 	{
 		ControlBossW6 boss = go.GetComponent<ControlBossW6>();

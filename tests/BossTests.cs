@@ -187,7 +187,6 @@ public class BossTests
 	[InlineData(3)]
 	[InlineData(4)]
 	[InlineData(5)]
-	[InlineData(6)]
 	[InlineData(7)]
 	[InlineData(8)]
 	public void TheWorldsBossIsBeatenThroughItsWeakPointsThenItsStarOpensTheWorldsChallenge(int w)
@@ -197,5 +196,80 @@ public class BossTests
 		if (w == 3) run.Do("hold right 10", "wait 30"); // off the ledge it fell on, over the tentacles
 		Beat(run, WeakPoint(w));
 		Win(run, w);
+	}
+
+	// World 6 by play: the hero watches the colours the boss shows and walks over its buttons in that order, going through
+	// the floor's teleport pair (x -2 and 2) where another button lies between; on the pressed button he waits while the
+	// other three doors come down and go up again; when the head shows he takes the teleport at x 0 up to the ledge and
+	// walks off its end onto the head.
+	[Fact]
+	public void TheGolemIsBeatenByPlayItsButtonsWalkedInTheOrderShownThenADropOnItsHead()
+	{
+		GameRun run = ToFight(6, false);
+		var boss = (ControlBossW6)Boss;
+		var shown = new List<int>();
+		int pressed = 0, energy = boss.m_curEnergy;
+		bool showing = false, shut = false;
+		for (int i = 0; i < 3000 && !World.m_bossFightWon; i++)
+		{
+			Assert.False(Hero.m_isDead);
+			ControlBossW6.BossState state = boss.m_bossState;
+			bool show = state == ControlBossW6.BossState.ShowSequence;
+			if (show && !showing) (shown, pressed) = (new List<int>(), 0);
+			showing = show;
+			int lit = Enumerable.Range(0, 4).FirstOrDefault(c => boss.m_signals[c].gameObject.activeSelf, -1);
+			if (show && lit >= 0 && (shown.Count == 0 || shown[^1] != lit)) shown.Add(lit);
+			shut |= state == ControlBossW6.BossState.DoSwitch && boss.m_attackDoors.Count(d => d.transform.position.y < -29.9f) == 3;
+			bool waiting = state == ControlBossW6.BossState.WaitForPlayer && pressed < shown.Count, head = state == ControlBossW6.BossState.ShowHead;
+			if ((waiting && pressed > 0) || head) // after a press the other doors came down, and they are up again
+			{
+				Assert.True(shut && boss.m_attackDoors.All(d => d.transform.position.y > -22f));
+				shut = false;
+			}
+			float x = Hero.transform.position.x, hub = shown.Count > 0 && shown[0] < 2 ? -2f : 2f;
+			if (show && shown.Count > 0 && World.m_cutsceneState == CutsceneState.None && Hero.m_onGround && Mathf.Abs(x - hub) > 0.01f)
+				Go(run, hub); // the buttons are off while the colours show: to the teleport beside the first one
+			else if (waiting)
+			{
+				float button = -3f + 2f * shown[pressed++];
+				if (Mathf.Abs(button - x) > 2.5f)
+				{
+					Go(run, x < 0f ? -2f : 2f);
+					Teleport(run);
+				}
+				Go(run, button);
+			}
+			else if (head && Hero.m_onGround && boss.m_bossInvulnerableTime <= 0f)
+			{
+				Go(run, 0f);
+				Teleport(run);
+				Go(run, 0f);
+				for (int f = 0; f < 120 && !(Hero.m_onGround && Hero.transform.position.y < -30f); f++) run.Do("wait 1");
+				Assert.Equal(--energy, boss.m_curEnergy);
+			}
+			else run.Do("wait 5");
+		}
+		Assert.True(World.m_bossFightWon);
+		Assert.Equal(0, energy);
+		Win(run, 6);
+	}
+
+	// The hero walks along the floor to x: the direction is held until the step onto x has begun.
+	static void Go(GameRun run, float x)
+	{
+		string dir = Hero.transform.position.x < x ? "right" : "left";
+		run.Do("press " + dir);
+		for (int f = 0; f < 200 && Mathf.Abs(Hero.transform.position.x - x) > 0.6f; f++) run.Do("wait 1");
+		run.Do("release " + dir);
+		for (int f = 0; f < 60 && Mathf.Abs(Hero.transform.position.x - x) > 0.01f; f++) run.Do("wait 1");
+	}
+
+	// A dig on a teleport: the hero goes in and comes out of its twin.
+	static void Teleport(GameRun run)
+	{
+		Vector3 from = Hero.transform.position;
+		run.Do("hold dig 3");
+		for (int f = 0; f < 90 && !(Hero.gameObject.activeSelf && Hero.transform.position != from); f++) run.Do("wait 1");
+		Assert.NotEqual(from, Hero.transform.position);
 	}
 }
