@@ -57,6 +57,7 @@ public static class BossPrefabs
 				go.GetComponent<ControlBoss>().m_bossName = name;
 				if (go.name == "BossW3") W3(go);
 				if (go.name == "BossW6") W6(go);
+				if (go.name == "BossW7") W7(go);
 				if (go.name == "BossW8") W8(go);
 			});
 		}
@@ -104,6 +105,14 @@ public static class BossPrefabs
 			boss.m_attackDoors[i].m_openDeltaPos = new Vector3(0f, 10f, 0f);
 			boss.m_attackDoors[i].m_opened = true;
 		}
+	}
+
+	// World 7, the boss at its arena's row 87 (WorldScenes), 11.5 rows above the floor: a pipe on the floor under each of the
+	// seven inner columns (x -3 to 3, the volleys' offsets), where each fireball starts its leap (ControlBossW7Fireball.m_startY).
+	static void W7(GameObject go)
+	{
+		ControlBossW7 boss = go.GetComponent<ControlBossW7>();
+		for (int i = 0; i < boss.m_pipes.Length; i++) boss.m_pipes[i].localPosition = new Vector3(i - 3f, -11.5f, 0f);
 	}
 
 	static void Box(Transform t, Vector3 at, Vector3 size)

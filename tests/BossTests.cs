@@ -188,7 +188,6 @@ public class BossTests
 	[InlineData(4)]
 	[InlineData(5)]
 	[InlineData(6)]
-	[InlineData(7)]
 	[InlineData(8)]
 	public void TheWorldsBossIsBeatenThroughItsWeakPointsThenItsStarOpensTheWorldsChallenge(int w)
 	{
@@ -197,5 +196,52 @@ public class BossTests
 		if (w == 3) run.Do("hold right 10", "wait 30"); // off the ledge it fell on, over the tentacles
 		Beat(run, WeakPoint(w));
 		Win(run, w);
+	}
+
+	// World 7 by play (issues 38, 43): the hero waits out each attack on the ledge it landed on, above the lava (raised to row
+	// 78 at most) and the fireballs (which leap from the pipes on the floor, 10 rows up); once the boss glows and its lava is
+	// gone it steps off onto the ledge below and off that over the boss, stomps its weak point and falls to the floor, where it
+	// takes the teleport back up as the boss turns the teleports on again, before the next attack's lava.
+	[Fact]
+	public void TheLavaKingIsStompedByPlayFromTheLedgesAboveItsLavaAndItsFireballsLeapFromItsPipes()
+	{
+		GameRun run = ToFight(7, false);
+		Intro(run, false);
+		var boss = (ControlBossW7)Boss;
+		int from = run.Output.Length;
+		var seen = new HashSet<ControlBossW7Fireball>();
+		bool Lava() => World.m_waterSim.TestWaterAtPosition(new Vector3(0f, -98f, 0f));
+		// Frames until done; each new fireball comes out of the pipe at its column, which is shooting.
+		void Wait(Func<bool> done)
+		{
+			for (int i = 0; i < 700 && !done(); i++)
+			{
+				run.Do("wait 5");
+				foreach (ControlBossW7Fireball ball in Engine.LiveComponents<ControlBossW7Fireball>().Where(seen.Add))
+				{
+					Transform pipe = boss.m_pipes.First(p => Mathf.Abs(p.position.x - ball.transform.position.x) < 0.01f);
+					Assert.True(pipe.GetComponent<Animation>().IsPlaying("Shoot") && Mathf.Abs(ball.transform.position.y - pipe.position.y) < 1f);
+				}
+			}
+			Assert.True(done());
+		}
+		for (int energy = boss.m_maxEnergy; energy > 0; energy--)
+		{
+			Wait(() => Glows(boss) && !Lava());
+			Walk(run, 3);
+			Walk(run, 4);
+			Wait(() => boss.m_curEnergy < energy && Hero.m_onGround);
+			Assert.Equal((4, 98), Cell);
+			if (energy == 1) break;
+			Assert.Equal(energy - 1, BossHud.hitPoints);
+			Walk(run, 2);
+			Wait(() => World.m_teleportsEnabled);
+			run.Do("hold dig 5", "wait 70");
+			Assert.Equal((2, 77), Cell);
+		}
+		Assert.True(World.m_bossFightWon && seen.Count >= 3);
+		Assert.DoesNotContain("Exception", run.Output.Substring(from));
+		Win(run, 7);
+		Assert.True(Player.GetLevel(56).IsUnlocked()); // world 8's first level (the map opens the world once its star price is paid)
 	}
 }
