@@ -27,9 +27,6 @@ public static class BossPrefabs
 				"Debris, DebrisFXPosition, DebrisFX:ParticleSystem, DebrisSignalFX:ParticleSystem}")),
 			"Idle Hit:0.5"),
 		("ControlBossW4", "Visual{W04_Boss_Head{Anim:Animation+clips=Walk;Hit:0.5}}", "Hit:0.5"),
-		("ControlBossW5", "TelescopeBase{TurretBase{" + Parts("TurretVisuals", 4, "") + "}}, HeadBase, EyeControl:AnimLookAtPlayer, " + Relay("HitZone", "PlayerHit"),
-
-		("ControlBossW4", "Visual{W04_Boss_Head{Anim:Animation+clips=Walk;Hit:0.5}}, " + Relay("HitZone", "PlayerHit"), "Hit:0.5"),
 		("ControlBossW5", "TelescopeBase{" + Relay("HitZone", "PlayerHit") + "}, TurretBase{" + Parts("TurretVisuals", 4, "") + "}, HeadBase, EyeControl:AnimLookAtPlayer",
 			"Intro:2 Popup:0.5 Idle:2 Hit:0.5 PopAway:0.5 Die:2"),
 		("ControlBossW6", "Head{HeadHit:ControlBossW6WeakPoint+m_type=HeadHit+BoxCollider+isTrigger=true}, EyeColors:MeshRenderer, ParticlePosition, Sand, " +
@@ -60,7 +57,6 @@ public static class BossPrefabs
 				go.GetComponent<ControlBoss>().m_bossName = name;
 				if (go.name == "BossW3") W3(go);
 				if (go.name == "BossW4") W4(go);
-
 				if (go.name == "BossW5") W5(go);
 				if (go.name == "BossW6") W6(go);
 				if (go.name == "BossW7") W7(go);

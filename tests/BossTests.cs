@@ -315,6 +315,7 @@ public class BossTests
 		Assert.Equal(new[] { 65, 340, 670 }, starts.Select(s => Mathf.RoundToInt((s.turret.y - at) * 100f)).Distinct().OrderBy(h => h));
 		Win(run, 5);
 		Assert.True(Player.GetLevel(40).IsUnlocked());
+	}
 
 	// World 6 by play: the hero watches the colours the boss shows and walks over its buttons in that order, going through
 	// the floor's teleport pair (x -2 and 2) where another button lies between; on the pressed button he waits while the
@@ -389,6 +390,7 @@ public class BossTests
 		run.Do("hold dig 3");
 		for (int f = 0; f < 90 && !(Hero.gameObject.activeSelf && Hero.transform.position != from); f++) run.Do("wait 1");
 		Assert.NotEqual(from, Hero.transform.position);
+	}
 
 	// World 7 by play (issues 38, 43): the hero waits out each attack on the ledge it landed on, above the lava (raised to row
 	// 78 at most) and the fireballs (which leap from the pipes on the floor, 10 rows up); once the boss glows and its lava is
