@@ -20,7 +20,8 @@ public class BossTests
 	static GameRun ToFight(int w, bool shield = true)
 	{
 		var run = new GameRun();
-		Player.GetWorld(w - 1).Unlock(true);
+		for (int i = 0; i < w; i++) Player.GetWorld(i).Unlock(true);
+		for (int i = 0; i < w * 8 - 1; i++) for (int s = 0; s < 3; s++) Player.GetLevel(i).SetStar(s); // the stars of the levels before
 		Player.GetLevel(w * 8 - 1).Unlock();
 		run.PlayLevel(w, 8);
 		Assert.True(World.m_isBossLevel && !World.m_inBossFight);
@@ -121,6 +122,9 @@ public class BossTests
 		for (int i = 0; i < 20 && Application.loadedLevel != 1; i++) run.Do("wait 60");
 		Assert.Equal(1, Application.loadedLevel);
 		Assert.True(Player.GetChallenge(s_challenges[w - 1]).IsUnlocked());
+		if (w == 8) return;
+		run.Do("tap ButtonPlay", "wait 200"); // the map: with the boss level's star the stars pay the next world's price
+		Assert.NotEqual(WorldState.Locked, Player.GetWorld(w).GetState());
 	}
 
 	static T Field<T>(object o, string name) => (T)o.GetType().GetField(name).GetValue(o);
