@@ -48,6 +48,8 @@ public static class BossPrefabs
 	// Called by GamePrefabs.Register: the bosses and the projectiles and pieces they spawn.
 	public static void Add()
 	{
+		// The project's collision matrix: layer 2 (world 3's tentacle tips) meets only the player's layer 10.
+		for (int l = 0; l < 32; l++) Physics.IgnoreLayerCollision(2, l, l != 10);
 		for (int w = 1; w <= 8; w++)
 		{
 			var b = s_bosses[w - 1];
@@ -81,7 +83,6 @@ public static class BossPrefabs
 	// out of the floor: the player standing beside it is not above its pivot by his height (SmashAttackPlayer), a jump is.
 	static void W3(GameObject go)
 	{
-		for (int l = 0; l < 32; l++) Physics.IgnoreLayerCollision(2, l, l != 10);
 		ControlBossW3 boss = go.GetComponent<ControlBossW3>();
 		for (int i = 0; i < boss.m_tentacles.Length; i++)
 		{
