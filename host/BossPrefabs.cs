@@ -66,7 +66,10 @@ public static class BossPrefabs
 		GamePrefabs.Add("ControlBossW5.ShotPrefab", Shot + " ControlBossW5Shot", Visual);
 		GamePrefabs.Add("FireballPrefab", Shot + " ControlBossW7Fireball", Visual);
 		GamePrefabs.Add("EyePrefab", "L23 Sphere:0.4 Trigger ControlBossW8WeakPoint AudioSource", Visual + ", Particles:ParticleSystem+MeshRenderer, VulnerableFX0:ParticleSystem");
-		GamePrefabs.Add("ControlBossW8Part2.ShotPrefab", Shot + " ControlBossW8Part2Shot", Visual);
+		// World 8's shots are on the boss's layer, which passes through itself (the collision matrix): Part2 fires a volley
+		// from the eye's centre in the step its Signal opens the eye, and the eye passes whatever enters it on as a hit.
+		GamePrefabs.Add("ControlBossW8Part2.ShotPrefab", "L23 " + Shot + " ControlBossW8Part2Shot", Visual);
+		Physics.IgnoreLayerCollision(23, 23);
 	}
 
 	// World 3: the boss at the arena's centre, 3 rows above its floor; its tentacles (left, middle, right third of the
@@ -112,7 +115,11 @@ public static class BossPrefabs
 		t.GetComponent<BoxCollider>().size = size;
 	}
 
-	// World 8 (internal classes): the main part runs its three phases (Part1-3), each enabled in its turn.
+	// World 8 (internal classes): the main part runs its three phases (Part1-3), each enabled in its turn. The eye hangs
+	// from a pivot two rows under the boss's centre, clear of its 2-unit box: the eye passes any collider it meets on as a
+	// hit, and Part2/Part3 open the boss (Start) while the eye is still at the pivot. Its rows (WorldScenes.s_arenas):
+	// phase 1 at 47, so the eye is a row above the arena's floor row (50); phase 2 at 75, 5 rows under its eye's floor
+	// row 70 (Part2's camera delta); phase 3 at 82, whose eye goes down from row 84 to its start cell (86); the end at 92.
 	static void W8(GameObject go)
 	{
 		Behaviour[] parts = Enumerable.Range(1, 3).Select(i => (Behaviour)go.GetComponent(Wiring.TypeNamed("ControlBossW8Part" + i))).ToArray();
@@ -122,5 +129,6 @@ public static class BossPrefabs
 		// Phase 1's rock throws: the throw interval and the wait of each difficulty step.
 		parts[0].GetType().GetField("m_throwSpeed").SetValue(parts[0], new[] { 1.0f, 0.8f });
 		parts[0].GetType().GetField("m_waitTimers").SetValue(parts[0], new[] { 3.0f, 2.5f });
+		go.transform.Find("EyePivot").localPosition = new Vector3(0f, -2f, 0f);
 	}
 }

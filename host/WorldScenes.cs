@@ -11,7 +11,7 @@ public static class WorldScenes
 	// positions of the World 8 boss's parts.
 	static readonly (int init, int star, int[] parts)[] s_arenas =
 	{
-		(95, 88, null), (27, 22, null), (24, 22, null), (24, 22, null), (24, 22, null), (26, 24, null), (87, 84, null), (38, 94, new[] { 38, 56, 75, 92 }),
+		(95, 88, null), (27, 22, null), (24, 22, null), (24, 22, null), (24, 22, null), (26, 24, null), (87, 84, null), (47, 94, new[] { 47, 75, 82, 92 }),
 	};
 
 	public static void Register()

@@ -189,7 +189,6 @@ public class BossTests
 	[InlineData(5)]
 	[InlineData(6)]
 	[InlineData(7)]
-	[InlineData(8)]
 	public void TheWorldsBossIsBeatenThroughItsWeakPointsThenItsStarOpensTheWorldsChallenge(int w)
 	{
 		GameRun run = ToFight(w);
@@ -197,5 +196,96 @@ public class BossTests
 		if (w == 3) run.Do("hold right 10", "wait 30"); // off the ledge it fell on, over the tentacles
 		Beat(run, WeakPoint(w));
 		Win(run, w);
+	}
+
+	// World 8's three phases, won by play with the classic suit and no death: six hits on the eye, two a phase. After the
+	// last boss the story ends: the achievement for all the bosses, the world's cutscene, and the map on its last world.
+	[Fact]
+	public void TheSkyOverlordIsBeatenByPlayInItsThreePhasesAndTheStoryEndsOnTheMap()
+	{
+		GameRun run = ToFight(8, false);
+		Intro(run, false);
+		var energy = new List<int> { Boss.m_curEnergy };
+		for (int i = 0; i < 8000 && !World.m_bossFightWon; i++)
+		{
+			Assert.False(Hero.m_isDead);
+			Vector3 eye = Field<Component>(Boss, "m_eye")?.transform.position ?? Vector3.zero;
+			SkyOverlordMove(run);
+			if (Boss.m_curEnergy == energy[^1]) continue;
+			energy.Add(Boss.m_curEnergy);
+			Assert.True(Vector3.Distance(eye, Hero.transform.position) < 2f); // each hit the hero's, at the eye
+		}
+		Assert.Equal(new[] { 6, 5, 4, 3, 2, 1, 0 }, energy);
+		Win(run, 8);
+		Assert.True(Player.GetAchievements().IsUnlocked(Achievement.KILL_BOSS_ALL));
+		run.Do("tap ButtonPlay", "wait 200");
+		UIManagerMain menu = Engine.LiveComponents<UIManagerMain>().First();
+		Assert.Equal(8, g_AllWorlds.GetSelWorldNum()); // the map on the last world: back to the others, no way on
+		Assert.True(Shown(menu.m_mapPrevButton.gameObject) && !Shown(menu.m_mapNextButton.gameObject));
+	}
+
+	// One move of the hero, chosen from where the eye, the rocks and the shots are (`ring`: the hero's offset from the eye
+	// round the open arenas, which wrap by 8). Phase 1, the walled arena: never under a falling rock; when the guard
+	// opens, under the eye (a row above the hero's head) and a jump into it. Phase 2: on the cloud through the first
+	// volleys, which fall short of it; when the eye opens on the floor row, the cloud over it and a dig onto it, away on
+	// the bounce; then on the side seam across from the eye (x 4 or -4, changed just after a volley), beyond the reach of
+	// its shots, and into it when it opens again. Phase 3: on the floor, where the eye may not go; into the eye when it
+	// opens on the row above, from a step away.
+	static void SkyOverlordMove(GameRun run)
+	{
+		Component eye = Field<Component>(Boss, "m_eye");
+		Behaviour part = Field<Behaviour[]>(Boss, "m_behaviors").FirstOrDefault(b => b.enabled);
+		if (World.m_cutsceneState != CutsceneState.None || eye == null || part == null)
+		{
+			run.Do("wait 2");
+			return;
+		}
+		string state = Field<object>(part, "m_currentState").ToString();
+		bool open = Field<bool>(Boss, "m_isVulnerable");
+		float x = Hero.transform.position.x, e = eye.transform.position.x, ring = ((x - e) % 8f + 12f) % 8f - 4f;
+		int column = Cell.Item1, eyeColumn = CellOf(eye).Item1;
+		bool shots = Engine.LiveComponents<ControlProjectile>().Any(p => p.GetType().Name == "ControlBossW8Part2Shot");
+		switch (Field<int>(Boss, "m_currentPart"))
+		{
+			case 0:
+				var rocks = Enumerable.Range(33, 18).SelectMany(r => Enumerable.Range(1, 7).Where(c => Tile(c, r) is GridTileCrystal)).ToHashSet();
+				int to = open ? eyeColumn : column;
+				if (rocks.Contains(column)) to = new[] { column - 1, column + 1 }.FirstOrDefault(c => c >= 1 && c <= 7 && !rocks.Contains(c), column);
+				if (to != column && !rocks.Contains(column + Math.Sign(to - column))) Step(run, Math.Sign(to - column));
+				else if (open && to == column && !rocks.Contains(column)) run.Do("hold action 3", "wait 20");
+				else run.Do("wait 2");
+				return;
+			case 1 when Hero.IsSnappedToObject():
+				if (state == "Signal" && Mathf.Round(x) != e) run.Do("hold " + (e > x ? "right" : "left") + " 1", "wait 20");
+				else run.Do(state == "Signal" && !shots ? "hold dig 2" : "wait 2");
+				return;
+			case 1 when !Hero.m_onGround:
+				run.Do(Hero.GetComponent<Rigidbody>().velocity.y > 0f && Mathf.Abs(x - e) < 0.5f ? (e >= 0f ? "hold left 25" : "hold right 25") : "wait 2");
+				return;
+			case 1 when state == "Signal":
+				if (shots) run.Do("wait 2");
+				else Step(run, ring > 0f ? -1 : 1);
+				return;
+			case 1:
+				float seam = e > 0.5f ? -4f : e < -0.5f ? 4f : Mathf.Abs(x) > 3.5f ? x : 4f;
+				if (Mathf.Abs(x - seam) > 0.1f && (Mathf.Abs(x) < 3.5f || shots)) Step(run, Mathf.Abs(x) > 3.5f ? Math.Sign(x) : x > e ? 1 : -1);
+				else run.Do("wait 2");
+				return;
+			default:
+				if (state == "WaitHit" && Hero.m_onGround && Mathf.Abs(eye.transform.position.y + 87f) < 0.1f)
+				{
+					Step(run, Mathf.Abs(ring) < 1.6f ? (ring >= 0f ? 1 : -1) : (ring > 0f ? -1 : 1));
+					if (Mathf.Abs(ring) < 1.6f) Step(run, ring >= 0f ? 1 : -1);
+				}
+				else run.Do("wait 2");
+				return;
+		}
+	}
+
+	// A step of one tile (a short press), to its end.
+	static void Step(GameRun run, int dir)
+	{
+		run.Do("hold " + (dir > 0 ? "right" : "left") + " 2");
+		for (int i = 0; i < 12 && Mathf.Abs(Hero.transform.position.x - Mathf.Round(Hero.transform.position.x)) > 0.02f; i++) run.Do("wait 2");
 	}
 }
