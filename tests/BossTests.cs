@@ -6,7 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // The boss fight of each world (issue 17): level 8 from the map, down through the boss tiles, the boss's intro, its fight
-// through its weak points, and the win: the golden star, the result saved, the world's challenge, the story cutscene.
+// through its weak points, and the win: the golden star, the result saved, the world's challenge, the story cutscene, the
+// next world open on the map. The bosses of worlds 3 to 8 are beaten by play: input alone, chosen from what the game shows.
 public class BossTests
 {
 	static ControlBoss Boss => World.m_bossFight.m_bossCharacter;
@@ -127,43 +128,15 @@ public class BossTests
 		Assert.NotEqual(WorldState.Locked, Player.GetWorld(w).GetState());
 	}
 
-	static T Field<T>(object o, string name) => (T)o.GetType().GetField(name).GetValue(o);
+	// A field of the boss's, public or not, that the tests read to choose their input.
+	static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
 
 	static bool Glows(ControlBoss boss) => boss.m_vulnerableFX.Any(fx => fx.isPlaying);
 
-	// Where each boss is hit: the body or the part it shows while it glows, the tentacle that stays up after a strike,
-	// the head after the colour buttons were pressed in the order it showed, the eye while it is open.
-	static Func<Vector3?> WeakPoint(int w) => w switch
-	{
-		1 or 4 => () => Glows(Boss) ? Boss.transform.position : null,
-		2 => () => Glows(Boss) ? ((ControlBossW2)Boss).m_collider.position : null,
-		3 => () => ((ControlBossW3)Boss).m_tentacles.Where(t => t.m_state == TentacleState.AttackStay)
-			.Select(t => (Vector3?)t.m_tentacle.Find("WeakPoint").position).FirstOrDefault(),
-		5 => () => Glows(Boss) ? ((ControlBossW5)Boss).m_headBase.position : null,
-		6 => ColourButtonsThenHead(),
-		7 => () => Glows(Boss) ? Boss.transform.Find("WeakPoint").position : null,
-		_ => () => Field<bool>(Boss, "m_isVulnerable") && Field<Component>(Boss, "m_eye") != null ? Field<Component>(Boss, "m_eye").transform.position : null,
-	};
-
-	// World 6: the lit signal while the boss shows its colours, then, while it waits, a press a step on those buttons.
-	static Func<Vector3?> ColourButtonsThenHead()
-	{
-		var shown = new List<int>();
-		int pressed = 0;
-		return () =>
-		{
-			var boss = (ControlBossW6)Boss;
-			int lit = Enumerable.Range(0, 4).FirstOrDefault(i => boss.m_signals[i].gameObject.activeSelf, -1);
-			if (boss.m_bossState == ControlBossW6.BossState.ShowSequence)
-			{
-				if (pressed > 0) (shown, pressed) = (new List<int>(), 0);
-				if (lit >= 0 && (shown.Count == 0 || shown[^1] != lit)) shown.Add(lit);
-			}
-			else if (boss.m_bossState == ControlBossW6.BossState.WaitForPlayer && pressed < shown.Count)
-				Hero.transform.position = boss.m_buttons[shown[pressed++]].transform.position + new Vector3(0f, 0.3f, 0f);
-			return boss.m_bossState == ControlBossW6.BossState.ShowHead ? boss.m_head.position : null;
-		};
-	}
+	// Where the bosses of worlds 1 and 2 are hit: the body, or the part it shows, while it glows.
+	static Func<Vector3?> WeakPoint(int w) => w == 1
+		? () => Glows(Boss) ? Boss.transform.position : null
+		: () => Glows(Boss) ? ((ControlBossW2)Boss).m_collider.position : null;
 
 	[Fact]
 	public void ADeathInTheFightEndsItAndFromTheCheckpointOnTheDugColumnTheFightStartsAnew()
@@ -264,15 +237,15 @@ public class BossTests
 		}
 		Assert.Equal(0, Boss.m_curEnergy);
 		Win(run, 4);
-		Assert.True(Player.GetLevel(32).IsUnlocked()); // world 5's first level (the map opens the world once its stars are paid)
+		Assert.True(Player.GetLevel(32).IsUnlocked()); // world 5's first level
 	}
 
 	static string[] WormDodge(ControlBossW4 boss)
 	{
 		Vector3 h = Hero.transform.position, b = boss.transform.position;
-		Vector3 heading = Private<GridPos>(boss, "m_tgtPos").GridToVector3() - Private<GridPos>(boss, "m_curPos").GridToVector3();
-		bool harmless = Private<float>(boss, "m_bossInvulnerableTime") > 0f;
-		float speed = Private<float>(boss, "m_doubleSpeedTimer") > 0f ? 2f * boss.m_speed : boss.m_speed;
+		Vector3 heading = Field<GridPos>(boss, "m_tgtPos").GridToVector3() - Field<GridPos>(boss, "m_curPos").GridToVector3();
+		bool harmless = Field<float>(boss, "m_bossInvulnerableTime") > 0f;
+		float speed = Field<float>(boss, "m_doubleSpeedTimer") > 0f ? 2f * boss.m_speed : boss.m_speed;
 		// How far the head has to go to reach him: along his row, or down the next column and then along the row.
 		float way = Mathf.Abs(b.y - h.y) < 0.05f && heading.x * (h.x - b.x) > 0f ? Mathf.Abs(h.x - b.x)
 			: heading.y < 0f && Mathf.Abs(Mathf.Abs(b.x - h.x) - 1f) < 0.05f && b.y > h.y ? b.y - h.y + 1f : float.MaxValue;
@@ -284,8 +257,6 @@ public class BossTests
 		if (Mathf.Abs(b.x - h.x) < 0.9f && b.y > h.y + 0.5f) return new[] { "hold " + (h.x > 0f ? "left" : "right") + " 2" };
 		return new[] { "wait 2" };
 	}
-
-	static T Private<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
 	// World 5 by play: the boss lies in the arena's floor and its turret's volleys start from the turret's stops over the
 	// arena; the hero shelters under the stone ledge at the arena's right and, each time the head shows, walks out to the
@@ -439,7 +410,7 @@ public class BossTests
 		Assert.True(World.m_bossFightWon && seen.Count >= 3);
 		Assert.DoesNotContain("Exception", run.Output.Substring(from));
 		Win(run, 7);
-		Assert.True(Player.GetLevel(56).IsUnlocked()); // world 8's first level (the map opens the world once its star price is paid)
+		Assert.True(Player.GetLevel(56).IsUnlocked()); // world 8's first level
 	}
 
 	// World 8's three phases, won by play with the classic suit and no death: six hits on the eye, two a phase. After the
