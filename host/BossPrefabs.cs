@@ -7,9 +7,9 @@ public static class BossPrefabs
 {
 	const string Shot = "Sphere:0.15 Body -AnimDeath", Visual = "Visual:Animation+MeshRenderer";
 
-	// A trigger child that reports the player's contacts to the boss as OnTriggerEnter_<suffix>.
-	static string Relay(string name, string suffix) =>
-		name + ":BoxCollider+isTrigger=true+TriggerParent+m_methodSuffix=" + suffix + "+m_parentingCount=9+m_triggerOnExit=false";
+	// A trigger child (a box, else the collider given) that reports the player's contacts to the boss as OnTriggerEnter_<suffix>.
+	static string Relay(string name, string suffix, string collider = "BoxCollider") =>
+		name + ":" + collider + "+isTrigger=true+TriggerParent+m_methodSuffix=" + suffix + "+m_parentingCount=9+m_triggerOnExit=false";
 
 	static string Parts(string name, int n, string spec) => string.Join(", ", Enumerable.Range(0, n).Select(i => name + i + spec.Replace("#", ((ControlBossW6.HitPointType)i).ToString())));
 
@@ -69,7 +69,7 @@ public static class BossPrefabs
 		// World 4's body segments: a ball of the head's reach (the 0.45 of its OverlapSphere), so a segment hurts in its own
 		// cell and not the next, however it is turned (a turned box's bounds grow).
 		GamePrefabs.Add("TrailPrefab", "", "W04_Boss_Body{Anim:Animation+clips=Walk;Hit:0.5}, -W04_Boss_Tail{Anim:Animation+clips=Walk;Hit:0.5}, " +
-			"HitZone:SphereCollider+radius=0.45+isTrigger=true+TriggerParent+m_methodSuffix=PlayerHit+m_parentingCount=9+m_triggerOnExit=false");
+			Relay("HitZone", "PlayerHit", "SphereCollider+radius=0.45"));
 		GamePrefabs.Add("ControlBossW5.ShotPrefab", Shot + " ControlBossW5Shot", Visual);
 		GamePrefabs.Add("FireballPrefab", Shot + " ControlBossW7Fireball", Visual);
 		GamePrefabs.Add("EyePrefab", "L23 Sphere:0.4 Trigger ControlBossW8WeakPoint AudioSource", Visual + ", Particles:ParticleSystem+MeshRenderer, VulnerableFX0:ParticleSystem");

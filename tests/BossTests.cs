@@ -500,7 +500,7 @@ public class BossTests
 	// A step of one tile (a short press), to its end.
 	static void Step(GameRun run, int dir)
 	{
-		run.Do("hold " + (dir > 0 ? "right" : "left") + " 2");
+		run.Do(Step(dir));
 		for (int i = 0; i < 12 && Mathf.Abs(Hero.transform.position.x - Mathf.Round(Hero.transform.position.x)) > 0.02f; i++) run.Do("wait 2");
 	}
 }
