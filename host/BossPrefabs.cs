@@ -79,11 +79,12 @@ public static class BossPrefabs
 		Physics.IgnoreLayerCollision(23, 23);
 	}
 
-	// World 3: the boss at the arena's centre, 4 rows above the floor's row (WorldScenes.s_arenas: 24, the level's floor 28).
-	// Its tentacles (left, middle, right third of the floor) rest 4 rows under the floor's row and strike up, their pivot into
-	// that row, where the player walks over their tip: a sensor in the row above the floor, for the player alone (layer 2,
-	// which the project's collision matrix lets meet only the player's layer 10). A struck tentacle stays up, its weak point
-	// out of the floor: the player standing beside it is not above its pivot by his height (SmashAttackPlayer), a jump is.
+	// World 3: the boss at the arena's centre, 4 rows above the floor's row (WorldScenes.s_arenas: 24, the level's floor
+	// 28). Its tentacles (left, middle, right third of the floor) rest 4 rows under the floor's row, where the prefab holds
+	// them (no tip meets the hero as the boss appears, before its Start), and strike up, their pivot into that row, where
+	// the player walks over their tip: a sensor in the row above the floor, for the player alone (layer 2, which the
+	// project's collision matrix lets meet only the player's layer 10). A struck tentacle stays up, its weak point out of
+	// the floor: the player standing beside it is not above its pivot by his height (SmashAttackPlayer), a jump is.
 	static void W3(GameObject go)
 	{
 		ControlBossW3 boss = go.GetComponent<ControlBossW3>();
@@ -98,6 +99,7 @@ public static class BossPrefabs
 			t.m_attackMinY = -8f;
 			t.m_attackMaxX = -4f;
 			t.m_debrisDist = 8.5f; // the debris where the tentacle breaks the floor's surface
+			t.m_tentacle.localPosition = new Vector3(Mathf.Lerp(t.m_slideMinX, t.m_slideMaxX, t.m_initSlide), t.m_attackMinY, 0f); // at rest
 			Box(t.m_tentacle.Find("Tip"), new Vector3(0f, 5f, 0f), new Vector3(0.6f, 1f, 1f));
 			t.m_tentacle.Find("Tip").gameObject.layer = 2;
 			Box(t.m_tentacle.Find("Hit"), new Vector3(0f, 1f, 0f), new Vector3(0.8f, 2f, 1f));

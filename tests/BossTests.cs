@@ -26,7 +26,9 @@ public class BossTests
 		Player.GetLevel(w * 8 - 1).Unlock();
 		run.PlayLevel(w, 8);
 		Assert.True(World.m_isBossLevel && !World.m_inBossFight);
+		int from = run.Output.Length;
 		Dig(run, shield);
+		Assert.DoesNotContain("Exception", run.Output.Substring(from)); // the boss appears
 		Assert.Equal(CutsceneState.C4_WaitPlayer, World.m_cutsceneState);
 		return run;
 	}
@@ -176,6 +178,7 @@ public class BossTests
 	public void TheKrakenIsBeatenByPlayJumpingOntoEachTentacleThatStruckBesideTheHero()
 	{
 		GameRun run = ToFight(3, false);
+		int from = run.Output.Length;
 		Intro(run, false);
 		var boss = (ControlBossW3)Boss;
 		int energy = boss.m_curEnergy;
@@ -186,6 +189,7 @@ public class BossTests
 			if (boss.m_curEnergy < energy) Assert.True(!Hero.m_onGround && (--energy == 0 || BossHud.hitPoints == energy)); // a smash in a jump
 		}
 		Assert.Equal(0, energy);
+		Assert.DoesNotContain("Exception", run.Output.Substring(from));
 		Win(run, 3);
 		Assert.True(Player.GetLevel(24).IsUnlocked()); // world 4's first level
 	}
