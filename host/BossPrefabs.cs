@@ -100,8 +100,9 @@ public static class BossPrefabs
 			t.m_attackMaxX = -4f;
 			t.m_debrisDist = 8.5f; // the debris where the tentacle breaks the floor's surface
 			t.m_tentacle.localPosition = new Vector3(Mathf.Lerp(t.m_slideMinX, t.m_slideMaxX, t.m_initSlide), t.m_attackMinY, 0f); // at rest
-			Box(t.m_tentacle.Find("Tip"), new Vector3(0f, 5f, 0f), new Vector3(0.6f, 1f, 1f));
-			t.m_tentacle.Find("Tip").gameObject.layer = 2;
+			Transform tip = t.m_tentacle.Find("Tip");
+			Box(tip, new Vector3(0f, 5f, 0f), new Vector3(0.6f, 1f, 1f));
+			tip.gameObject.layer = 2;
 			Box(t.m_tentacle.Find("Hit"), new Vector3(0f, 1f, 0f), new Vector3(0.8f, 2f, 1f));
 			t.m_tentacle.Find("WeakPoint").localPosition = new Vector3(0f, 1.2f, 0f);
 		}

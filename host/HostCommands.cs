@@ -189,7 +189,7 @@ public static class HostCommands
 		GameObject go = GameObject.Find(target);
 		if (go != null || target.Length == 0 || target.Contains('/')) return go;
 		string field = "m_button" + char.ToUpperInvariant(target[0]) + target.Substring(1).ToLowerInvariant();
-		foreach (Component hud in Engine.LiveComponents<Component>().Where(c => c.gameObject.activeInHierarchy && IsType(c.GetType(), "UIManagerHUD")))
+		foreach (UIManagerHUD hud in Engine.LiveComponents<UIManagerHUD>().Where(c => c.gameObject.activeInHierarchy))
 			foreach (string name in new[] { field + "Collider", field })
 				if (hud.GetType().GetField(name)?.GetValue(hud) is GameObject button && button != null) return button;
 		return null;
@@ -240,12 +240,5 @@ public static class HostCommands
 			if (c is UILabel label) output.WriteLine("[label] " + c.name + ": " + (label.text ?? "").Replace("\n", "\\n"));
 			else if (c is UICheckbox box) output.WriteLine("[checkbox] " + c.name + ": " + (box.isChecked ? "on" : "off"));
 		}
-	}
-
-	static bool IsType(Type t, string name)
-	{
-		for (; t != null; t = t.BaseType)
-			if (t.Name == name) return true;
-		return false;
 	}
 }

@@ -188,7 +188,7 @@ public class AlbumTests : IDisposable
 		Stickers(friend, 5);
 		m_server.PutSave("2002", Json.Serialize(friend.Serialize()));
 		var run = new GameRun(data, () => Facebook.Unity.FB.Account = FacebookTests.Account);
-		run.ToMenu().Do("tap ButtonXPBarConnectFB", "wait 60");
+		FacebookTests.Connect(run.ToMenu());
 		Album(p => Stickers(p, 3, 3), run);
 		run.Do("tap 00_Duplicates/m_button", "wait 2");
 		Assert.True(Shown("AlbumSwap"));

@@ -35,7 +35,7 @@ public class FacebookTests : IDisposable
 		return run.ToMenu();
 	}
 
-	static GameRun Connect(GameRun run)
+	internal static GameRun Connect(GameRun run)
 	{
 		run.Do("tap ButtonXPBarConnectFB", "wait 60");
 		Assert.True(g_FacebookSync.IsConnectionReady());
