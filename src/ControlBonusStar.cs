@@ -36,7 +36,7 @@ public class ControlBonusStar : ControlBonus
 		
 			if (water)
 			{
-				GetComponent<Rigidbody>().AddForce(0, 20, 0, ForceMode.VelocityChange);
+				GetComponent<Rigidbody>().AddForce(0, 20, 0, ForceMode.Acceleration);
 			}
 		}
 		else
