@@ -504,8 +504,11 @@ public class ControlBossW2 : ControlBoss
 							m_world.RemoveAllEntities<ControlBossW2Antler>(true, m_world.m_entitiesRoot);
 							Die (DieMode.SmashCharacter, this);
 							// Die has already set the state to GotHit or disabled the boss, so
-							// this call restarts GotHit.
-							EnterBossState(BossState.GotHit);
+							// this call only enters GotHit when Die did not.
+							if(m_bossState != BossState.GotHit)
+							{
+								EnterBossState(BossState.GotHit);
+							}
 							// The stomping player is skipped so the contact-kill code below does
 							// not run for them.
 							continue;
