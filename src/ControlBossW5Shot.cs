@@ -51,6 +51,8 @@ public class ControlBossW5Shot : ControlProjectile
 			{
 				SoundMan.Play(m_sound.m_beat, this.transform.position);
 				player.Die(DieMode.Shot, this);
+				Die(DieMode.Alone, this);
+				return;
 			}
 		}
     }
@@ -96,6 +98,7 @@ public class ControlBossW5Shot : ControlProjectile
     public override int Die(DieMode mode, object caller)
 	{
 		// Destroy waits until the end of the frame, so the position read below is still valid.
+		this.enabled = false;
 		Destroy(gameObject);
 
         if (m_hitFX != null)

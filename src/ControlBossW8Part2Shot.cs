@@ -46,10 +46,10 @@ class ControlBossW8Part2Shot : ControlProjectile
             ControlPlayer cp = j.gameObject.GetComponent<ControlPlayer>();
             if (cp != null)
             {
-                // The player is killed every frame it stays in the sphere, so Die and the sound
-                // can repeat until the shot is gone.
                 SoundMan.Play(m_sound.m_beat, transform.position);
                 cp.Die(DieMode.Shot, this);
+                Die(DieMode.Alone, this);
+                return;
             }
         }
     }
@@ -98,6 +98,7 @@ class ControlBossW8Part2Shot : ControlProjectile
     {
         // Destroy is deferred to the end of the frame, so transform.position is still valid for
         // the effect below.
+        enabled = false;
         Destroy(gameObject);
         if (m_hitFX != null)
         {
