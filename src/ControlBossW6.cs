@@ -306,7 +306,7 @@ public class ControlBossW6 : ControlBoss
                     // open.
                     foreach (var door in m_attackDoors)
                     {
-                        door.m_opened = door.m_type == m_lastType;
+                        door.m_opened = door.m_type != m_lastType;
                     }
 
                     EmitWallParticles();

@@ -296,9 +296,9 @@ public class BossTests
 	}
 
 	// World 6 by play: the hero watches the colours the boss shows and walks over its buttons in that order, going through
-	// the floor's teleport pair (x -2 and 2) where another button lies between; on the pressed button he waits while the
-	// other three doors come down and go up again; when the head shows he takes the teleport at x 0 up to the ledge and
-	// walks off its end onto the head.
+	// the floor's teleport pair (x -2 and 2) where another button lies between; from the pressed button he walks on to the
+	// next one while its door comes down and goes up again (onto a button he stands on, he steps off and back); when the
+	// head shows he takes the teleport at x 0 up to the ledge and walks off its end onto the head.
 	[Fact]
 	public void TheGolemIsBeatenByPlayItsButtonsWalkedInTheOrderShownThenADropOnItsHead()
 	{
@@ -306,6 +306,7 @@ public class BossTests
 		var boss = (ControlBossW6)Boss;
 		var shown = new List<int>();
 		int pressed = 0, energy = boss.m_curEnergy;
+		float button = 0f;
 		bool showing = false, shut = false;
 		for (int i = 0; i < 3000 && !World.m_bossFightWon; i++)
 		{
@@ -316,9 +317,9 @@ public class BossTests
 			showing = show;
 			int lit = Enumerable.Range(0, 4).FirstOrDefault(c => boss.m_signals[c].gameObject.activeSelf, -1);
 			if (show && lit >= 0 && (shown.Count == 0 || shown[^1] != lit)) shown.Add(lit);
-			shut |= state == ControlBossW6.BossState.DoSwitch && boss.m_attackDoors.Count(d => d.transform.position.y < -29.9f) == 3;
+			shut |= state == ControlBossW6.BossState.DoSwitch && boss.m_attackDoors.Count(d => d.transform.position.y < -29.9f) == 1;
 			bool waiting = state == ControlBossW6.BossState.WaitForPlayer && pressed < shown.Count, head = state == ControlBossW6.BossState.ShowHead;
-			if ((waiting && pressed > 0) || head) // after a press the other doors came down, and they are up again
+			if ((waiting && pressed > 0) || head) // after a press its door came down, and it is up again
 			{
 				Assert.True(shut && boss.m_attackDoors.All(d => d.transform.position.y > -22f));
 				shut = false;
@@ -326,9 +327,13 @@ public class BossTests
 			float x = Hero.transform.position.x, hub = shown.Count > 0 && shown[0] < 2 ? -2f : 2f;
 			if (show && shown.Count > 0 && World.m_cutsceneState == CutsceneState.None && Hero.m_onGround && Mathf.Abs(x - hub) > 0.01f)
 				Go(run, hub); // the buttons are off while the colours show: to the teleport beside the first one
+			else if (state == ControlBossW6.BossState.DoSwitch && Mathf.Abs(x - button) < 1f)
+				Go(run, button + (button < 3f ? 2f : -2f)); // out from under the pressed button's door
 			else if (waiting)
 			{
-				float button = -3f + 2f * shown[pressed++];
+				button = -3f + 2f * shown[pressed++];
+				if (Mathf.Abs(button - x) < 0.01f)
+					Go(run, x + (x < 3f ? 1f : -1f));
 				if (Mathf.Abs(button - x) > 2.5f)
 				{
 					Go(run, x < 0f ? -2f : 2f);
