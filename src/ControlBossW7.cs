@@ -156,7 +156,7 @@ public class ControlBossW7 : ControlBoss
 
     /// <summary>
     /// Starts a new volley from its first item and raises the lava target one step. The index is
-    /// clamped to Length - 1, which is where Attack hands over to Waiting.
+    /// clamped to Length - 1.
     /// </summary>
     private void ThrowFireballs(float fireRate)
     {
@@ -352,14 +352,13 @@ public class ControlBossW7 : ControlBoss
                 {
                     m_world.m_teleportsEnabled = false;
                 }
-                // One volley every 10 seconds. Starting from index 0, the 4th volley reaches index
-                // 4 = Length - 1 and moves straight to Waiting. Leaving Attack then clears the
-                // item index, so that last volley throws nothing.
+                // One volley every 10 seconds. Once every volley in the list has been thrown, the
+                // next tick moves to Waiting instead of throwing.
                 if (m_stateTimer <= 0)
                 {
                     m_stateTimer = 10;
-                    ThrowFireballs(0.75f);
-                    if (m_lavaPositionsIndex == (m_lavaPositions.Length - 1)) { EnterBossState(BossState.Waiting); }
+                    if (m_fireballListIndex >= m_fireballsList.Count) { EnterBossState(BossState.Waiting); }
+                    else { ThrowFireballs(0.75f); }
                 }
 			}
 			break;
