@@ -322,7 +322,7 @@ internal class ControlBossW8Part2 : ControlBase
 		case PartState.Die:
 			if (!m_main.m_visual.GetComponent<Animation>().IsPlaying("Phase02_Hit"))
 			{
-				// At energy 2 or less the phase ends, yet the code then still goes on into Throw.
+				// At energy 2 or less the phase ends; otherwise the code goes back into Throw.
 				if (m_main.m_curEnergy <= 2)
 				{
 					m_main.PartEnd();
@@ -330,7 +330,10 @@ internal class ControlBossW8Part2 : ControlBase
 					m_main.m_eye.SetVisible(true);
 					m_main.m_eye.SetFire(false);
 				}
-				EnterPartState(PartState.Throw);
+				else
+				{
+					EnterPartState(PartState.Throw);
+				}
 			}
 			break;
 		}
