@@ -24,11 +24,11 @@ public class ControlDrain : ControlBase
 		{
 			m_tile = m_world.FindTile(base.transform);
 		}
-		if (m_visualDrainFull == null && m_tile.m_cube != null)
+		if (m_visualDrainFull == null && m_tile != null && m_tile.m_cube != null)
 		{
 			m_visualDrainFull = FindTransform("Tile_DrainFull", m_tile.m_cube);
 		}
-		if (m_visualDrainEmpty == null && m_tile.m_cube != null)
+		if (m_visualDrainEmpty == null && m_tile != null && m_tile.m_cube != null)
 		{
 			m_visualDrainEmpty = FindTransform("Tile_DrainEmpty", m_tile.m_cube);
 		}
@@ -36,6 +36,11 @@ public class ControlDrain : ControlBase
 		if ((bool)m_world.m_waterSim && m_world.m_waterSim.DrainWater(base.transform.position + new Vector3(0f, 0.4f, 0f)) > 0.01f)
 		{
 			m_flowingTimer = 2.5f;
+		}
+		if (m_visualDrainFull == null || m_visualDrainEmpty == null)
+		{
+			m_flowingTimer -= fixedDeltaTime;
+			return;
 		}
 		if (m_flowingTimer <= 0f)
 		{
