@@ -176,6 +176,7 @@ public class ControlFireball : ControlProjectile {
     {
         if (!enabled)
             return 0;
+        enabled = false;
 
         SoundMan.Play(m_sndHit, transform.position);
 
