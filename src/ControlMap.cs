@@ -9,6 +9,7 @@ public class ControlMap : MonoBehaviour {
 	private bool m_isDragging = false;
 	private bool m_isZoomming = false;
 	private Vector2 m_lastMovePos;
+	private int m_lastTouchCount = 0;
 	private float m_lastMoveDist;
 	private float m_zoomAmount = 0f;
 
@@ -92,7 +93,7 @@ public class ControlMap : MonoBehaviour {
 
 				// The first frame of a drag only records the centroid; without this guard the
 				// first delta would be measured from a stale position and the view would jump.
-				if(m_isDragging) {
+				if(m_isDragging && m_lastTouchCount == Input.touches.Length) {
 					float rateAspect = (float)Screen.width / (float)Screen.height;
 
 					Vector3 p2 = new Vector3 ((mousePos.x - m_lastMovePos.x) * m_panScale.x * Camera.main.fieldOfView, (mousePos.y - m_lastMovePos.y) * m_panScale.y * Camera.main.fieldOfView, 100);
@@ -103,6 +104,7 @@ public class ControlMap : MonoBehaviour {
 				}
 
 				m_lastMovePos = mousePos;
+				m_lastTouchCount = Input.touches.Length;
 
 				m_isDragging = true;
 				m_isZoomming = false;
