@@ -27,8 +27,8 @@ public class ControlSuitFire : ControlSuit
             Transform fireball = (Transform)Instantiate(m_fireball, createPos, rot);
             fireball.parent = m_world.m_entitiesRoot.transform;
             Physics.IgnoreCollision(m_controlPlayer.GetComponent<Collider>(), fireball.GetComponent<Collider>(), true);
-            // Launched with -m_dir, so the fireball goes opposite to the facing direction.
-            fireball.GetComponent<ControlFireball>().Launch(-m_controlPlayer.m_dir, 0, m_controlPlayer, m_world, m_controlPlayer.GetComponent<Rigidbody>().velocity);
+            // Launched with m_dir, so the fireball goes in the facing direction.
+            fireball.GetComponent<ControlFireball>().Launch(m_controlPlayer.m_dir, 0, m_controlPlayer, m_world, m_controlPlayer.GetComponent<Rigidbody>().velocity);
             m_controlPlayer.m_actionTimer = 1.0f;
             return true;
         }

@@ -103,13 +103,11 @@ public class SuitTests
 	}
 
 	[Fact]
-	public void FireBlastsAroundThenThrowsAFireballBehind()
+	public void FireBlastsAroundThenThrowsAFireballAhead()
 	{
 		GameRun run = SuitRoom(Gadget.Fire);
 		Action(run);
 		Assert.Null(Tile(1, 2));
-		run.Do("hold left 3", "wait 60");
-		Assert.Equal(-1, Hero.m_dir);
 		Super(run);
 		Assert.True(Killed > 0);
 	}
