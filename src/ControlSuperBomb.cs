@@ -188,6 +188,8 @@ public class ControlSuperBomb : ControlProjectile
             return 0;
         }
 
+        enabled = false;
+
         SoundMan.Play(m_sndHit, transform.position);
 
         int iRes = 0;
