@@ -50,7 +50,7 @@ public class ControlVignette : ControlBase
 		if(m_animIndex >= 0) {
 			m_animTime += dt;
 			// An ending animation never clears itself; it keeps holding the final curve values.
-			if(m_animTime > m_animations[m_animIndex].GetMaxTime() && !m_ending) {
+			if(m_animTime > m_animDuration && !m_ending) {
 				m_animIndex = -1;
 			} else {
 				GetComponent<Renderer>().enabled = true;
