@@ -702,7 +702,7 @@ public class GridWorldEndless : GridWorld {
 			// Every distance step between the previous and current value is written, so a jump of
 			// several units in one frame still fills one slot per unit and keeps the 100-entry
 			// window aligned to distance.
-			for (int dist = m_gemsSumPrevDist; dist <= m_distanceCounter; ++ dist) {
+			for (int dist = m_gemsSumPrevDist + 1; dist <= m_distanceCounter; ++ dist) {
 				m_gemsSumDist[m_gemsSumCount%m_gemsSumEntries] = m_gemsCounter;
 				++ m_gemsSumCount;
 				// check achievement
