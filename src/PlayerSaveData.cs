@@ -720,7 +720,7 @@ public class PlayerSaveData : BaseSaveData
 			stickersForTrade.RemoveAt(idx);
 			for(int j=0; j<(on ? 1 : 2); ++j) {
 				for(int k=0; k<m_stickersOff.Count; ++k) if(m_stickersOff[k] == num) { m_stickersOff.RemoveAt(k); break; }
-				m_stickersOn.Add(num);
+				if(!on && j==0) m_stickersOn.Add(num);
 			}
 		}
 		StickersLimitMaxRepeat();

@@ -159,6 +159,7 @@ public class AlbumTests : IDisposable
 		Assert.Equal(1, p.GetStickerPacksToOpen());
 		Assert.Equal("x1", Label("000_FirstItem/Pack/Counter"));
 		Assert.Equal("x1", Label("00_Duplicates/m_counter"));
+		Assert.Equal(10 * 100f / 126, p.GetStickerAlbumCompletedPercent(), 3); // the ten traded for are pasted once each
 	}
 
 	[Fact]
