@@ -820,9 +820,7 @@ public class SyncGame : MonoBehaviour
 		{
 				if ((Time.realtimeSinceStartup - m_testConnectivityLastTime) > m_webRequestTimeOutSeconds) {
 						m_testConnectivityLastTime = Time.realtimeSinceStartup;
-						WWW testReq = new WWW (testUrl);
-
-						m_lastConnectivityStatus = string.IsNullOrEmpty (testReq.error);
+						TestConnectivityAsync (testUrl, status => m_lastConnectivityStatus = status);
 				}
 
 				return m_lastConnectivityStatus;
