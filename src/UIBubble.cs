@@ -27,6 +27,7 @@ public class UIBubble : MonoBehaviour
 	public bool		m_showDialog;
 
 	private bool	m_firstStart = true;
+	private bool	m_boundsScaled = false;
 
 	// Use this for initialization
 	private void Start ()
@@ -40,12 +41,16 @@ public class UIBubble : MonoBehaviour
 		// Set Up our object
 		m_velocity = new Vector2(1,1);
 		// Widens the horizontal limits by the screen's aspect relative to 4:3. On 16:9 a bound of
-		// 300 becomes 300 * 4/3 * 16/9 ≈ 711. The scaling compounds on every call, so each restart
-		// widens the limits again.
-		m_maxScreenPoints.x *= 4.0f / 3.0f;
-		m_maxScreenPoints.x /= Screen.height / (float)Screen.width;
-		m_minScreenPoints.x *= 4.0f / 3.0f;
-		m_minScreenPoints.x /= Screen.height / (float)Screen.width;
+		// 300 becomes 300 * 4/3 * 16/9 ≈ 711. The scaling is applied only once, so later restarts
+		// keep the same limits.
+		if(!m_boundsScaled)
+		{
+			m_boundsScaled = true;
+			m_maxScreenPoints.x *= 4.0f / 3.0f;
+			m_maxScreenPoints.x /= Screen.height / (float)Screen.width;
+			m_minScreenPoints.x *= 4.0f / 3.0f;
+			m_minScreenPoints.x /= Screen.height / (float)Screen.width;
+		}
 
 		// Sto the effects
 		m_particles.GetComponent<ParticleSystem>().Stop();
@@ -60,8 +65,7 @@ public class UIBubble : MonoBehaviour
 
 	public void SpawnBubble()
 	{
-		// The first spawn skips restart because Start already ran it; calling it twice would scale
-		// the bounds twice.
+		// The first spawn skips restart because Start already ran it.
 		if(!m_firstStart) restart();
 		else m_firstStart = false;
 
