@@ -97,8 +97,8 @@ public class UIExpBar : MonoBehaviour
 		{
 			case ExpBarType.Notification:
 			{
-				// Counts up toward the target; the fill eases separately, so the number and the
-				// bar can finish at different times.
+				// Counts up toward the target while the fill eases; the fill is set to its target
+				// when the count finishes.
 				if(m_targetExpValue > m_expValue){
 					m_expValue = g_Misc.InterpolPoints(m_expValue, m_targetExpValue, 8.0f, dt, 1 );
 					m_expBarSprite.fillAmount = g_Misc.InterpolReal( m_expBarSprite.fillAmount, m_targetFill, 4.0f, dt );
@@ -106,6 +106,8 @@ public class UIExpBar : MonoBehaviour
 
 					m_expLabel.text = g_Misc.PointsToString((int)m_expValue, false)+" \\xp";
 				} else if(System.Math.Abs(m_targetExpValue - m_expValue) < 0.001){
+					m_expBarSprite.fillAmount = m_targetFill;
+					m_expBarSpriteGradient.fillAmount = m_expBarSprite.fillAmount;
 					m_targetExpValue = 0;
 					m_targetFill = 0;
 
