@@ -910,7 +910,7 @@ public class UIManagerEndless : UIManagerHUD
 							else if (GridWorld.m_lifeCur > 0){
 								EnterScoreState(ScoreState.ShowHearts);}
 							else{
-								EnterScoreState(ScoreState.NewHighScore);}
+								EnterScoreState(ScoreState.ShowXP);}
 						}
 						else if (m_addBonusToEndXP)
 						{
@@ -1353,8 +1353,8 @@ public class UIManagerEndless : UIManagerHUD
 		else
 		{
 			// Pressing Next during the count skips straight to the XP summary, unless the XP is
-			// already draining.
-			if (!m_addXP){
+			// already draining or has already been granted.
+			if (!m_addXP && m_scoreState != ScoreState.NewHighScore){
 				EnterScoreState(ScoreState.ShowXP);}
 		}
 	}

@@ -228,6 +228,27 @@ public class EndlessTests
 		Assert.False(Hero.m_isDead);
 	}
 
+	// An enemy shot from the bottom of the left column (points, no gem), then the hearts lost to enemies: ended from the
+	// continue screen, the count still gives the points as XP.
+	[Fact]
+	public void EndedOutOfHeartsTheCountStillGivesThePointsAsXp()
+	{
+		GameRun run = Endless();
+		DigTo(run, Engine.LiveComponents<ControlEnemy>().Select(e => Mathf.RoundToInt(-e.transform.position.y)).Where(r => r > 1).Min());
+		run.Do("press right", "wait 1", "release right");
+		Super(run, 120);
+		for (int i = 0; i < 3 && HudState != InGameState.Continue; i++)
+		{
+			MeetEnemy(run);
+			run.Do("wait 200");
+		}
+		int points = GridWorld.m_pointsCounter, xp = Player.GetXP();
+		Assert.True(points > 0 && GridWorld.m_gemsCounter == 0 && GridWorld.m_lifeCur == 0);
+		run.Do("tap ButtonContinueEndlessEnd");
+		for (int i = 0; i < 30 && HudState != InGameState.EndOfLevelHighScore; i++) run.Do("wait 30");
+		Assert.Equal(xp + points, Player.GetXP());
+	}
+
 	[Fact]
 	public void TheEndCountGivesTheXpSavesTheRecordAndRanksIt()
 	{
