@@ -997,9 +997,9 @@ public class WaterArea : ControlBase
 					sum = 0f;
 					for (int jj = j; jj <= r; jj++)
 					{
-						// With a one-cell run the inverted weight is 0, so sum is 0 and invSum is
-						// infinite.
-						horizontal[jj] = 1f - horizontal[jj];
+						// A one-cell run keeps a weight of 1, since its inverted weight would be 0
+						// and leave nothing to renormalise.
+						horizontal[jj] = width > 1 ? 1f - horizontal[jj] : 1f;
 						sum += horizontal[jj];
 					}
 
