@@ -53,7 +53,7 @@ public class WaterSim : ControlBase
 		// Runs one row past the grid so the last open block gets closed. Each row holding tile 87
 		// or 88 closes the block begun at water_blockStart and starts the next one at that row.
 		// Example with height 10 and liquid on rows 3 and 7: areas (start 0, height 3), (3, 4),
-		// (7, 2).
+		// (7, 3).
 		for (int y = 0; y <= m_worldH; y++)
 		{
 			bool foundSomeWater = false;
@@ -83,9 +83,9 @@ public class WaterSim : ControlBase
 				int blockEnd = y; // one past the last block
 				if (y >= m_worldH)
 				{
-					// The closing block ends on the last row, not one past it, so its height is
-					// one less than the earlier blocks' rule would give.
-					blockEnd = m_worldH-1;
+					// The closing block ends one past the last row, following the same rule as
+					// the earlier blocks.
+					blockEnd = m_worldH;
 					if (lastWaterType == 87)
 					{
 						givenWaterIsLava = true;
