@@ -232,6 +232,7 @@ public static class g_AllLevels
 
 
 		// Load Levels //
+		m_allLevelsLoaded = false;
 		lock(m_levels)
 		{
 			m_numLevels = 0;
