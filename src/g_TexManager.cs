@@ -293,8 +293,15 @@ internal static class g_TexManager
 				Console.Log("*** REMOTE ARRIVED: " + url);
 				
 				// Write PNG
-				System.IO.File.WriteAllBytes(localImageFilename, imageRequest.bytes);
-				Console.Log("*** REMOTE SAVED: " + localImageFilename);
+				try
+				{
+					System.IO.File.WriteAllBytes(localImageFilename, imageRequest.bytes);
+					Console.Log("*** REMOTE SAVED: " + localImageFilename);
+				}
+				catch (Exception e)
+				{
+					Console.LogError("*** REMOTE SAVE ERROR: " + e.Message);
+				}
 				
 				// The slot is chosen after the yield, because other requests may have filled slots
 				// during the download.
