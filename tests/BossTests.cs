@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The boss fight of each world (issue 17): level 8 from the map, down through the boss tiles, the boss's intro, its fight
+// The boss fight of each world: level 8 from the map, down through the boss tiles, the boss's intro, its fight
 // through its weak points, and the win: the golden star, the result saved, the world's challenge, the story cutscene, the
 // next world open on the map. The bosses of worlds 3 to 8 are beaten by play: input alone, chosen from what the game shows.
 public class BossTests
@@ -172,7 +172,7 @@ public class BossTests
 		Win(run, w);
 	}
 
-	// World 3 by play (issue 39): the hero walks onto a tentacle's tip, steps a tile off the tentacle while it winds up, and
+	// World 3 by play: the hero walks onto a tentacle's tip, steps a tile off the tentacle while it winds up, and
 	// once it stands struck beside him jumps onto its weak point with a step towards it; four smashes, each in a jump.
 	[Fact]
 	public void TheKrakenIsBeatenByPlayJumpingOntoEachTentacleThatStruckBesideTheHero()
@@ -375,7 +375,7 @@ public class BossTests
 		Assert.NotEqual(from, Hero.transform.position);
 	}
 
-	// World 7 by play (issues 38, 43): the hero waits out each attack on the ledge it landed on, above the lava (raised to row
+	// World 7 by play: the hero waits out each attack on the ledge it landed on, above the lava (raised to row
 	// 78 at most) and the fireballs (which leap from the pipes on the floor, 10 rows up); once the boss glows and its lava is
 	// gone it steps off onto the ledge below and off that over the boss, stomps its weak point and falls to the floor, where it
 	// takes the teleport back up as the boss turns the teleports on again, before the next attack's lava.
