@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Achievements, XP, the player level and the rankings (issue 22).
+// Achievements, XP, the player level and the rankings.
 public class AchievementTests
 {
 	// A game at the main menu whose save (world 1 opened up to level 2) is first set up by `save`.

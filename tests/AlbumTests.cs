@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// The sticker album, scene 11 (issue 20): from the map's album button, with the save first set up by `save` (levels 1-3
+// The sticker album, scene 11: from the map's album button, with the save first set up by `save` (levels 1-3
 // open, as the album button needs; packs as levels give them, stickers as packs give them).
 public class AlbumTests : IDisposable
 {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Challenges (list, map, unlock, play) and the bonus stage (issue 19).
+// Challenges (list, map, unlock, play) and the bonus stage.
 public class ChallengeTests
 {
 	// The saved state of the challenge at this position of g_ChallengesConfig (challenge num - 1).

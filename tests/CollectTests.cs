@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 14 (J38): the pickups and kills that reward the player, each in a room reached from the map. World 2 level 1: a
+// The pickups and kills that reward the player, each in a room reached from the map. World 2 level 1: a
 // stamp, the hero's landing column 2, a key and a chest on the top row; a green monkey, a blue fruit (under the landing
 // column) and a blue monkey on row 3; the bottom (row 6) ends the level. World 2 level 2: a pool under the landing column
 // held back by earth from a flower. World 1 level 7: a boulder on the top row beside a shaft over an enemy (smash), one in

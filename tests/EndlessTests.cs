@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Endless mode from the main menu (issue 18): the lobby, the suit picking, the run (scene 21) and its end.
+// Endless mode from the main menu: the lobby, the suit picking, the run (scene 21) and its end.
 public class EndlessTests
 {
 	static GridWorldEndless World => Camera.main.GetComponent<GridWorldEndless>();

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 16 (J40): the enemies and traps. Rooms of their own in world 5 (the Sand Tombs, whose second enemy is the mummy in
+// The enemies and traps. Rooms of their own in world 5 (the Sand Tombs, whose second enemy is the mummy in
 // its sarcophagus), levels 1-6, the hero landing on column 2 (of row 2 in levels 1-4); the suits' weapons in the suit room of world 1 level 6
 // (Play.SuitRoom: the hero on (-2, -2) facing three enemies packed on a ledge at x 1..3).
 public class EnemyTests

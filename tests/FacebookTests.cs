@@ -7,7 +7,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Facebook (issue 28): the stand-in account of the host's --facebook option ("1001:Me,2002:Ann,3003:Bob") logs in from
+// Facebook: the stand-in account of the host's --facebook option ("1001:Me,2002:Ann,3003:Bob") logs in from
 // the game's own buttons; the server stand-in holds the friends' saves.
 public class FacebookTests : IDisposable
 {

@@ -5,7 +5,7 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// The rest of the menu: back key, settings, language, credits, sign-ins, prompts, small parts (issue 24); Facebook in FacebookTests.
+// The rest of the menu: back key, settings, language, credits, sign-ins, prompts, small parts; Facebook in FacebookTests.
 public class MenuTests
 {
 	static GameRun Relaunch(GameRun run, Action setUp = null) => new GameRun(run.Data, setUp).ToMenu();

@@ -7,7 +7,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// The game's server (issue 23): each job from the host's start against the server stand-in, and offline without it.
+// The game's server: each job from the host's start against the server stand-in, and offline without it.
 public class ServerTests : IDisposable
 {
 	GameServerHost m_server;

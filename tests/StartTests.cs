@@ -1,7 +1,7 @@
 using System.IO;
 using Xunit;
 
-// The start: boot splash, the main menu, Play down to the map (issue 11).
+// The start: boot splash, the main menu, Play down to the map.
 public class StartTests
 {
 	[Fact]

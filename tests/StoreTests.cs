@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-// The store, purchases, tokens and lives (issue 21): each job from the host's start, typed to the host.
+// The store, purchases, tokens and lives: each job from the host's start, typed to the host.
 public class StoreTests : IDisposable
 {
 	static UIStoreScreen Store => UIStoreScreen.m_instance;

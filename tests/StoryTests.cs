@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Story levels from the main menu to their end (issue 12): each job from the host's start, typed to the host.
+// Story levels from the main menu to their end: each job from the host's start, typed to the host.
 public class StoryTests
 {
 	// A new game whose save opens the first `levels` story levels (setUp changes the save first), at the main menu.

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 15 (J39): each suit, chosen on the suit screen before a level, does its action (the action button) and its super
+// Each suit, chosen on the suit screen before a level, does its action (the action button) and its super
 // action (left and right held together until charged, then released) on tiles and enemies. The room is world 1 level 6:
 // the hero lands on column 2 facing right, a crystal on his left, diggable earth under column 3, a gap under column 4,
 // and three enemies packed on the ledge of columns 5-7 (they cannot move).

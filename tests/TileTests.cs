@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The level's tiles, moving parts, water and lava (issue 13). Each plays a small test room of the level data (the filler
+// The level's tiles, moving parts, water and lava. Each plays a small test room of the level data (the filler
 // levels 2-3..2-7 and 3-1..3-4, kept for these tests) from the host's start with the HUD buttons; the hero lands on cell
 // (2, 0).
 public class TileTests
