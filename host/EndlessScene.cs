@@ -42,7 +42,7 @@ public static class EndlessScene
 		});
 		// The player walks through the suit power-ups (layer 18) to their centre, where they are taken.
 		Physics.IgnoreLayerCollision(10, 18);
-		Engine.RegisterScene(21, Build);
+		Engine.RegisterScene(g_Globals.m_sceneEndless, Build);
 	}
 
 	static void Build()

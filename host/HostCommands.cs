@@ -24,7 +24,7 @@ public static class HostCommands
 		ServerOption.Apply(dataPath);
 		Scenes.RegisterAll();
 		Engine.OnSceneLoaded = index => output.WriteLine("[scene] " + index);
-		Engine.LoadScene(0);
+		Engine.LoadScene(g_Globals.m_sceneBoot);
 	}
 
 	// Runs one command; false when the host should stop (quit, or the game called Application.Quit).

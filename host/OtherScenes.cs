@@ -8,8 +8,8 @@ public static class OtherScenes
 {
 	public static void Register()
 	{
-		Engine.RegisterScene(10, Tutorials);
-		Engine.RegisterScene(11, Album);
+		Engine.RegisterScene(g_Globals.m_sceneTutorials, Tutorials);
+		Engine.RegisterScene(g_Globals.m_sceneAlbum, Album);
 		for (int world = 1; world <= 8; world++)
 		{
 			int w = world;

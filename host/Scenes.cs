@@ -9,8 +9,8 @@ public static class Scenes
 	{
 		// The store overlay runs after the screens: a screen's back key that opens it (the exit dialog) must reach it first.
 		Engine.ExecutionOrder[typeof(UIStoreScreen)] = 100;
-		Engine.RegisterScene(0, Boot);
-		Engine.RegisterScene(1, MainMenu);
+		Engine.RegisterScene(g_Globals.m_sceneBoot, Boot);
+		Engine.RegisterScene(g_Globals.m_sceneMainMenu, MainMenu);
 		OtherScenes.Register();
 		WorldScenes.Register();
 		BonusScene.Register();

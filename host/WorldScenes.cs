@@ -20,7 +20,7 @@ public static class WorldScenes
 		for (int w = 1; w <= 8; w++)
 		{
 			int world = w;
-			Engine.RegisterScene(1 + world, () => World(world));
+			Engine.RegisterScene(g_Globals.m_sceneGameBase + world - 1, () => World(world));
 		}
 	}
 
