@@ -10,7 +10,7 @@ public static class OtherScenes
 	{
 		Engine.RegisterScene(g_Globals.m_sceneTutorials, Tutorials);
 		Engine.RegisterScene(g_Globals.m_sceneAlbum, Album);
-		for (int world = 1; world <= 8; world++)
+		for (int world = 1; world <= g_Globals.m_maxWorlds; world++)
 		{
 			int w = world;
 			Engine.RegisterScene(g_Globals.m_cutsceneBase + w - 1, () => Cutscene(w));

@@ -17,7 +17,7 @@ public static class WorldScenes
 	public static void Register()
 	{
 		GamePrefabs.Register();
-		for (int w = 1; w <= 8; w++)
+		for (int w = 1; w <= g_Globals.m_maxWorlds; w++)
 		{
 			int world = w;
 			Engine.RegisterScene(g_Globals.m_sceneGameBase + world - 1, () => World(world));
