@@ -58,7 +58,7 @@ public class AchievementTests
 		Assert.Contains("m_startLevelUpLabel: " + string.Format(Localization.Localize("XPBar_LevelUpTo"), 2),
 			run.Do("tap ButtonScreenMapReturn", "wait 100", "tap ButtonPlay", "wait 200", "screen"));
 
-		Assert.Contains("[scene] 20", run.Do("tap ButtonXPBarLevelUp", "wait 200"));
+		Assert.Contains("[scene] " + g_Globals.m_sceneBonus, run.Do("tap ButtonXPBarLevelUp", "wait 200"));
 		Assert.Equal(GameMode.BonusStage, g_AllLevels.GetGameMode());
 		Assert.Equal(1, p.GetPlayerLevel());
 		Assert.True(p.GetAchievements().IsUnlocked(Achievement.LEVEL_UP_FIRST));

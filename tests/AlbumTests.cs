@@ -18,7 +18,7 @@ public class AlbumTests : IDisposable
 		for (int i = 0; i < 3; i++) p.GetLevel(i).Unlock();
 		save(p);
 		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonAlbum", "wait 60");
-		Assert.Equal(11, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneAlbum, Application.loadedLevel);
 		return run;
 	}
 

@@ -99,7 +99,7 @@ public class ChallengeTests
 	{
 		run.Do("tap " + tab + "/Button", "wait 5", "tap ButtonUnlockChallenge", "wait 5", "tap ButtonLevel01", "wait 5",
 			"tap SuitNone/Buttons/Select", "wait 5", "tap ButtonSuitDetailPlay", "wait 260");
-		Assert.Equal(2, Application.loadedLevel); // both challenges played here are dressed as world 1
+		Assert.Equal(g_Globals.m_sceneGameBase, Application.loadedLevel); // both challenges played here are dressed as world 1
 		Assert.Single(Engine.LiveComponents<ControlPlayer>());
 	}
 
@@ -148,10 +148,10 @@ public class ChallengeTests
 		var run = ToChallenges(xp: 100000);
 		// A first stage left down the middle and out through the bottom door, its side tokens untaken.
 		run.Do("tap ButtonXPBarLevelUp", "wait 260", "hold ButtonDig 300", "wait 400");
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		int tokens = Player.GetTokens(), lives = g_SaveData.m_game.GetLives(), packs = Player.GetStickerPacksToOpen();
 		run.Do("tap ButtonStartChallenges", "wait 120", "tap ButtonXPBarLevelUp", "wait 260");
-		Assert.Equal(20, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneBonus, Application.loadedLevel);
 		Assert.Equal(2, Player.GetPlayerLevel());
 		Assert.Equal(1, GridWorld.m_keysCounter);
 		// The stage's two random items stand on two of its three spots: the chest (for the stage's key) and a sticker pack.
@@ -175,7 +175,7 @@ public class ChallengeTests
 		Until(run, () => World.m_cutsceneState == CutsceneState.C3_Victory, 120);
 		run.Do("release left");
 		run.Do("wait 400");
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		Assert.True(Player.GetTokens() >= tokens + 4);
 		Assert.Equal(packs + 1, Player.GetStickerPacksToOpen());
 		// The stage asks for the list it was left from; the store build's menu opens on Start all the same (UIManagerMain.Start).

@@ -36,7 +36,7 @@ public class EndlessTests
 		Pick(run, Gadget.Arrow);
 		Pick(run, Gadget.Bomb);
 		run.Do("tap m_suitsEndlessButton", "wait 200");
-		Assert.Equal(21, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneEndless, Application.loadedLevel);
 		return run;
 	}
 
@@ -102,7 +102,7 @@ public class EndlessTests
 		Assert.Contains("not tappable: m_suitsEndlessButton", run.Do("tap m_suitsEndlessButton")); // Classic and Arrow
 		Pick(run, Gadget.Bomb);
 		run.Do("tap m_suitsEndlessButton", "wait 200");
-		Assert.Equal(21, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneEndless, Application.loadedLevel);
 		Assert.Equal(new[] { Gadget.None, Gadget.Arrow, Gadget.Bomb }, World.m_selectedSuits);
 		Assert.Contains(g_Globals.m_gadget, World.m_selectedSuits);
 	}
@@ -266,7 +266,7 @@ public class EndlessTests
 		Assert.Contains("EndOfLevelNewHighScoreLabel: " + Localization.Localize("EndOfLevel_NewHighScore"), screen);
 		Assert.Equal(new[] { $"1 {Localization.Localize("XPBar_WelcomeBack_Offline")} {distance} m (me)" }, Tabs("EndOfLevelRankingGrid"));
 		run.Do("tap ButtonNext", "wait 200"); // to the start screen (the store build drops the lobby as start state)
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		run.Do("tap ButtonStartEndlessMode", "wait 200");
 		Assert.Equal(new[] { $"1 {Localization.Localize("XPBar_WelcomeBack_Offline")} {distance} m (me)" }, Tabs("m_endlessModeFriendGrid"));
 	}
@@ -279,11 +279,11 @@ public class EndlessTests
 		TakeTheFirstGem(run);
 		int lives = g_SaveData.m_game.GetLives();
 		run.Do("tap ButtonSettings", "tap ButtonRestart", "wait 150");
-		Assert.Equal(21, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneEndless, Application.loadedLevel);
 		Assert.NotSame(first, World);
 		Assert.Equal((InGameState.Playing, 0, 0, lives - 1), (HudState, GridWorld.m_gemsCounter, GridWorld.m_distanceCounter, g_SaveData.m_game.GetLives()));
 		run.Do("tap ButtonSettings", "tap ButtonInGameLevelSelect", "wait 200");
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		Assert.NotNull(GameObject.Find("ScreenStart")); // the store build opens the menu on its start screen
 	}
 }

@@ -64,8 +64,8 @@ public sealed class GameRun
 	// Boot, then the main menu.
 	public GameRun ToMenu()
 	{
-		for (int i = 0; i < 60 && UnityEngine.Application.loadedLevel != 1; i++) Do("wait 10");
-		Assert.Equal(1, UnityEngine.Application.loadedLevel);
+		for (int i = 0; i < 60 && UnityEngine.Application.loadedLevel != g_Globals.m_sceneMainMenu; i++) Do("wait 10");
+		Assert.Equal(g_Globals.m_sceneMainMenu, UnityEngine.Application.loadedLevel);
 		return this;
 	}
 
@@ -81,14 +81,14 @@ public sealed class GameRun
 		for (int i = 1; i < 8; i++) Do("tap ButtonMapPrev", "wait 20");
 		for (int i = 1; i < world; i++) Do("tap ButtonMapNext", "wait 20");
 		Do("tap ButtonLevel" + level.ToString("00"), "wait 150");
-		if (UnityEngine.Application.loadedLevel == 1)
+		if (UnityEngine.Application.loadedLevel == g_Globals.m_sceneMainMenu)
 		{
 			Do("tap Suit" + suit + "/Buttons/Select", "wait 10");
 			if (!UIStoreScreen.m_instance.m_screenSuitDetails.m_buttonSetPlay.activeInHierarchy) Do("tap ButtonSuitDetailUnlockTokens", "wait 10", "tap ButtonStoreCompletedDone", "wait 10");
 			Do("tap ButtonSuitDetailPlay", "wait 200");
 		}
-		if (UnityEngine.Application.loadedLevel == 10) Do("tap ButtonOk", "wait 150");
-		Assert.Equal(1 + world, UnityEngine.Application.loadedLevel);
+		if (UnityEngine.Application.loadedLevel == g_Globals.m_sceneTutorials) Do("tap ButtonOk", "wait 150");
+		Assert.Equal(g_Globals.m_sceneGameBase + world - 1, UnityEngine.Application.loadedLevel);
 		return this;
 	}
 }

@@ -175,20 +175,20 @@ public class MenuTests
 	{
 		var run = new GameRun();
 		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100");
-		Assert.Equal(10, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneTutorials, Application.loadedLevel);
 		Assert.True(Shown("TutorialHoldDevice") && !Shown("TutorialSuitPower"));
 		Assert.Contains("Text: " + Localization.Localize("Tutorial_HoldDevice"), run.Do("screen"));
 		run.Do("tap TutorialHoldDevice/Anchor_B/ButtonOk", "wait 100");
-		Assert.Equal(2, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneGameBase, Application.loadedLevel);
 
 		run = new GameRun();
 		g_SaveData.m_curPlayer.GetLevel(1).Unlock();
 		g_SaveData.m_curPlayer.SuitUnlock(Gadget.Arrow, true); // the suit level 2 offers
 		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonLevel02", "wait 30", "tap SuitArrow/Buttons/Select", "wait 30", "tap ButtonSuitDetailPlay", "wait 100");
-		Assert.Equal(10, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneTutorials, Application.loadedLevel);
 		Assert.True(Shown("TutorialSuitPower") && !Shown("TutorialHoldDevice"));
 		run.Do("tap TutorialSuitPower/Anchor_B/ButtonOk", "wait 100");
-		Assert.Equal(2, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneGameBase, Application.loadedLevel);
 		Assert.Equal(1, g_AllLevels.GetSelLevelIndex());
 	}
 
@@ -250,11 +250,11 @@ public class MenuTests
 			run.Do(Mathf.Abs(dx) < 0.3f ? "wait 10" : dx > 0 ? "hold right 10" : "hold left 10", "wait 10");
 		}
 		for (int i = 0; i < 100 && !Shown("ScreenLevelCleared"); i++) run.Do("wait 10");
-		for (int i = 0; i < 10 && Application.loadedLevel == 2; i++) run.Do("tap ButtonNext", "wait 100");
+		for (int i = 0; i < 10 && Application.loadedLevel == g_Globals.m_sceneGameBase; i++) run.Do("tap ButtonNext", "wait 100");
 		Assert.Equal(g_Globals.m_cutsceneBase, Application.loadedLevel);
 
 		run.Do("wait 30", "touch 100 100", "wait 5"); // the story itself lasts 12 s
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		Assert.False(UIManagerCutscene.m_enableSkipButton);
 	}
 }

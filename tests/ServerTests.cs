@@ -222,7 +222,7 @@ public class ServerTests : IDisposable
 		GameRun run = Online();
 		g_SaveData.m_curPlayer.GetLevel(1).Unlock(); // past the first level's tutorial
 		run.ToMenu().Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 100", "tap SuitNone/Buttons/Select", "wait 10", "tap ButtonSuitDetailPlay", "wait 200");
-		Assert.Equal(2, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneGameBase, Application.loadedLevel);
 		Dictionary<string, string> e;
 		lock (m_server.AnalyticsEvents) e = m_server.AnalyticsEvents.Single();
 		Assert.Equal(("StartMatch", "Story", "1", "1"), (e["E"], e["M"], e["W"], e["L"]));
@@ -247,6 +247,6 @@ public class ServerTests : IDisposable
 		Assert.Null(SyncGame.m_dailyReward);
 		Assert.Null(SyncGame.m_dataDialog);
 		Assert.False(SyncGame.g_awaitingSync || SyncGame.g_migrationAwaiting);
-		Assert.Equal(2, Application.loadedLevel); // into the level
+		Assert.Equal(g_Globals.m_sceneGameBase, Application.loadedLevel); // into the level
 	}
 }

@@ -45,7 +45,7 @@ public class StoreTests : IDisposable
 	static void PlayLevel1(GameRun run)
 	{
 		run.Do("tap ButtonLevel01", "wait 60", "tap SuitNone/Buttons/Select", "wait 2", "tap ButtonSuitDetailPlay", "wait 300");
-		Assert.Equal(2, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneGameBase, Application.loadedLevel);
 	}
 
 	static bool Continuing => GameObject.Find("ScreenContinue") != null;
@@ -137,7 +137,7 @@ public class StoreTests : IDisposable
 		Assert.Contains("[host] not found: ButtonSuitDetailUnlockTokens", run.Do("tap ButtonSuitDetailUnlockTokens", "wait 30"));
 		Assert.Contains("[host] not found: ButtonSuitDetailPlay", run.Do("tap ButtonSuitDetailPlay", "wait 30"));
 		Assert.Equal(SuitState.Locked, g_SaveData.m_game.GetSuitState(Gadget.Snowball));
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 
 		run.Do("tap ButtonScreenClose", "wait 2", "tap SuitDragon/Buttons/Select", "wait 2");   // a golden suit: money only
 		Assert.Contains("[host] not found: ButtonSuitDetailPlay", run.Do("tap ButtonSuitDetailPlay"));

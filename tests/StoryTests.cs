@@ -80,13 +80,13 @@ public class StoryTests
 		run.Do("tap ButtonPlay", "wait 200", "tap ButtonLevel06", "wait 60", "tap SuitArrow/Buttons/Select", "wait 5");
 		Assert.True(store.m_screenSuitDetails.m_buttonSetPlay.activeInHierarchy);
 		run.Do("tap ButtonSuitDetailPlay", "wait 60");
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		Assert.True(store.m_screenGetLives.m_base.activeInHierarchy);
 
 		run.Do("tap m_items0/ButtonPress", "wait 5");   // a refill for tokens
 		Assert.Equal(g_SaveData.m_game.GetMaxLives(), g_SaveData.m_game.GetLives());
 		run.Do("tap SuitArrow/Buttons/Select", "wait 5", "tap ButtonSuitDetailPlay", "wait 200");
-		Assert.Equal(2, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneGameBase, Application.loadedLevel);
 		Assert.NotNull(World.m_playerInstance.GetComponent<ControlSuitArrow>());
 		Assert.Equal(Gadget.Arrow, g_SaveData.m_game.GetLastSelSuit());
 		Assert.Equal(g_SaveData.m_game.GetMaxLives() - 1, g_SaveData.m_game.GetLives());
@@ -100,7 +100,7 @@ public class StoryTests
 		run.Do("tap ButtonPlay", "wait 200", "tap ButtonLevel01", "wait 30");
 		Assert.True(UIStoreScreen.m_instance.m_screenGetLives.m_base.activeInHierarchy);
 		run.Do("tap ButtonScreenClose", "wait 200");
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 	}
 
 	[Fact]
@@ -109,7 +109,7 @@ public class StoryTests
 		// World 1 level 2 holds every kind of tile and pickup.
 		var run = Game(3);
 		run.Do("tap ButtonPlay", "wait 200", "tap ButtonLevel02", "wait 60", "tap SuitNone/Buttons/Select", "wait 5", "tap ButtonSuitDetailPlay");
-		for (int i = 0; i < 100 && Application.loadedLevel != 2; i++) run.Do("wait 1");
+		for (int i = 0; i < 100 && Application.loadedLevel != g_Globals.m_sceneGameBase; i++) run.Do("wait 1");
 		run.Do("wait 1");
 		Assert.Equal((9, 42), (World.m_gridW, World.m_gridH));
 		Assert.StartsWith("CubeBoulder", Tile(3, 5).m_cube.name);
@@ -171,9 +171,9 @@ public class StoryTests
 		// The first star brings its tutorial page, whose OK goes back to the menu (the store build opens it on its start
 		// screen), where Play shows the map with the star and level 4 open.
 		run.Do("tap ButtonNext", "wait 100");
-		Assert.Equal(10, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneTutorials, Application.loadedLevel);
 		run.Do("tap ButtonOk", "wait 200", "tap ButtonPlay", "wait 200");
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		Assert.Contains("[checkbox] Star_1: on", run.Do("screen"));
 		run.Do("wait 100", "tap ButtonLevel04", "wait 60");
 		Assert.True(Shown("ScreenSuits"));
@@ -315,7 +315,7 @@ public class StoryTests
 
 		// Quit: the menu (in the store build on its start screen), from which Play is the map.
 		run.Do("tap ButtonSettings", "wait 5", "tap ButtonInGameLevelSelect", "wait 200");
-		Assert.Equal(1, Application.loadedLevel);
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		Assert.Contains("m_mapWorldName: " + Localization.Localize("Map_World_Name_1"), run.Do("tap ButtonPlay", "wait 200", "screen"));
 	}
 }
