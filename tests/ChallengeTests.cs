@@ -53,7 +53,7 @@ public class ChallengeTests
 		Assert.Contains("not tappable", run.Do("tap ButtonLevel02"));
 
 		run.Do("tap ButtonLevel01", "wait 5");
-		Assert.Equal(10 * 8, g_AllLevels.GetSelChallengeLevelIndex());
+		Assert.Equal(10 * g_Globals.m_maxLevelsPerChallenge, g_AllLevels.GetSelChallengeLevelIndex());
 		Assert.Contains("WorldName: Level 1", run.Do("screen"));
 	}
 
@@ -86,10 +86,10 @@ public class ChallengeTests
 		new GameRun();
 		var first = new ChallengeFree(0, 90, 1, 1, ChallengeMode.Normal) { m_challengeIndex = 20 };
 		var second = new ChallengeForSuit(0, 90, 2, 1, ChallengeMode.Normal, Gadget.Arrow) { m_challengeIndex = 21, m_prevChallenge = first };
-		for (int i = 0; i < 7; i++) Player.GetChallengeLevel(20 * 8 + i).SetNewScore(1, Gadget.None, SuitType.Unlocked);
+		for (int i = 0; i < 7; i++) Player.GetChallengeLevel(20 * g_Globals.m_maxLevelsPerChallenge + i).SetNewScore(1, Gadget.None, SuitType.Unlocked);
 		Player.SuitUnlock(Gadget.Arrow, true);
 		Assert.False(second.CanUnlock());
-		Player.GetChallengeLevel(20 * 8 + 7).SetNewScore(1, Gadget.None, SuitType.Unlocked);
+		Player.GetChallengeLevel(20 * g_Globals.m_maxLevelsPerChallenge + 7).SetNewScore(1, Gadget.None, SuitType.Unlocked);
 		Assert.True(second.CanUnlock());
 		Assert.False(new ChallengeForSuit(0, 91, 1, 1, ChallengeMode.Normal, Gadget.Bomb) { m_challengeIndex = 22 }.CanUnlock());
 	}
@@ -112,9 +112,9 @@ public class ChallengeTests
 		Assert.Contains("EndOfLevelWorldName: First Steps", run.Do("screen"));
 
 		new GameRun(run.Data);
-		Assert.True(Player.GetChallengeLevel(10 * 8).CheckLevelWasFinished());
-		Assert.True(Player.GetChallengeLevel(10 * 8).GetHighScore() > 0);
-		Assert.True(Player.GetChallengeLevel(10 * 8 + 1).IsUnlocked());
+		Assert.True(Player.GetChallengeLevel(10 * g_Globals.m_maxLevelsPerChallenge).CheckLevelWasFinished());
+		Assert.True(Player.GetChallengeLevel(10 * g_Globals.m_maxLevelsPerChallenge).GetHighScore() > 0);
+		Assert.True(Player.GetChallengeLevel(10 * g_Globals.m_maxLevelsPerChallenge + 1).IsUnlocked());
 	}
 
 	[Fact]

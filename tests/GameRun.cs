@@ -78,7 +78,7 @@ public sealed class GameRun
 	{
 		ToMenu();
 		Do("tap ButtonPlay", "wait 200");
-		for (int i = 1; i < 8; i++) Do("tap ButtonMapPrev", "wait 20");
+		for (int i = 1; i < g_Globals.m_maxWorlds; i++) Do("tap ButtonMapPrev", "wait 20");
 		for (int i = 1; i < world; i++) Do("tap ButtonMapNext", "wait 20");
 		Do("tap ButtonLevel" + level.ToString("00"), "wait 150");
 		if (UnityEngine.Application.loadedLevel == g_Globals.m_sceneMainMenu)
@@ -137,7 +137,7 @@ public static class Play
 	public static GameRun Room(int world, int level, Gadget suit = Gadget.None, int row = 0)
 	{
 		var run = new GameRun();
-		for (int i = 0; i < (world - 1) * 8 + level; i++) Player.GetLevel(i).Unlock();
+		for (int i = 0; i < (world - 1) * g_Globals.m_maxLevelsPerWorld + level; i++) Player.GetLevel(i).Unlock();
 		for (int w = 1; w < world; w++) Player.GetWorld(w).Unlock(true);
 		if (suit != Gadget.None) g_SaveData.m_game.SuitPurchase(suit, false);
 		g_SaveData.Save();
