@@ -22,8 +22,8 @@ public class BossTests
 	{
 		var run = new GameRun();
 		for (int i = 0; i < w; i++) Player.GetWorld(i).Unlock(true);
-		for (int i = 0; i < w * 8 - 1; i++) for (int s = 0; s < 3; s++) Player.GetLevel(i).SetStar(s); // the stars of the levels before
-		Player.GetLevel(w * 8 - 1).Unlock();
+		for (int i = 0; i < w * g_Globals.m_maxLevelsPerWorld - 1; i++) for (int s = 0; s < 3; s++) Player.GetLevel(i).SetStar(s); // the stars of the levels before
+		Player.GetLevel(w * g_Globals.m_maxLevelsPerWorld - 1).Unlock();
 		run.PlayLevel(w, 8);
 		Assert.True(World.m_isBossLevel && !World.m_inBossFight);
 		int from = run.Output.Length;
@@ -114,16 +114,16 @@ public class BossTests
 		}
 		Assert.True(star == null);
 		for (int i = 0; i < 100 && GameObject.Find("ScreenLevelCleared") == null; i++) run.Do("wait 10");
-		for (int i = 0; i < 10 && Application.loadedLevel == 1 + w; i++) run.Do("tap ButtonNext", "wait 100");
-		Assert.Equal(11 + w, Application.loadedLevel);
+		for (int i = 0; i < 10 && Application.loadedLevel == g_Globals.m_sceneGameBase + w - 1; i++) run.Do("tap ButtonNext", "wait 100");
+		Assert.Equal(g_Globals.m_cutsceneBase + w - 1, Application.loadedLevel);
 
-		LevelSaveData level = Player.GetLevel(w * 8 - 1);
+		LevelSaveData level = Player.GetLevel(w * g_Globals.m_maxLevelsPerWorld - 1);
 		Assert.True(level.CheckLevelWasFinished() && Player.CheckBossWasDefeated(w - 1));
 		Assert.True(Enumerable.Range(0, 3).Any(level.HasStar));
 		Assert.True(Player.GetTotalGoldStars() > 0);
 
-		for (int i = 0; i < 20 && Application.loadedLevel != 1; i++) run.Do("wait 60");
-		Assert.Equal(1, Application.loadedLevel);
+		for (int i = 0; i < 20 && Application.loadedLevel != g_Globals.m_sceneMainMenu; i++) run.Do("wait 60");
+		Assert.Equal(g_Globals.m_sceneMainMenu, Application.loadedLevel);
 		Assert.True(Player.GetChallenge(s_challenges[w - 1]).IsUnlocked());
 		if (w == 8) return;
 		run.Do("tap ButtonPlay", "wait 200"); // the map: with the boss level's star the stars pay the next world's price
