@@ -357,7 +357,6 @@ public class UIStoreScreen : IgnoreTimeScale
 		}
 		
 		float deltaTime = UpdateRealTimeDelta();
-		m_frameDeltaTime = deltaTime;
 		if(m_storeState)
 		{
 			if (m_storeCamera)
@@ -416,11 +415,9 @@ public class UIStoreScreen : IgnoreTimeScale
 		}
 	}
 
-	private float m_frameDeltaTime = 0.0f;
-
 	private void LateUpdate()
 	{
-		float deltaTime = m_frameDeltaTime;
+		float deltaTime = realTimeDelta;
 		// On the frame a tab switches, only the new tab is switched on and nothing is switched
 		// off. For that frame the previous panel stays active alongside the new one. The full
 		// show/hide pass runs on the next frame.

@@ -8,6 +8,9 @@ public class IgnoreTimeScale : MonoBehaviour
 
 	protected virtual void OnEnable() { mTimeStarted = false; }
 
+	/// <summary>The real seconds that the last UpdateRealTimeDelta measured.</summary>
+	public float realTimeDelta => mTimeDelta;
+
 	/// <summary>Real seconds since the previous call (at most 1), whatever Time.timeScale is.</summary>
 	protected float UpdateRealTimeDelta()
 	{
