@@ -583,28 +583,26 @@ public class ControlBossW4 : ControlBoss {
 				IncreaseTail();
 				EnterBossState(BossState.Running);
 				PlayAnim("Dash", false);
-			}
 
-            // This runs on every GotHit tick, so m_difficulty keeps climbing for the whole 2 s
-            // stun, not once per hit. Only the value set on the last tick before leaving the state
-            // is the one that counts.
-            if (m_difficulty == 1)
-            {
-                m_doubleSpeedTimer = 1.0f;
-            }
-            else if (m_difficulty == 2)
-            {
-                m_doubleSpeedTimer = 1.5f;
-            }
-            else if (m_difficulty == 3)
-            {
-                m_doubleSpeedTimer = 2.0f;
-            }
-            else
-            {
-                m_doubleSpeedTimer = 2.5f;
-            }
-			m_difficulty++;
+				// Once per hit, as the stun ends: each hit makes the dash that follows longer.
+				if (m_difficulty == 1)
+				{
+					m_doubleSpeedTimer = 1.0f;
+				}
+				else if (m_difficulty == 2)
+				{
+					m_doubleSpeedTimer = 1.5f;
+				}
+				else if (m_difficulty == 3)
+				{
+					m_doubleSpeedTimer = 2.0f;
+				}
+				else
+				{
+					m_doubleSpeedTimer = 2.5f;
+				}
+				m_difficulty++;
+			}
 			break;
 		}
 		

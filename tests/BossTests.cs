@@ -234,12 +234,19 @@ public class BossTests
 	{
 		GameRun run = ToFight(4, false);
 		Intro(run, false);
+		var bursts = new List<float>(); // the double-speed dash each stun ends with, longer after each hit
+		float last = 0f;
 		for (int i = 0; i < 1000 && !World.m_bossFightWon; i++)
 		{
 			Assert.False(Hero.m_isDead);
 			run.Do(WormDodge((ControlBossW4)Boss));
+			if (Field<object>(Boss, "m_bossState").ToString() != "Running") continue;
+			float burst = Field<float>(Boss, "m_doubleSpeedTimer");
+			if (burst > last + 0.01f) bursts.Add(Mathf.Round(burst * 2f) / 2f);
+			last = burst;
 		}
 		Assert.Equal(0, Boss.m_curEnergy);
+		Assert.Equal(new[] { 1.5f, 2f }, bursts.TakeLast(2)); // after the second and third hits (the first lands in the intro)
 		Win(run, 4);
 		Assert.True(Player.GetLevel(32).IsUnlocked()); // world 5's first level
 	}
